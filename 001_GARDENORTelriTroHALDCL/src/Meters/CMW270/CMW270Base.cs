@@ -1,0 +1,431 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using GARDENOR.TelriTro.HAL.Interface.Common;
+using GARDENOR.TelriTro.HAL.Interface.Common.Model;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
+using GARDENOR.TelriTro.HAL.CCL.GPIB;
+
+namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
+{
+    public class CMW270Base : IMeterCMW270
+    {
+        public const string DeviceID = "60a59369514dedcdcf9efea273adf351";
+        #region variable and protected consts
+
+        protected const double NeedFix = 1234;
+        protected const double Sigma = 1E-12;
+
+        #endregion
+
+        #region DCL Interface methord
+
+        /// <summary>
+        /// get deviceId string
+        /// </summary>
+        /// <returns>String</returns>
+        public string GetDeviceID()
+        {
+            return DeviceID;
+        }
+
+        /// <summary>
+        /// get/set whether load standard instrument. For stand mode, set it true; for production mode, set it false
+        /// </summary>
+        public bool ConnStandard { get; set; }
+
+        #endregion
+
+        #region MeterBase Functions
+
+        public GPIBNetwork gpib = null;
+        protected Dictionary<string, string> gpibCmds = null;
+
+        protected int callPoll = 4000;
+        protected int callTmt = 20;
+        protected double enpMrgn = 20;
+        protected double enpMin = -55;
+        protected double enpMax = 55;
+        private bool skipPos = false;
+        protected int enpStpInit = 7;
+        protected double enp = 18.0;
+        protected string ad = "";
+        protected string ae = "";
+
+        protected CMW270Enum.SU callSU = CMW270Enum.SU.SUA1;
+        public bool callReset = true;
+
+        protected double callDefEIS = NeedFix;
+        protected double edgePower = 0;
+        protected double edgePowerEVM = 0;
+        protected double dflt = -30;
+        protected bool letLvlLow = true;
+        protected bool letLvlLow2 = true;
+        protected double evm = -30;
+        protected bool evmUpdate = true;
+        protected bool matchTX = false;
+        protected double power = 30;
+        protected CMW270Enum.TestMode priorMode = CMW270Enum.TestMode.TRP;
+        protected double srs = 15;
+        protected CMW270Enum.TXRXConverter srsMeasRx = CMW270Enum.TXRXConverter.RX1;
+        protected CMW270Enum.TXRXConverter srsSigRf = CMW270Enum.TXRXConverter.TX1;
+        protected string auxPort = "None";
+
+        public CMW270Base()
+        {
+            gpib = new GPIBNetwork();
+            gpib.Timeout = 60000;
+        }
+
+        protected void AddCmd(string cmdName, string cmdSelf)
+        {
+            if (gpibCmds == null) { gpibCmds = new Dictionary<string, string>(); }
+            gpibCmds.Add(cmdName, cmdSelf);
+        }
+
+        public string GetCmd(string cmdName)
+        {
+            if (gpibCmds != null && cmdName != null && gpibCmds.ContainsKey(cmdName))
+            { return gpibCmds[cmdName]; }
+            else { return null; }
+        }
+
+        /// <summary>
+        /// 根据需要添加命令
+        /// </summary>
+        public void RgstrBasicCmds()
+        {
+            AddCmd("OPC?", "*OPC?");
+            AddCmd("RSTSig", "SYST:RES '{0} Sig'");
+            AddCmd("RSTMsr", "SYST:RES '{0} Meas'");
+            AddCmd("RST", "SYST:RES:ALL");
+            AddCmd("Display", "SYST:DISP:UPD {0}");
+            AddCmd("FWAFunc?", "SYST:BASE:OPT:LIST? FWA, FUNC");
+            AddCmd("Go2Local", "&GTL");
+            AddCmd("SigOff", "SYST:SIGN:ALL:OFF");
+            AddCmd("GenOff", "SYST:GEN:ALL:OFF");
+            AddCmd("MsrOff", "SYST:MEAS:ALL:OFF");
+        }
+        #endregion
+
+        #region 参数设置
+        public double GetPathloss(double freq, CMW270Enum.TestMode tMode) { return 0; }
+
+        protected bool IsUplinkPath(CMW270Enum.TestMode tm)
+        {
+            switch (tm)
+            {
+                case CMW270Enum.TestMode.TRP:
+                case CMW270Enum.TestMode.Log:
+                case CMW270Enum.TestMode.Phase:
+                case CMW270Enum.TestMode.Log8Phase:
+                case CMW270Enum.TestMode.EIRP:
+                case CMW270Enum.TestMode.Real8Imag:
+                case CMW270Enum.TestMode.Real:
+                case CMW270Enum.TestMode.Imag:
+                case CMW270Enum.TestMode.SWR:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        protected bool ShouldSkipThisPos(bool reset)
+        {
+            bool skip = skipPos;
+            if (reset) skipPos = false;
+            return skip;
+        }
+
+        protected CMW270Enum.Reliability ParseReliability(int value)
+        {
+            if (Enum.IsDefined(typeof(CMW270Enum.Reliability), value)) return (CMW270Enum.Reliability)Enum.Parse(typeof(CMW270Enum.Reliability), value.ToString());
+            else return CMW270Enum.Reliability.ILLEGAL;
+        }
+        protected CMW270Enum.Reliability ParseReliability(string value)
+        {
+            int intValue = 0;
+
+            try
+            {
+                intValue = int.Parse(value);
+                return ParseReliability(intValue);
+            }
+            catch
+            {
+                CMW270Enum.Reliability enumFlagRet;
+                if (Enum.TryParse<CMW270Enum.Reliability>(value, true, out enumFlagRet)) return enumFlagRet;
+                return CMW270Enum.Reliability.ILLEGAL;
+            }
+        }
+
+        public string ResolveReliability(string reliStr)
+        {
+            string errStr = string.Empty;
+            CMW270Enum.Reliability enumRel = ParseReliability(reliStr);
+            switch (enumRel)
+            {
+                case CMW270Enum.Reliability.OD:
+                    errStr = "Overdriven";
+                    break;
+                case CMW270Enum.Reliability.UD:
+                    errStr = "Underdriven";
+                    break;
+                case CMW270Enum.Reliability.CL:
+                    errStr = "Call-lost";
+                    break;
+                case CMW270Enum.Reliability.TTMO:
+                    errStr = "Trigger timeout";
+                    break;
+                case CMW270Enum.Reliability.CNE:
+                    errStr = "Call-not-established";
+                    break;
+                case CMW270Enum.Reliability.CTNU:
+                    errStr = "Call type not usable";
+                    break;
+                case CMW270Enum.Reliability.OoS:
+                    errStr = "Out of Sync";
+                    break;
+                case CMW270Enum.Reliability.MEASTMO:
+                    errStr = "Measure timeout";
+                    break;
+                case CMW270Enum.Reliability.RnA:
+                    errStr = "RF not available";
+                    break;
+                case CMW270Enum.Reliability.AcqErr:
+                    errStr = "Acquisition Error";
+                    break;
+                default:
+                    errStr = "Undefined error";
+                    break;
+            }
+            return errStr;
+        }
+
+        public bool IsAttached(string state)
+        {
+            state = state == null ? string.Empty : state.ToUpper();
+            if (state == "ATT")
+                return true;
+            else
+                return false;
+        }
+
+        public string QueryDeviceData(string ifError, string cmdName, params object[] args)
+        {
+            string retVal = string.Empty;
+
+            bool tempTimeout = gpib.Collect<string>(GetCmd(cmdName), out retVal, args);
+
+            return retVal;
+        }
+
+
+
+        /// <summary>
+        /// 通过模式和补偿系统获得与模式相关的补偿值
+        /// </summary>
+        protected double GetEisEdgePwr() { return edgePower; }
+
+        /// <summary>
+        /// 转换端口
+        /// RF1COM --> RF1C
+        /// RF2COM --> RF2C
+        /// RF3COM --> RF3C
+        /// RF4COM --> RF4C
+        /// RF1OUT --> RF1O
+        /// RF3OUT --> RF3O
+        /// </summary>
+        /// <param name="port"></param>
+        /// <returns></returns>
+        protected string DecidePort(string port)
+        {
+            switch (port)
+            {
+                case "COM1":
+                    return "RF1C";
+                case "COM2":
+                    return "RF2C";
+                case "COM3":
+                    return "RF3C";
+                case "COM4":
+                    return "RF4C";
+                case "OUT1":
+                    return "RF1O";
+                case "OUT3":
+                    return "RF3O";
+                case "1.RF1COM":
+                    return "R11C";
+                case "1.RF2COM":
+                    return "RF2C";
+                case "1.RF3COM":
+                    return "R13C";
+                case "1.RF4COM":
+                    return "R14C";
+                case "1.RF1OUT":
+                    return "R11O";
+                case "1.RF3OUT":
+                    return "R13O";
+                case "2.RF1COM":
+                    return "R21C";
+                case "2.RF2COM":
+                    return "R22C";
+                case "2.RF3COM":
+                    return "R23C";
+                case "2.RF4COM":
+                    return "R24C";
+                case "2.RF1OUT":
+                    return "R21O";
+                case "2.RF3OUT":
+                    return "R23O";
+                default:
+                    return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// 配置Call参数。
+        /// </summary>
+        /// <param name="poll">呼叫状态查询间隔</param>
+        /// <param name="msUnit4Poll">呼叫状态查询间隔是否是毫秒</param>
+        /// <param name="timeout">呼叫超时时间</param>
+        /// <param name="sUnit4Tmt">呼叫超时时间是否是秒</param>
+        /// <param name="autoResetCall">是否自动复位呼叫</param>
+        public void ConfigCall(int poll, bool msUnit4Poll, int timeout, bool sUnit4Tmt, bool autoResetCall)
+        {
+            FitCallPoll8Timeout(poll, msUnit4Poll, timeout, sUnit4Tmt);
+            callReset = autoResetCall;
+        }
+
+        /// <summary>
+        /// 调整呼叫查询与超时时间的关系，查询的最短时间有最小值   
+        /// </summary>
+        /// <param name="poll">查询间隔</param>
+        /// <param name="msUnit4Poll">查询间隔是否是毫秒</param>
+        /// <param name="timeout">超时时间</param>
+        /// <param name="sUnit4Tmt">超时时间是否是秒</param>
+        public void FitCallPoll8Timeout(int poll, bool msUnit4Poll, int timeout, bool sUnit4Tmt)
+        {
+            if (poll <= 0 || timeout <= 0) return;
+            if (!msUnit4Poll) poll *= 1000;
+            if (sUnit4Tmt) timeout *= 1000;
+            if (poll > 60000) poll = 60000;
+            if (timeout < poll * 5) timeout = poll * 5;
+            if (timeout > poll * 25) timeout = poll * 25;
+            callPoll = poll;
+            callTmt = timeout;
+        }
+        #endregion
+
+        #region MeterBase Functions
+
+        /// <summary>
+        /// Connect
+        /// </summary>
+        /// <param name="address">IP</param>
+        /// <param name="port">Port</param>
+        /// <param name="other">Other info</param>
+        /// <returns>return value</returns>
+        public ReturnInfo Connect(string address, int port, object other)
+        {
+            if (!gpib.Open(address).isOK)
+            { return new ReturnInfo(false, 903005, "trans0591"/*Can not connect meter. Please check the configuration.*/); }
+            else { return new ReturnInfo(true); }
+        }
+
+        /// <summary>
+        /// dispose 
+        /// </summary>
+        /// <returns>return value</returns>
+        public ReturnInfo Dispose()
+        {
+            return gpib.Close();
+        }
+
+        /// <summary>
+        /// initialize meter
+        /// </summary>
+        /// <returns>return value</returns>
+        public ReturnInfo Initialize()
+        {
+            return new ReturnInfo(true);
+        }
+
+        public ReturnInfo OPC(uint timeOut = 5000)
+        {
+            uint sleepMsTime = 500;
+            uint queryConut = timeOut / sleepMsTime; //查询指令的次数
+            ReturnInfo opcInfo = new ReturnInfo(false);
+            bool gpibIsValid;
+            string retVal, errorInfo;
+            gpibIsValid = gpib.Collect<string>("*OPC?", out retVal, out errorInfo);
+
+            for (int i = 0; i < queryConut && retVal != "1"; i++) //直到查询到返回值为1时退出
+            {
+                CommonFunction.DoBusyWait((int)sleepMsTime);
+                gpibIsValid = gpib.Collect<string>("*OPC?", out retVal, out errorInfo);
+            }
+            if (!gpibIsValid)
+            {
+                opcInfo.message = "Failed to query OPC," + errorInfo;
+                return opcInfo;
+            }
+
+            opcInfo.isOK = true;
+            return opcInfo;
+        }
+
+        public ReturnInfo Restart()
+        {
+            gpib.Control("SYSTem:PRESet:ALL;*WAI");
+            ReturnInfo reInfo = OPC(10000);
+            if (reInfo.isOK)
+            {
+                return reInfo;
+            }
+            else
+                return new ReturnInfo(false, 0, "Preset maybe failed.");
+
+        }
+
+        protected ReturnInfo SetPort(string ulPort, string dlPort)
+        {
+
+            ad = DecidePort(ulPort);
+            if (ad == string.Empty) ad = "RF1C";
+            if (ad.Last() == 'O') ad = "RF1C";//主集
+            ad = ad.Substring(0, 4);
+
+
+
+            ae = DecidePort(dlPort);
+            if (ae == string.Empty) ae = "RF1O";//主集
+
+            return new ReturnInfo(true);
+        }
+
+        #endregion
+
+        #region Private Functions
+
+        protected T GetParaValueSafe<T>(string key, T dflt)
+        {
+            return dflt;
+        }
+
+        #endregion
+
+        protected virtual string DecideENPMode(string mode)
+        {
+            if (mode == null) { return "MAN"; }
+            mode = mode.ToUpper();
+            if (mode == "AUTO") { mode = "ULPC"; }
+            if (mode != "ULPC") { mode = "MAN"; }
+            return mode;
+        }
+
+    }
+}

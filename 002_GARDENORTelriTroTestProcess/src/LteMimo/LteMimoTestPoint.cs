@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using GARDENOR.TelriTro.Algorithm.CalibrationUnit;
+using GARDENOR.TelriTro.Base.Interface.ITestProcess;
+using GARDENOR.TelriTro.Base.Model;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
+using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Placement;
+
+namespace GARDENOR.TelriTro.TestProcess.LteMimo
+{
+    public class LteMimoTestPoint : ITestPoint
+    {
+        [Obsolete("MIMO测试不使用该属性")]
+        public List<double> FreqList { get; set; }
+
+        public double Freq { get; set; }
+        [Obsolete("MIMO测试不使用该属性")]
+        public Polar PolarTarget { get; set; }
+        [Obsolete("MIMO测试不使用该属性")]
+        public double ThetaTarget { get; set; }
+        public double PhiTarget { get; set; }
+    }
+}
