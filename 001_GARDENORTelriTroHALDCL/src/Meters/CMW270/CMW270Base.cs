@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
@@ -55,6 +54,65 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         protected string ad = "";
         protected string ae = "";
 
+        /// <summary>
+        /// 信令单元
+        /// </summary>
+        protected CMW270Enum.SU af = CMW270Enum.SU.SUA1;
+        /// <summary>
+        /// RPCI 跳过电平, 即最差 EIS
+        /// </summary>
+        protected double ag = NeedFix;
+        /// <summary>
+        /// 灵敏度搜索的当前下行电平
+        /// </summary>
+        protected double ah = 0;
+        /// <summary>
+        /// 灵敏度搜索的步长
+        /// </summary>
+        protected double ai = 0;
+        /// <summary>
+        /// 灵敏度搜索的起始电平
+        /// </summary>
+        protected double aj = -30;
+        protected bool ak = false;
+        /// <summary>
+        /// 使用 RPCI 加速搜索 (搜索后回到 am)
+        /// </summary>
+        protected bool al = true;
+        /// <summary>
+        /// RPCI 最高电平
+        /// </summary>
+        protected double am = -30;
+        /// <summary>
+        /// 风险回退
+        /// </summary>
+        protected bool an = true;
+        /// <summary>
+        /// 灵敏度有拖尾时取上下边沿的中点
+        /// </summary>
+        protected bool ao = false;
+        /// <summary>
+        /// 最差与最佳 EIS 的允许差
+        /// </summary>
+        protected double ap = 30;
+        /// <summary>
+        /// 当前测试模式
+        /// </summary>
+        protected CMW270Enum.TestMode aq = CMW270Enum.TestMode.TRP;
+        /// <summary>
+        /// 默认期望功率
+        /// </summary>
+        protected double ar = 15;
+        /// <summary>
+        /// 接收 (上行) 与发射 (下行) 变频器
+        /// </summary>
+        protected CMW270Enum.TXRXConverter at = CMW270Enum.TXRXConverter.RX1;
+        protected CMW270Enum.TXRXConverter au = CMW270Enum.TXRXConverter.TX1;
+        /// <summary>
+        /// 加速搜索策略
+        /// </summary>
+        protected string av = "None";
+
         protected CMW270Enum.SU callSU = CMW270Enum.SU.SUA1;
         public bool callReset = true;
 
@@ -83,7 +141,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         protected void AddCmd(string cmdName, string cmdSelf)
         {
             if (gpibCmds == null) { gpibCmds = new Dictionary<string, string>(); }
-            gpibCmds.Add(cmdName, cmdSelf);
+            gpibCmds[cmdName] = cmdSelf;
         }
 
         public string GetCmd(string cmdName)
@@ -133,7 +191,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
             }
         }
 
-        protected bool ShouldSkipThisPos(bool reset)
+        protected bool ShouldSkipThisPos(bool reset = true)
         {
             bool skip = skipPos;
             if (reset) skipPos = false;
@@ -228,7 +286,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         /// <summary>
         /// 通过模式和补偿系统获得与模式相关的补偿值
         /// </summary>
-        protected double GetEisEdgePwr() { return edgePower; }
+        protected double GetEisEdgePwr() { return ah; }
 
         /// <summary>
         /// 转换端口
@@ -260,7 +318,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
                 case "1.RF1COM":
                     return "R11C";
                 case "1.RF2COM":
-                    return "RF2C";
+                    return "R12C";
                 case "1.RF3COM":
                     return "R13C";
                 case "1.RF4COM":
@@ -294,7 +352,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         /// <param name="timeout">呼叫超时时间</param>
         /// <param name="sUnit4Tmt">呼叫超时时间是否是秒</param>
         /// <param name="autoResetCall">是否自动复位呼叫</param>
-        public void ConfigCall(int poll, bool msUnit4Poll, int timeout, bool sUnit4Tmt, bool autoResetCall)
+        public void ConfigCall(int poll, bool msUnit4Poll, int timeout, bool sUnit4Tmt = false, bool autoResetCall = true)
         {
             FitCallPoll8Timeout(poll, msUnit4Poll, timeout, sUnit4Tmt);
             callReset = autoResetCall;

@@ -1,4 +1,3 @@
-using GARDENOR.Calibration.Base;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;

@@ -29,7 +29,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
             TPT_TRX,
             ExpandPhase,
             GroupDelay,
-            WIFIMIMO
+            WIFIMIMO,
+            TISBASE       //与 TIS 同样测量灵敏度 (CMW270BT)
         }
 
         public enum SchedulingType

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using GARDENOR.Calibration.Base;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.Common;
@@ -11,7 +10,6 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Utils;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
 {
@@ -497,6 +495,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                 }
             }
 
+            inExtAtt = (double)leModel.publicPart.externalAttCTSIn;
+            outExtAtt = (double)leModel.publicPart.externalAttCTSOut;
             dlMin = (ae.Last() == 'C') ? -130 : -120;
             dlMax = (ae.Last() == 'C') ? 0 : 10;
             dlMax = System.Math.Floor(0 - outExtAtt);
@@ -524,8 +524,6 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             enpMdMsr = DecideENPMode(enpMdMsr);
             enpMrgn = GetParaValueSafe<double>("ENPMargin", 0);
             enpMrgn = Utils.CheckRange(enpMrgn, 0, 25, 20);
-            inExtAtt = (double)leModel.publicPart.externalAttCTSIn;
-            outExtAtt = (double)leModel.publicPart.externalAttCTSOut;
             enpMin = System.Math.Ceiling(-55 + inExtAtt - enpMrgn);
             enpMax = System.Math.Floor(55 + inExtAtt - enpMrgn);
             enpCon = GetParaValueSafe<double>("EPCon", 15);
@@ -810,7 +808,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             }
             gpib.Control(GetCmd("TriggerXOut"), "A");
             CommonFunction.DoBusyWait(100);
-            gpib.Control(GetCmd("TriggerXSrc?"), "A");
+            gpib.Collect<string>(GetCmd("TriggerXSrc?"), out _, "A");
             CommonFunction.DoBusyWait(100);
             gpib.Control(GetCmd("TriggerXSrc"), "A");
             CommonFunction.DoBusyWait(100);
@@ -818,7 +816,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             CommonFunction.DoBusyWait(100);
             gpib.Control(GetCmd("TriggerXOut"), "B");
             CommonFunction.DoBusyWait(100);
-            gpib.Control(GetCmd("TriggerXSrc?"), "B");
+            gpib.Collect<string>(GetCmd("TriggerXSrc?"), out _, "B");
             CommonFunction.DoBusyWait(100);
             gpib.Control(GetCmd("TriggerXSrc"), "B");
             CommonFunction.DoBusyWait(100);
@@ -1145,7 +1143,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             {
                 throw new Exception("Failed to query Exp. Norminal Power.");
             }
-            enp = t * 10 / 10;
+            enp = (int)(t * 10) / 10.0;
             return new ReturnInfo(true);
         }
 
@@ -1512,7 +1510,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                     gpib.Control(GetCmd("ClassicCh"), uplinkChannel);
                 }
             }
-            ri.isOK = true;
+            ri.isOK = string.IsNullOrEmpty(ri.message);
             return ri;
         }
 
@@ -1606,7 +1604,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
         {
             ReturnInfo ri = new ReturnInfo(true);
             int interval = 3000;
-            int tryCount = (SignalOnOffTimeout + interval - 1) / interval;
+            int tryCount = (timeout + interval - 1) / interval;
             int retryTime = tryCount;
             string output = string.Empty;
             do
@@ -1639,7 +1637,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
         {
             ReturnInfo ri = new ReturnInfo(true);
             int interval = 3000;
-            int tryCount = (SignalOnOffTimeout + interval - 1) / interval;
+            int tryCount = (timeout + interval - 1) / interval;
             int retryTime = tryCount;
             string output = string.Empty;
             OPC(5000);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using GARDENOR.TelriTro.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
@@ -49,7 +48,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             ReturnInfo returnInfo = new ReturnInfo(false);
             leModel = btModel;
             tSys = CMW270Enum.BT.TestSystem.BT_LE;
-            tMode = (CMW270Enum.TestMode)Enum.Parse(typeof(CMW270Enum.TestMode), classicModel.publicPart.testType);
+            tMode = (CMW270Enum.TestMode)Enum.Parse(typeof(CMW270Enum.TestMode), leModel.publicPart.testType);
             returnInfo = CheckIfSupportCurrentTest();
             if (!returnInfo.isOK)
             {

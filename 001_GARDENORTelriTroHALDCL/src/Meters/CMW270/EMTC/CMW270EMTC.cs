@@ -7,7 +7,6 @@ using GARDENOR.TelriTro.Algorithm.Common;
 using System.Threading;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.Calibration.Base;
 using System.Diagnostics;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
@@ -468,7 +467,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
 
             pccChSet = emtcModel.publicPart.band;
 
-            bandwidthUI = emtcModel.publicPart.band.bandNum;
+            bandwidthUI = GetParaValueSafe<String>("Bandwidth", "10");
             if (bandwidthUI.Length > 3 && bandwidthUI.Substring(bandwidthUI.Length - 3, 3).ToLower() == "mhz")
             {
                 bandwidthUI = bandwidthUI.Substring(0, bandwidthUI.Length - 3);
@@ -916,7 +915,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
                 CommonFunction.DoBusyWait(callPolling);
             }
 
-            return new ReturnInfo(true);
+            return new ReturnInfo(false, 0, "Failed to connect DUT.");
         }
 
         /// <summary>
@@ -946,6 +945,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
                         if (ToConnectDUT(out cstat).isOK)
                         {
                             GetEirp(out e);
+                            t = (T)(object)e;
 
                             if (double.IsNaN(e))
                                 return new ReturnInfo(false);
@@ -964,6 +964,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
                         }
 
                         GetEis(out e);
+                        t = (T)(object)e;
 
                         if (double.IsNaN(e))
                             return new ReturnInfo(false);
@@ -1194,11 +1195,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
 
             AllocRsrc(emtcModel, true);
             CommonFunction.DoBusyWait(rbSetDelay);
-            int earfcn_dl = Convert.ToInt32(emtcModel.publicPart.band.bandNum);
+            int earfcn_dl = Convert.ToInt32(ulChannelInfo.chan);
 
             if (band == 0)
             {
-                earfcn_dl = LTE.UDEF.CalculateDLEARFCN(Convert.ToDouble(emtcModel.publicPart.band.txValue[0].freq), dlFreqMin, dlChMin);
+                earfcn_dl = LTE.UDEF.CalculateDLEARFCN(Convert.ToDouble(ulChannelInfo.freq), dlFreqMin, dlChMin);
             }
             gpib.Control(GetCmd(CMW270Enum.FunctionCMD.CALL_RCHannel.ToString()), earfcn_dl);
 
@@ -1279,7 +1280,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
         /// <returns>Return Info</returns>
         private ReturnInfo SetOffset()
         {
-            ReturnInfo retObj = new ReturnInfo(false);
+            ReturnInfo retObj = new ReturnInfo(true);
 
             gpib.Control(GetCmd(CMW270Enum.FunctionCMD.OFFSET_Tw.ToString()), emtcModel.publicPart.externalAttCTSIn);
             CommonFunction.DoBusyWait(100);
@@ -1308,11 +1309,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
         /// </summary>
         /// <param name="parameters"></param>
         /// <returns></returns>
-        private string QueryDeviceData(string cmdName, params Object[] parameters)
+        private string QueryDeviceData(string cmdName)
         {
             bool isok;
             string retstr;
-            isok = gpib.Collect<string>(GetCmd(cmdName), out retstr, parameters);
+            isok = gpib.Collect<string>(GetCmd(cmdName), out retstr);
             return retstr;
         }
 
@@ -1370,7 +1371,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
         {
             bool retok = false;
             int tryedTime = 3000;                     /*重试间隔*/
-            int waitMRO = (SignalOnOffTimeout + tryedTime - 1) / tryedTime;        /*轮询计数*/
+            int waitMRO = (timeout + tryedTime - 1) / tryedTime;        /*轮询计数*/
             int maxRetryOff = waitMRO;    /*轮询最大次数*/
             string statusNow = string.Empty;
 
@@ -1400,7 +1401,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
         {
             bool retok = false;
             int tryedTime = 3000;                     /*重试间隔*/
-            int waitMRO = (SignalOnOffTimeout + tryedTime - 1) / tryedTime; /*轮询计数*/
+            int waitMRO = (timeout + tryedTime - 1) / tryedTime; /*轮询计数*/
             int maxRetryOn = waitMRO;    /*轮询最大次数*/
             string statusNow = string.Empty;
 

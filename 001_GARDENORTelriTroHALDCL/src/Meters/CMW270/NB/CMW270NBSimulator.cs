@@ -1,11 +1,9 @@
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using System;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using System.ComponentModel.Design;
-using GARDENOR.Calibration.Base;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 {

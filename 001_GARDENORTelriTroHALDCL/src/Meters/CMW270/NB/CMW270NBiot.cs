@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CMW270Enum;
-using GARDENOR.Calibration.Base;
-using GARDENOR.TelriTro.HAL.CCL.Common;
+using static GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.CMW270Enum;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
@@ -135,6 +133,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             // Range of ExpectedNominalPower
             this.enpMin = -55.0 + nbiotModel.publicPart.externalAttCTSIn.Value - this.enpMrgn;
             this.enpMax = 55.0 + nbiotModel.publicPart.externalAttCTSIn.Value - this.enpMrgn;
+            this.enpCon = Utils.CheckRange<double>(this.enpCon, this.enpMin, this.enpMax, this.enpMin < 15.0 ? 15.0 : this.enpMin);
 
             // Get 3-digits MNC or not
             this.mncDgt = (Convert.ToInt32(nbiotModel.publicPart.mnc) > 99) ? "THR" : "TWO";
@@ -824,7 +823,6 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             this.enpMrgn = this.GetParaValueSafe<double>("ENPMargin", 12.0);
             this.enpMrgn = Utils.CheckRange<double>(this.enpMrgn, 0.0, 25.0, 20.0);
             this.enpCon = this.GetParaValueSafe<double>("EPCon", 15.0);
-            this.enpCon = Utils.CheckRange<double>(this.enpCon, this.enpMin, this.enpMax, this.enpMin < 15.0 ? 15.0 : this.enpMin);
             this.enpStpInit = this.GetParaValueSafe<int>("ENPStepMax", 7);
             this.enpStpInit = Utils.CheckRange<int>(this.enpStpInit, 0, 25, 7);
             this.osync = this.GetParaValueSafe<int>("OSYNC", 5);

@@ -1,19 +1,12 @@
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.BT;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using GARDENOR.TelriTro.HAL.Interface.Meters.CMW270;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
-using static GARDENOR.TelriTro.HAL.Interface.DCL.Interface.BT.IAudioDevice;
 using System.CodeDom.Compiler;
-using GARDENOR.TelriTro.Algorithm.Wifi;
-using IperfRunning = GARDENOR.TelriTro.HAL.DCL.Devices.Commands.IperfRunning;
-using GARDENOR.TelriTro.HAL.DCL.Base;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {

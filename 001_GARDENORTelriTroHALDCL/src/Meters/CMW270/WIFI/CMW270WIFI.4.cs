@@ -5,11 +5,9 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using System;
 using System.Linq;
 using System.Threading;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Common;
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.Algorithm.Algorithm;
 using HalCmn = GARDENOR.TelriTro.HAL.Interface.Common.CommonFunction;
-using static GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Common.CMW270Enum;
+using static GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.CMW270Enum;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {
@@ -48,6 +46,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 bool qryOk = gpib.Collect<string>(GetCmd("MsrScnrSa?"), out string msrRslt, out string qryMsg);
                 if (qryOk == false)
                 {
+                    rtInfo.isOK = false;
                     rtInfo.message = "Failed to query " + GetCmd("MsrScnrSa?") + "," + qryMsg;
                     return rtInfo;
                 }

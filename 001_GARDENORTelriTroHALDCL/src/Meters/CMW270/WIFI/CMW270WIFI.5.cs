@@ -1,4 +1,3 @@
-using GARDENOR.Calibration.Base;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
@@ -8,10 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using static GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.IMeterCMW270WIFI;
-using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
-using GARDENOR.TelriTro.HAL.Interface.Common.Function;
-using GARDENOR.TelriTro.HAL.Interface.Common.Notification;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {
@@ -593,7 +589,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 {
                     break;
                 }
-                else if (Utils.GE(ber, wifiModel.publicPart.maximumPERRiskThreshold.Value))
+                else if (Utils.GE(ber, wifiModel.publicPart.middlePERRiskThreshold.Value))
                 {
                     if (curTxPower <= bv)
                     {

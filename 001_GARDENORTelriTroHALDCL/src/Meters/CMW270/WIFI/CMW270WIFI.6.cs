@@ -1,6 +1,5 @@
 using System;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 
@@ -13,7 +12,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
     {
         private ReturnInfo SetdataRate(WifiDataRate dRate)
         {
-            ReturnInfo ret = new ReturnInfo();
+            ReturnInfo ret = new ReturnInfo(false);
 
             if (isPerAck)
                 SetPerDataRate(dRate);
@@ -345,7 +344,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
         //for CMW270/500 自己增加的方法，如果想要使用请自行调用,这个方法是WLAN CI Siganal Analysis page--Short control--Waveform analysis Filter param
         private ReturnInfo SetdataRateFilter(WifiDataRate dRate)
         {
-            ReturnInfo ret = new ReturnInfo();
+            ReturnInfo ret = new ReturnInfo(false);
 
             switch (dRate)
             {

@@ -6,7 +6,6 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {
     public partial class CMW270WIFI : CMW270Base, GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.IMeterCMW270WIFI
     {
-        public enum WifiDataRate { D1MBit = 1, D2MBits = 2, C55Mbits = 5, C11Mbits = 11, BR12 = 6, BR34 = 9, QR12 = 12, QR34 = 18, Q1M12 = 24, Q1M34 = 36, Q6M23 = 48, Q6M34 = 54, MCS0 = 55, MCS1, MCS2, MCS3, MCS4, MCS5, MCS6, MCS7, MCS8, MCS9, MCS07, MCS08, MCS09, MCS10, MCS11, MCS12, MCS13, MCS14, MCS15 }
         public enum ThroughFromIperfOrThrough { Iperf, Through }
 
         int signalNum = 1;
@@ -290,7 +289,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 if (cnt != 0)
                 {
                     for (int i = 0; i < cnt; i++)
-                        plSum += GARDENOR.TelriTro.Algorithm.Common.Utils.LogToReal(GetPathloss(ulChFreq, tm), 10.0);
+                        plSum += GARDENOR.TelriTro.Algorithm.Common.Utils.LogToReal(GetPathloss(pl_min + i * SmthPlStep, tm), 10.0);
                     pl = GARDENOR.TelriTro.Algorithm.Common.Utils.RealToLog(plSum / cnt, 10.0);
                 }
             }
@@ -364,13 +363,13 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     bool Isconfirm = ConfirmFunction("Please confirm that DUT is connected to WIFI");
                     if (!Isconfirm)
                     {
-                        GARDENOR.Calibration.Base.LogHelper.DebugSys("WIFI Test，User cancel connect to WIFI!", GARDENOR.Calibration.Base.LogDisplay.Console);
+                        LogHelper.DebugSys("WIFI Test，User cancel connect to WIFI!", LogDisplay.Console);
                         return new ReturnInfo(false, 0, "Connect to WIFI failed, Test cencel", "Cancel");
                     }
                 }
                 else
                 {
-                    GARDENOR.Calibration.Base.LogHelper.DebugSys("WIFI Test，No assign confirm function!", GARDENOR.Calibration.Base.LogDisplay.Console);
+                    LogHelper.DebugSys("WIFI Test，No assign confirm function!", LogDisplay.Console);
                     return new ReturnInfo(false, 0, "Connect to WIFI failed, Test cencel", "Cancel");
                 }
             }
@@ -407,7 +406,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
         private void MoveInSrch(double step)
         {
             searchPower -= step;
-            GARDENOR.Calibration.Base.LogHelper.Test(GARDENOR.Calibration.Base.LogLevel.Info, string.Format("Set Tx Power = {0}", searchPower), GARDENOR.Calibration.Base.LogDisplay.UI);
+            LogHelper.Test(LogLevel.Info, string.Format("Set Tx Power = {0}", searchPower), LogDisplay.UI);
             SetCTSTxPower(searchPower);
         }
 

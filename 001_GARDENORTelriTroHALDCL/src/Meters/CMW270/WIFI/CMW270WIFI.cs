@@ -4,15 +4,11 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.HAL.CCL.Common.MonitorCurrent;
-using GARDENOR.TelriTro.HAL.DCL.Meters.CMW100;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.Secure_Lyra;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {
@@ -316,9 +312,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     {
                         ret = GetEirp(out value);
                         t = (T)(object)value;
-                        Calibration.Base.LogHelper.Test(Calibration.Base.LogLevel.INFO,
+                        LogHelper.Test(LogLevel.INFO,
                                 string.Format("****** Eirp = {0}", value),
-                                Calibration.Base.LogDisplay.BLUE);
+                                LogDisplay.BLUE);
                         return (double.IsNaN(value))
                             ? new ReturnInfo(false)
                             : ret;
@@ -338,9 +334,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     {
                         ret = GetEis(out value);
                         t = (T)(object)value;
-                        Calibration.Base.LogHelper.Test(Calibration.Base.LogLevel.INFO,
+                        LogHelper.Test(LogLevel.INFO,
                         string.Format("****** Eis = {0}", value),
-                        Calibration.Base.LogDisplay.BLUE);
+                        LogDisplay.BLUE);
 
                         return (double.IsNaN(value))
                             ? new ReturnInfo(false)
