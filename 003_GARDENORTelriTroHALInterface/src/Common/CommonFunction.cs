@@ -12,9 +12,9 @@ namespace GARDENOR.TelriTro.HAL.Interface.Common
     public static partial class CommonFunction
     {
         /// <summary>
-        /// 比较两个浮点数时允许的误差
+        /// 比较两个浮点数时允许的误差 (仪器回读值保留一位小数)
         /// </summary>
-        public const double Tolerance = 1e-6;
+        public const double Tolerance = 0.05;
 
         /// <summary>
         /// 仪器返回的无效测量值 (NAN)
@@ -40,7 +40,7 @@ namespace GARDENOR.TelriTro.HAL.Interface.Common
         /// </summary>
         public static bool Contrast(this double a, double b)
         {
-            return Math.Abs(a - b) < Tolerance;
+            return Math.Round(Math.Abs(a - b), 9) <= Tolerance;
         }
 
         public static bool IsNullOrWhiteSpace(this string value)
