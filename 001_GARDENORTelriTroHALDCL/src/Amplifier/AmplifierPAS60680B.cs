@@ -1,10 +1,8 @@
 using System;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Item.Amplifier;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
-using GARDENOR.TelriTro.HAL.Interface.PubConstData;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Amplifier
 {

@@ -1,7 +1,5 @@
-using GARDENOR.TelriTro.HAL.Interface.DCL.Item.Amplifier;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.PubConstData;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Amplifier

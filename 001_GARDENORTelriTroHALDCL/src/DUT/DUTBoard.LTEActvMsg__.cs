@@ -1,5 +1,3 @@
-using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.PubConstData;
 
 namespace GARDENOR.TelriTro.HAL.DCL.DUT
 {

@@ -1,4 +1,3 @@
-using GARDENOR.Calibration.Base;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
@@ -41,6 +40,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Dongle
         private void Start()
         {
             Thread thread = new Thread(CheckDongle);
+            thread.IsBackground = true;
             thread.Start();
         }
         private void CheckDongle()

@@ -54,6 +54,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Dongle
         private void Start()
         {
             Thread thread = new Thread(CheckDongle);
+            thread.IsBackground = true;
             thread.Start();
         }
         private void CheckDongle()

@@ -3,7 +3,6 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using System;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 
 namespace GARDENOR.TelriTro.HAL.DCL.RFSwitch
 {

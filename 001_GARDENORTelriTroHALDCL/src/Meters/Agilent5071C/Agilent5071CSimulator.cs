@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GARDENOR.TelriTro.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Local;
-using GARDENOR.Calibration.Base;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
 {
@@ -82,7 +76,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
 
         public ReturnInfo DataCaptureLog(out SortedList<double, double> traceR1t)
         {
-            ReturnInfo info = new ReturnInfo(false);
+            ReturnInfo info = new ReturnInfo(true);
             traceR1t = new SortedList<double, double>();
             try
             {
@@ -93,7 +87,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
                 {
                     SortedList<double, double> trace = new SortedList<double, double>();
                     SortedList<double, double> traceOut = new SortedList<double, double>();
-                    if (divisions.Item3 == 0 || divisions.Item3 == double.NaN)
+                    if (divisions.Item3 == 0 || double.IsNaN(divisions.Item3))
                     {
                         trace.Add(divisions.Item1, ran.Next(1, 1000) / 1000.0);
                         numOfPointInDivisions++;
@@ -135,7 +129,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
             }
             if (traceR1t.Count > 0)
                 LogHelper.Test(LogLevel.Warn, $"Freq : Gain >>> {traceR1t.Keys[0]} : {traceR1t.Values[0]}");
-            return new ReturnInfo(true);
+            return info;
         }
 
         private SortedList<double, double> DivInterpolation(SortedList<double, double> list1, double start2, double end2, double div2)

@@ -1,4 +1,3 @@
-using GARDENOR.Calibration.Base;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
@@ -194,10 +193,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
                 gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.Agilent5071CPassiveFunc.ClearAverage));
                 gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.Agilent5071CPassiveFunc.SignalTriggerMeasurement));
 
+                bool stop = false;
                 Task task = Task.Run(() =>
                 {
                     string value = string.Empty;
-                    while (value != "+1" && value != "1")
+                    while (value != "+1" && value != "1" && !stop)
                     {
                         CommonFunction.DoBusyWait(5);
                         gpib.Collect<string>(CommonFunction.GetDirective(EnumFunctionCMD.Agilent5071CPassiveFunc.OpCompleted), out value);
@@ -205,6 +205,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
                 });
                 if (!task.Wait(timeOut))
                 {
+                    stop = true;
                     result.isOK = false;
                     result.message = "Sweep timeout, result may be incorrect";
                     return result;
@@ -248,7 +249,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Agilent5071C
                 {
                     var freqValue1List = new SortedList<double, double>();
                     var freqValue2List = new SortedList<double, double>();
-                    if (freqBlocks.Item3 == 0 || freqBlocks.Item3 == double.NaN)
+                    if (freqBlocks.Item3 == 0 || double.IsNaN(freqBlocks.Item3))
                     {
                         freqValue1List.Add(freqBlocks.Item1, double.Parse(values[index * 2]));
                         freqValue2List.Add(freqBlocks.Item1, double.Parse(values[index * 2 + 1]));

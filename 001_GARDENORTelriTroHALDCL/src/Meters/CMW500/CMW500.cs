@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
@@ -430,7 +429,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CSS_AUTH_OP_CODE), "00000000000000000000000000000000");
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CSS_AUTH_SECU_KEY), "000102030405060708090A0B0C0D0E0F");
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CSS_AUTH_RAND), "EVEN");
-                    gpib.Control(EnumFunctionCMD.CMW500LTEFunc.CSS_IMSI.ToString(), "001010123456063");
+                    gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CSS_IMSI), "001010123456063");
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.GSCN_MCC), "1");
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.GSCN_MNC_DIGITS), "TWO");
                     gpib.Control(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.GSCN_MNC), "1");

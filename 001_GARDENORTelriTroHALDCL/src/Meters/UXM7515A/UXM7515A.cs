@@ -11,7 +11,6 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
 
 using static GARDENOR.TelriTro.HAL.Interface.Common.CommonFunction;
 using static GARDENOR.TelriTro.HAL.Interface.DCL.Model.EnumFunctionCMD;
@@ -372,7 +371,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
         public ReturnInfo SetCallTimer(int? time)
         {
             var ri = SetCallDrop(time != null);
-            if (!ri.isOK)
+            if (!ri.isOK || time == null)
                 return ri;
             return WriteCMD(instrument, GetDirective(UXMLTEMIMOFunc.CallDropT), time);
         }
@@ -789,14 +788,14 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
                 }
                 else
                 {
-                    if (!double.TryParse(result[IdxTPutAvg], out tpt) && !IsInvalidMeasuredResult(tpt))
+                    if (!double.TryParse(result[IdxTPutAvg], out tpt) || IsInvalidMeasuredResult(tpt))
                     {
                         return new ReturnInfo(false, 0, "Get NAN in ReadTPT, Set TPT  as default");
                     }
                     else
                     {
                         tpt = tpt / 1000000;   //bits/sec ---> Mbits/sec
-                        if (!double.TryParse(result[IdxTPutMax], out tptMax) && !IsInvalidMeasuredResult(tptMax))
+                        if (!double.TryParse(result[IdxTPutMax], out tptMax) || IsInvalidMeasuredResult(tptMax))
                         {
                             return new ReturnInfo(false, 0, "Get NAN in ReadTPT, Set TPTMax as default");
                         }
@@ -1268,7 +1267,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
                 }
             }
 
-            return new ReturnInfo(true);
+            return retryTimes >= 0 ? new ReturnInfo(true) : new ReturnInfo(false, 400000, "Protocol embedded data invalid");
         }
 
         /// <summary>
@@ -1494,7 +1493,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
                     auth = "USER";
                     break;
             }
-            if (IsNullOrWhiteSpace(auth))
+            if (CommonFunction.IsNullOrWhiteSpace(auth))
                 return new ReturnInfo(false);
             return SetCallOffValue(auth, EnumFunctionCMD.UXMLTEMIMOFunc.AuthKy, EnumFunctionCMD.UXMLTEMIMOFunc.AuthK);
         }
@@ -1516,7 +1515,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetAlgorithm(string Algorithm)
         {
-            if (IsNullOrWhiteSpace(Algorithm))
+            if (CommonFunction.IsNullOrWhiteSpace(Algorithm))
                 return new ReturnInfo(false, 400000, "Algorithm is empty");
 
             return SetCallOffValue(Algorithm, EnumFunctionCMD.UXMLTEMIMOFunc.AutenA, EnumFunctionCMD.UXMLTEMIMOFunc.Autena);
@@ -1525,7 +1524,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetAuthKeyValue(string AuthKeyValue)
         {
-            if (IsNullOrWhiteSpace(AuthKeyValue))
+            if (CommonFunction.IsNullOrWhiteSpace(AuthKeyValue))
                 return new ReturnInfo(false, 400000, "AuthKeyValue is empty");
             var ri = SetAuthKey("USER");
             if (!ri.isOK)
@@ -1535,7 +1534,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetOperator(string Operator)
         {
-            if (IsNullOrWhiteSpace(Operator))
+            if (CommonFunction.IsNullOrWhiteSpace(Operator))
                 return new ReturnInfo(false, 400000, "Operator is empty");
 
             return SetCallOffValue(Operator, EnumFunctionCMD.UXMLTEMIMOFunc.AuttpO, EnumFunctionCMD.UXMLTEMIMOFunc.Autty);
@@ -1543,7 +1542,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetOpValue(string OpValue)
         {
-            if (IsNullOrWhiteSpace(OpValue))
+            if (CommonFunction.IsNullOrWhiteSpace(OpValue))
                 return new ReturnInfo(false, 400000, "OpValue is empty");
 
             return SetCallOffValue(OpValue, EnumFunctionCMD.UXMLTEMIMOFunc.AuthOV, EnumFunctionCMD.UXMLTEMIMOFunc.Autho);
@@ -1552,7 +1551,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetAMF(string AMF)
         {
-            if (IsNullOrWhiteSpace(AMF))
+            if (CommonFunction.IsNullOrWhiteSpace(AMF))
                 return new ReturnInfo(false, 400000, "AMF is empty");
 
             return SetCallOffValue(AMF, EnumFunctionCMD.UXMLTEMIMOFunc.AAMF, EnumFunctionCMD.UXMLTEMIMOFunc.AMf);
@@ -1565,7 +1564,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetNASSecu(string NASSecu)
         {
-            if (IsNullOrWhiteSpace(NASSecu))
+            if (CommonFunction.IsNullOrWhiteSpace(NASSecu))
                 return new ReturnInfo(false);
 
             return SetCallOffValue(NASSecu, EnumFunctionCMD.UXMLTEMIMOFunc.SsigAlg, EnumFunctionCMD.UXMLTEMIMOFunc.SsigA);
@@ -1608,7 +1607,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 
         public ReturnInfo SetAWGNCovState(string mode)
         {
-            if (IsNullOrWhiteSpace(mode))
+            if (CommonFunction.IsNullOrWhiteSpace(mode))
                 return new ReturnInfo(false, 400000, "mode is empty");
 
             return WriteCMD(instrument, GetDirective(UXMLTEMIMOFunc.MIMOSAWGNCoff), mode);

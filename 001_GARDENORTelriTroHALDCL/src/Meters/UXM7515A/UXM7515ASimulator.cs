@@ -1,6 +1,4 @@
-using GARDENOR.Calibration.Base.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using System;

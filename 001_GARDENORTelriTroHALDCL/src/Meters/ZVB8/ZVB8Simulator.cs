@@ -1,9 +1,7 @@
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using S7.Net;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -33,6 +33,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                                 case EnumMiMoPosition.L: return new ReturnInfo(false, rInfo.errorCode, "trans0549");
                                 case EnumMiMoPosition.R: return new ReturnInfo(false, rInfo.errorCode, "trans0550");
                                 case EnumMiMoPosition.Table: return new ReturnInfo(false, rInfo.errorCode, "trans0551");
+                                default: return rInfo;
                             }
                         }
                         break;
@@ -46,6 +47,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                                 case EnumMiMoPosition.L: return new ReturnInfo(false, rInfo.errorCode, "trans0553");
                                 case EnumMiMoPosition.R: return new ReturnInfo(false, rInfo.errorCode, "trans0554");
                                 case EnumMiMoPosition.Table: return new ReturnInfo(false, rInfo.errorCode, "trans0555");
+                                default: return rInfo;
                             }
                         }
                         break;
@@ -353,7 +355,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                 {
                     if (!(rInfo = item.Value.Item1.Dispose()).isOK) return rInfo;
                 }
-                Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Polar> polars = new Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Polar>();
+                Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Controllers.Polar> polars = new Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Controllers.Polar>();
                 foreach (var item in armAngles)
                 {
                     polars.Add(item.Key, item.Value.polar);
@@ -393,7 +395,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                 return new ReturnInfo(CodeList.GetFunctionErrorCode(ex), ex.ToString());
             }
         }
-        public ReturnInfo SwitchPolar(Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Polar> polars)
+        public ReturnInfo SwitchPolar(Dictionary<EnumMiMoPosition, Interface.DCL.Interface.Controllers.Polar> polars)
         {
             try
             {

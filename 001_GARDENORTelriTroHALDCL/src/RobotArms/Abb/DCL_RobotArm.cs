@@ -3,7 +3,6 @@ using ABB.Robotics.Controllers.Discovery;
 using ABB.Robotics.Controllers.RapidDomain;
 using GARDENOR.TelriTro.HAL.DCL.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using System;
@@ -174,7 +173,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.RobotArms.Abb
             }
 
             endWobj = task.GetRapidData("MainModule", "endWobj");
-            if (phiAngle.Value is ABB.Robotics.Controllers.RapidDomain.Num)
+            if (endWobj.Value is ABB.Robotics.Controllers.RapidDomain.Num)
             {
                 processEndWobj = (ABB.Robotics.Controllers.RapidDomain.Num)endWobj.Value;
             }
