@@ -19,8 +19,8 @@ namespace GARDENOR.TelriTro.TestProcess.Common
                 testResultData.values = new List<double>();
                 testResultData.freq = item.Key.Item1;
                 testResultData.polar = item.Key.Item2;
-                testResultData.phiAngle = item.Key.Item3;
-                testResultData.thetaAngle = item.Key.Item4;
+                testResultData.thetaAngle = item.Key.Item3;
+                testResultData.phiAngle = item.Key.Item4;
 
                 testResultData.values.Add(item.Value.real);
                 testResultData.values.Add(item.Value.imaginary);

@@ -67,7 +67,7 @@ namespace GARDENOR.TelriTro.TestProcess.Common
             GtbService gtbService = null;
             try
             {
-                var gtbData = GtbManage.GtbDataFactory.CreateInstance(dbFilePath);
+                var gtbData = Algorithm.GtbManage.GtbDataFactory.CreateInstance(dbFilePath);
                 double fre = gtbData.TemplateModel.Freqs.OrderBy(i => Math.Abs(i - freq)).First();
                 using (gtbService = new GtbService(dbFilePath))
                 {

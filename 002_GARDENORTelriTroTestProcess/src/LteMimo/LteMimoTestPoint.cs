@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using GARDENOR.TelriTro.Algorithm.CalibrationUnit;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Placement;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using GARDENOR.TelriTro.HAL.Interface.Common;
 
 namespace GARDENOR.TelriTro.Algorithm.Common
 {
@@ -74,6 +76,68 @@ namespace GARDENOR.TelriTro.Algorithm.Common
         public static T CastEnumStrToLower<T>(this string value)
         {
             return CastEnumStr<T>(value, true);
+        }
+
+        /// <summary>
+        /// 幅度 (dB) 与相位 (度) 转为复数: 模为 10^(dB/20)
+        /// </summary>
+        public static void ChangeLogPhaseToComplex(ref double real, ref double imaginary, double logValue, double phase = 0)
+        {
+            double magnitude = Math.Pow(10, logValue / 20);
+            double radian = phase * Math.PI / 180;
+            real = magnitude * Math.Cos(radian);
+            imaginary = magnitude * Math.Sin(radian);
+        }
+
+        /// <summary>
+        /// 幅度 (dB) 与相位 (度) 转为复数: 模为 10^(dB/20)
+        /// </summary>
+        public static void ChangeLogPhaseToComplex(out double real, out double imaginary, double logValue, int phase)
+        {
+            real = 0;
+            imaginary = 0;
+            ChangeLogPhaseToComplex(ref real, ref imaginary, logValue, (double)phase);
+        }
+
+        /// <summary>
+        /// 复数转为幅度 (dB, 20*log10|z|) 与相位 (度)
+        /// </summary>
+        public static void ChangeComplexToLogPhase(double real, double imaginary, out double logValue, out double phase)
+        {
+            logValue = 10 * Math.Log10(real * real + imaginary * imaginary);
+            phase = Math.Atan2(imaginary, real) * 180 / Math.PI;
+        }
+
+        /// <summary>
+        /// LTE 每个带宽 (MHz) 的资源块数
+        /// </summary>
+        private static readonly Dictionary<double, int> lteResourceBlocks = new Dictionary<double, int>
+        {
+            { 1.4, 6 }, { 3, 15 }, { 5, 25 }, { 10, 50 }, { 15, 75 }, { 20, 100 },
+        };
+
+        /// <summary>
+        /// 满带宽小区功率 (dBm) 转为 RS EPRE (dBm/15kHz): EPRE = FCP - 10*log10(12*资源块数)
+        /// </summary>
+        public static double FCP2EPRE(double fullCellPower, double bandwidth)
+        {
+            return fullCellPower - RealToLog(12.0 * lteResourceBlocks[bandwidth]);
+        }
+
+        /// <summary>
+        /// RS EPRE (dBm/15kHz) 转为满带宽小区功率 (dBm)
+        /// </summary>
+        public static double EPRE2FCP(double epre, double bandwidth)
+        {
+            return epre + RealToLog(12.0 * lteResourceBlocks[bandwidth]);
+        }
+
+        /// <summary>
+        /// 返回信息的错误文本: "错误码: 信息"
+        /// </summary>
+        public static void GetErrorMsg(ReturnInfo returnInfo, ref string msg)
+        {
+            msg = string.Format("{0}: {1}", returnInfo.errorCode, returnInfo.message);
         }
     }
 }

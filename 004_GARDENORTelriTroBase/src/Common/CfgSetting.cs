@@ -1,0 +1,22 @@
+using System.IO;
+using GARDENOR.TelriTro.Base.Model;
+using GARDENOR.TelriTro.HAL.Interface.Common;
+
+namespace GARDENOR.TelriTro.Base.Common
+{
+    /// <summary>
+    /// 设备设置
+    /// </summary>
+    public static class CfgSetting
+    {
+        public static SettingModel Setting { get; set; } = new SettingModel();
+
+        /// <summary>
+        /// 读设置文件 (YAML)
+        /// </summary>
+        public static void Load(string settingFile)
+        {
+            Setting = YamlHelper.Deserializer<SettingModel>(File.ReadAllText(settingFile));
+        }
+    }
+}
