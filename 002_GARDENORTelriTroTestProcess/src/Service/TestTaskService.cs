@@ -153,7 +153,7 @@ namespace GARDENOR.TelriTro.TestProcess.Service
         public ReturnInfo GetContentFromReport(string reportID, out string content)
         {
             t_test_results model = AppService.TestResultsSelect(reportID); //从数据库读取报告数据
-            string fileName = Path.Combine(Environment.CurrentDirectory, model.path, model.name);
+            string fileName = model == null ? string.Empty : Path.Combine(Environment.CurrentDirectory, model.path, model.name);
             content = string.Empty;
 
             if (!File.Exists(fileName))
@@ -261,7 +261,7 @@ namespace GARDENOR.TelriTro.TestProcess.Service
             }
             ClearQueue();
             testQueue.Add(test);
-            testServiceInfo.TestStatus.Add(id, TestStatus.Wait);
+            testServiceInfo.TestStatus.Add(test.TestID, TestStatus.Wait);
             return RunTestQueue();
         }
 
