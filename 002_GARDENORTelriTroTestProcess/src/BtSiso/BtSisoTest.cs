@@ -25,7 +25,7 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
+using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using GARDENOR.TelriTro.TestProcess.Common;
 using Meter = GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 

@@ -8,7 +8,7 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl.DUT;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
+using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using GARDENOR.TelriTro.HAL.LAL.Model.Meter;
 using GARDENOR.TelriTro.HAL.LAL.Model.Signal;
 using GARDENOR.TelriTro.HAL.LAL.Model.TestProcess;

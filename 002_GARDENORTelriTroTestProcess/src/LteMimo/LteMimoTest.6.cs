@@ -15,7 +15,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Uxm7515a.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
+using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -12,7 +12,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
+using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using GARDENOR.TelriTro.TestProcess.Base;
 using GARDENOR.TelriTro.TestProcess.Common;
 using GARDENOR.TelriTro.TestProcess.Common.Model;

@@ -26,7 +26,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
+using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using GARDENOR.TelriTro.TestProcess.Common;
 using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
