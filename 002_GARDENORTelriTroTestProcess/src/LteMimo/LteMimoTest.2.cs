@@ -1,17 +1,12 @@
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.Base;
-using GARDENOR.TelriTro.Base.Common.ExceptionHelper;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl.DUT;
 using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
-using GARDENOR.TelriTro.HAL.LAL.Model.Meter;
-using GARDENOR.TelriTro.HAL.LAL.Model.Signal;
-using GARDENOR.TelriTro.HAL.LAL.Model.TestProcess;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,8 +53,8 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 listArea1.ForEach(Mak =>
                 {
                     var ss = from a in listArea2
-                             where a.Key.Item2.Theta % 180 == Mak.Key.Item2.Theta % 180
-                             && a.Key.Item2.Phi == Mak.Key.Item2.Phi
+                             where PolarCoordinate.Of(a.Key.Item2).Theta % 180 == PolarCoordinate.Of(Mak.Key.Item2).Theta % 180
+                             && PolarCoordinate.Of(a.Key.Item2).Phi == PolarCoordinate.Of(Mak.Key.Item2).Phi
                              && a.Key.Item3 == Mak.Key.Item3 //可能存在误差
                              && a.Key.Item4 == Mak.Key.Item4
                              select a;

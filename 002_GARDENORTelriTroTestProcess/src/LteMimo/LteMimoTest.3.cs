@@ -78,25 +78,25 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         listArea2.ForEach(
                             area2 =>
                             {
-                                vs1[0][0] = ((Polar)area1.Key.Item2).Rho; vs1[0][1] = ((Polar)area1.Key.Item2).Theta;
-                                vs1[1][0] = ((Polar)area2.Key.Item2).Rho; vs1[1][1] = ((Polar)area2.Key.Item2).Theta;
+                                vs1[0][0] = PolarCoordinate.Of(area1.Key.Item2).Rho; vs1[0][1] = PolarCoordinate.Of(area1.Key.Item2).Theta;
+                                vs1[1][0] = PolarCoordinate.Of(area2.Key.Item2).Rho; vs1[1][1] = PolarCoordinate.Of(area2.Key.Item2).Theta;
 
                                 listArea3.ForEach(
                                     area3 =>
                                     {
-                                        vs1[2][0] = ((Polar)area3.Key.Item2).Rho; vs1[2][1] = ((Polar)area3.Key.Item2).Theta;
+                                        vs1[2][0] = PolarCoordinate.Of(area3.Key.Item2).Rho; vs1[2][1] = PolarCoordinate.Of(area3.Key.Item2).Theta;
 
                                         listArea4.ForEach(
                                             area4 =>
                                             {
-                                                vs1[3][0] = ((Polar)area4.Key.Item2).Rho; vs1[3][1] = ((Polar)area4.Key.Item2).Theta;
+                                                vs1[3][0] = PolarCoordinate.Of(area4.Key.Item2).Rho; vs1[3][1] = PolarCoordinate.Of(area4.Key.Item2).Theta;
                                                 if (((string)area1.Value.CalStatus == CalData_Result.CalibrationSucceeded.ToString()) &&
                                                     ((string)area2.Value.CalStatus == CalData_Result.CalibrationSucceeded.ToString()) &&
                                                     ((string)area3.Value.CalStatus == CalData_Result.CalibrationSucceeded.ToString()) &&
                                                     ((string)area4.Value.CalStatus == CalData_Result.CalibrationSucceeded.ToString()))
                                                 {
-                                                    var p_key = new Polar(vs1[1][0], vs1[1][1], true) - new Polar(vs1[0][0], vs1[0][1], true);
-                                                    var p_value = new Polar(vs1[3][0], vs1[3][1], true) - new Polar(vs1[2][0], vs1[2][1], true);
+                                                    var p_key = new PolarCoordinate(vs1[1][0], vs1[1][1], true) - new PolarCoordinate(vs1[0][0], vs1[0][1], true);
+                                                    var p_value = new PolarCoordinate(vs1[3][0], vs1[3][1], true) - new PolarCoordinate(vs1[2][0], vs1[2][1], true);
 
                                                     var p_key_value = new decimal(Math.Round(p_key - p_value, 2));
 
@@ -155,7 +155,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 {
                     var Cnt = GARDENORPath.Value.AMAM.Count;
 
-                    var Polars = GARDENORPath.Value.AMPM.Select((P) => new Polar(P.X, P.Y, true));
+                    var Polars = GARDENORPath.Value.AMPM.Select((P) => new PolarCoordinate(P.X, P.Y, true));
 
 
                     decimal ASum = GARDENORPath.Value.AMAM.Select((A) => (decimal)A.X).Sum(), SumAm = 0;
@@ -270,7 +270,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         CommonFunction.DoBusyWait(50);
 
-                        if (FactoryDevice.Factory.GetDUT().GetActvData4X4(ref Gains, ref Phases).isOK)
+                        if (FactoryDevice.Factory.GetDUT().GetActvData4X4(out Gains, out Phases).isOK)
                         {
                             LogHelper.Test(LogLevel.Debug, $"G0:{Gains[0]:F3},P0:{Phases[0]:F3},G1:{Gains[1]:F3},P1:{Phases[1]:F3},G2:{Gains[2]:F3},P2:{Phases[2]:F3},G3:{Gains[3]:F3},P3:{Phases[3]:F3}",
                                 LogDisplay.FileConsole);
@@ -429,7 +429,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         CommonFunction.DoBusyWait(50);
 
-                        if (FactoryDevice.Factory.GetDUT().GetActvData4X4(ref Gains, ref Phases).isOK)
+                        if (FactoryDevice.Factory.GetDUT().GetActvData4X4(out Gains, out Phases).isOK)
                         {
                             LogHelper.Test(LogLevel.Debug, $"G0:{Gains[0]:F3},P0:{Phases[0]:F3},G1:{Gains[1]:F3},P1:{Phases[1]:F3},G2:{Gains[2]:F3},P2:{Phases[2]:F3},G3:{Gains[3]:F3},P3:{Phases[3]:F3}",
                                 LogDisplay.FileConsole);

@@ -3,34 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.Amf;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.Data.Data;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.Data.Flow;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.Data.Setting;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using System.Numerics;
-using GARDENOR.TelriTro.Instrument.Impl.NI;
 using GARDENOR.TelriTro.Algorithm.MatlabFunction;
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.HAL.LAL.HALValue;
 using GARDENOR.TelriTro.Base.Model.Base;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
-using GARDENOR.TelriTro.Base.Data;
 using System.IO;
-using GARDENOR.TelriTro.Common.Data;
-using GARDENOR.TelriTro.Dao.SearchPath;
 using GARDENOR.TelriTro.Base;
-using static GARDENOR.TelriTro.HAL.LAL.HALValue.HALValue;
 using static GARDENOR.TelriTro.HAL.Interface.Common.CommonFunction;
 using ReturnInfo = GARDENOR.TelriTro.HAL.Interface.Common.ReturnInfo;
-using static GARDENOR.TelriTro.TestProcess.Lte.LteConfig;
+using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 using static GARDENOR.TelriTro.Algorithm.MatlabFunction.MatlabMimoFunction;
-using GARDENOR.TelriTro.TestProcess.Generic;
-using static GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.PathType;
-using static GARDENOR.TelriTro.Algorithm.Visa.VisaAlg;
-using static GARDENOR.TelriTro.TestProcess.Generic.GenericTestProcess;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {
@@ -63,7 +49,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     j++;
                 }
                 vG.AddRange(new double[] { v_g0.Average(), v_g1.Average() });
-                GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("before YG: {0}, {1}", vG[0], vG[1]));
+                LogHelper.Test(LogLevel.DEBUG, string.Format("before YG: {0}, {1}", vG[0], vG[1]));
                 var vGDif = vG[0] - vG[1];
                 var tempInverseMatrix = BuildInverseMatrix_4x4(new Complex[] { temp_1, temp_0, temp_0, temp_0, temp_1, temp_0, temp_0, temp_0, temp_1, temp_0, temp_0, temp_0, temp_1, temp_0, temp_0, temp_0 });
                 if (Math.Abs(vGDif) > 1)
@@ -106,7 +92,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         DoBusyWait(50);
                         if (FactoryDevice.Factory.GetDUT().GetActvData4X4(out double[] vGG, out double[] vP).isOK)
                         {
-                            GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("G0:{0:F3},P0:{1:F3},G1:{2:F3},P1:{3:F3},G2:{4:F3},P2:{5:F3},G3:{6:F3},P3:{7:F3}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
+                            LogHelper.Test(LogLevel.DEBUG, string.Format("G0:{0:F3},P0:{1:F3},G1:{2:F3},P1:{3:F3},G2:{4:F3},P2:{5:F3},G3:{6:F3},P3:{7:F3}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
                             for (int UePort = 0; UePort < 4; UePort++)
                             {
                                 phasePower[UePort][k] = Utils.LogToReal(vGG[UePort], 20);
@@ -124,7 +110,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         mYv[mYv_Count][i, value] = phasePower[value].Average();
                     }
                     vG[i] = phasePower.Average(lst => lst.Average());
-                    GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("Y{0}G{1}=[{2},{3},{4},{5}]", subFieldIndex + 1, i + 1, mYv[mYv_Count][i, 0], mYv[mYv_Count][i, 1], mYv[mYv_Count][i, 2], mYv[mYv_Count][i, 3]));
+                    LogHelper.Test(LogLevel.DEBUG, string.Format("Y{0}G{1}=[{2},{3},{4},{5}]", subFieldIndex + 1, i + 1, mYv[mYv_Count][i, 0], mYv[mYv_Count][i, 1], mYv[mYv_Count][i, 2], mYv[mYv_Count][i, 3]));
                     i++;
                 }
 
@@ -151,7 +137,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         DoBusyWait(50);
                         if (FactoryDevice.Factory.GetDUT().GetActvData4X4(out double[] vGG, out double[] vP).isOK)
                         {
-                            GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("G0:{0:F3},P0:{1:F3},G1:{2:F3},P1:{3:F3},G2:{4:F3},P2:{5:F3},G3:{6:F3},P3:{7:F3}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
+                            LogHelper.Test(LogLevel.DEBUG, string.Format("G0:{0:F3},P0:{1:F3},G1:{2:F3},P1:{3:F3},G2:{4:F3},P2:{5:F3},G3:{6:F3},P3:{7:F3}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
                             for (int ue = 0; ue < 4; ue++)
                             {
                                 phasePower[ue][m] = Utils.LogToReal(vGG[ue], 20);
@@ -222,7 +208,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         DoBusyWait(50);
                         if (FactoryDevice.Factory.GetDUT().GetActvData4X4(out double[] vGG, out double[] vP).isOK)
                         {
-                            GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("G0:{0},P0:{1},G1:{2},P1:{3},G2:{4},P2:{5},G3:{6},P3:{7}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
+                            LogHelper.Test(LogLevel.DEBUG, string.Format("G0:{0},P0:{1},G1:{2},P1:{3},G2:{4},P2:{5},G3:{6},P3:{7}", vGG[0], vP[0], vGG[1], vP[1], vGG[2], vP[2], vGG[3], vP[3]));
                             for (int ue = 0; ue < 4; ue++)
                             {
                                 rxPowerdBm[ue][loop] = Utils.LogToReal(vGG[ue], 20);
@@ -266,7 +252,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 }
                 pwrImbList[num] = Utils.RealToLog(powerPhase[0].Max(), 10) - Utils.RealToLog(powerPhase[0].Min(), 10);
 
-                GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("Virtual Cable Imbalance: {0:F2}", pwrImbList[num]));
+                LogHelper.Test(LogLevel.DEBUG, string.Format("Virtual Cable Imbalance: {0:F2}", pwrImbList[num]));
 
                 if (num == 0)
                 {
@@ -286,7 +272,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         tempTotalPowerPhase[0] = firstFilesPower;
                         tempFilesOutPwr = firstFilesOutPwr;
-                        GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, "Correction discarded.");
+                        LogHelper.Test(LogLevel.DEBUG, "Correction discarded.");
                     }
                     break;
                 }
@@ -302,7 +288,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             imbalance = pwrImbList.Min();
             rcvPwrRef = Utils.RealToLog(tempTotalPowerPhase[0] / 4, 10);
             pathloss = tempFilesOutPwr - rcvPwrRef;
-            GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("Overall Tx/Rx: {0:F2}/{1:F2}", tempFilesOutPwr, rcvPwrRef));
+            LogHelper.Test(LogLevel.DEBUG, string.Format("Overall Tx/Rx: {0:F2}/{1:F2}", tempFilesOutPwr, rcvPwrRef));
             filessOutPwr = tempFilesOutPwr;
             return new ReturnInfo();
         }
@@ -496,12 +482,12 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
 
         private ReturnInfo TestTPT(LteMimoTestPoint testPoint, double startPower)
         {
-            GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, "Start Normal Throughput Test...");
+            LogHelper.Test(LogLevel.DEBUG, "Start Normal Throughput Test...");
             ReturnInfo result;
             double phi_tgt = testPoint.PhiTarget;
             double powerStep = mimoModel.publicPart.powerStep.Value;
             int repeatTime = 3;
-            GARDENOR.TelriTro.Base.LogHelper.Test(LogLevel.DEBUG, string.Format("=========== Rotate to: {0} ==========", phi_tgt));
+            LogHelper.Test(LogLevel.DEBUG, string.Format("=========== Rotate to: {0} ==========", phi_tgt));
 
             double tputMeasured, pwr = startPower;
             FactoryDevice.Factory.GetMeterUxm7515a().SetPhi((int)phi_tgt, 1000);
@@ -518,14 +504,14 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         if (!TestErr(result.errorCode, result.message).isOK)
                         {
-                            GARDENOR.TelriTro.Base.LogHelper.Test(LogLevel.DEBUG, "Try to connect again");
+                            LogHelper.Test(LogLevel.DEBUG, "Try to connect again");
 
                             continue;
                         }
                         else
                         {
-                            Status = TestStatus.Cancel;
-                            GARDENOR.TelriTro.Base.LogHelper.Test(LogLevel.DEBUG, "Manual canel this point");
+                            Status = TestStatusType.Cancel;
+                            LogHelper.Test(LogLevel.DEBUG, "Manual canel this point");
 
                             return result;
                         }
@@ -537,7 +523,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 do
                 {
                     result = FactoryDevice.Factory.GetMeterUxm7515a().ReadTPT(mimoModel.privatePart.tptPacketNumber.Value, out uplinkTpt, out maxUplinkTpt);
-                    GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("tpt:{0},tptmax:{1}", uplinkTpt, maxUplinkTpt));
+                    LogHelper.Test(LogLevel.DEBUG, string.Format("tpt:{0},tptmax:{1}", uplinkTpt, maxUplinkTpt));
 
                 } while (!result.isOK && repeatTime-- > 0);
                 if (!IsInvalidMeasuredResult(uplinkTpt) && !IsInvalidMeasuredResult(maxUplinkTpt))
@@ -549,7 +535,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 {
                     if (tputMeasured > 0)
                     {
-                        GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("{0:0.##}({1:0.##}),{2}::TPT {3:0.##}", pwr, pwr, phi_tgt, tputMeasured));
+                        LogHelper.Test(LogLevel.DEBUG, string.Format("{0:0.##}({1:0.##}),{2}::TPT {3:0.##}", pwr, pwr, phi_tgt, tputMeasured));
                         OnRawData(
                                     testPoint.Freq,
                                     testPoint.PhiTarget,
@@ -559,7 +545,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     break;
                 }
 
-                GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.DEBUG, string.Format("{0:0.##}({1:0.##}),{2}::TPT {3:0.##}", pwr, pwr, phi_tgt, tputMeasured));
+                LogHelper.Test(LogLevel.DEBUG, string.Format("{0:0.##}({1:0.##}),{2}::TPT {3:0.##}", pwr, pwr, phi_tgt, tputMeasured));
                 OnRawData(
                             testPoint.Freq,
                             testPoint.PhiTarget,
@@ -600,13 +586,13 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 {
                     if (IsInvalidMeasuredResult(isolation))
                     {
-                        GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.WARN, string.Format("The expected isolation can not be satisfied.isolation:{0:F3}", isolation));
+                        LogHelper.Test(LogLevel.WARN, string.Format("The expected isolation can not be satisfied.isolation:{0:F3}", isolation));
                         rtsIM = null;
                         continue;
                     }
                     if (!Utils.GE(isolation, mimoModel.publicPart.expectedIsolation.Value))
                     {
-                        GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.WARN, string.Format("The expected isolation can not be satisfied.isolation:{0:F3}", isolation));
+                        LogHelper.Test(LogLevel.WARN, string.Format("The expected isolation can not be satisfied.isolation:{0:F3}", isolation));
                         rtsIM = null;
                         continue;
                     }
@@ -614,7 +600,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     primary = primaryPsition;
                     break;
                 }
-                GARDENOR.TelriTro.Base.LogHelper.Test(Base.LogLevel.WARN, result.message);
+                LogHelper.Test(LogLevel.WARN, result.message);
             }
             if (rtsIM == null)
                 return new ReturnInfo(false, 0, "All the position  get inverse matrix error");

@@ -2,34 +2,14 @@ using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
-using GARDENOR.TelriTro.Base.Common.Config;
-using GARDENOR.TelriTro.Base.Common.Enum;
-using GARDENOR.TelriTro.Base.Common.Event;
-using GARDENOR.TelriTro.Base.Common.Event.DUT;
-using GARDENOR.TelriTro.Base.Common.Event.Station;
-using GARDENOR.TelriTro.Base.Common.Excepiton;
-using GARDENOR.TelriTro.Base.Common.Execute;
-using GARDENOR.TelriTro.Base.Common.Model;
-using GARDENOR.TelriTro.Base.Common.Model.Process;
-using GARDENOR.TelriTro.Base.Common.Model.WCDMA;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Interface.Repository;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.Base;
-using GARDENOR.TelriTro.Base.Model.LTE;
-using GARDENOR.TelriTro.Base.Model.Mcpa;
-using GARDENOR.TelriTro.Base.Model.TestPointInformations;
-using GARDENOR.TelriTro.Base.Model.Uxm;
-using GARDENOR.TelriTro.Dao.Mapper;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Uxm;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Uxm.LteMimo;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Uxm.Wcdma;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Option;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
-using LumenWorks.Framework.IO.Csv;
+using GARDENOR.TelriTro.TestProcess.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
@@ -154,7 +134,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 if (!returnInfo.isOK)
                     return returnInfo;
 
-                returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetMNCLen(mimoModel.publicPart.mcc);
+                returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetMNCLen(mimoModel.publicPart.mnc);
                 if (!returnInfo.isOK)
                     return returnInfo;
 
@@ -224,26 +204,26 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     if (!File.Exists(mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path)) return new ReturnInfo(false, 0, "Ant file not found");
                     if (!File.Exists(mimoModel.publicPart.antennaFiles.antenna2FarFieldFile.path)) return new ReturnInfo(false, 0, "Ant file not found");
                     if (!File.Exists(mimoModel.publicPart.antennaFiles.antenna3FarFieldFile.path)) return new ReturnInfo(false, 0, "Ant file not found");
-                    UXM4GAntConvert.ToAntFile(1, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna0FarFieldFile.path, path21);
-                    UXM4GAntConvert.ToAntFile(2, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path, path22);
-                    UXM4GAntConvert.ToAntFile(3, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna2FarFieldFile.path, path23);
-                    UXM4GAntConvert.ToAntFile(4, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna3FarFieldFile.path, path24);
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path, antPath);
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(1, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna0FarFieldFile.path, path21)).isOK) return returnInfo;
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(2, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path, path22)).isOK) return returnInfo;
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(3, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna2FarFieldFile.path, path23)).isOK) return returnInfo;
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(4, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna3FarFieldFile.path, path24)).isOK) return returnInfo;
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path, antPath);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path02, antPath2);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path02, antPath2);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path21, antPath21);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path21, antPath21);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path22, antPath22);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path22, antPath22);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path23, antPath23);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path23, antPath23);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path24, antPath24);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path24, antPath24);
                     if (!returnInfo.isOK)
                         return returnInfo;
                     returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetAntTypeUser();
@@ -305,18 +285,18 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     if (!File.Exists(path02)) return new ReturnInfo(false, 0, "Ant2 file not found");
                     if (!File.Exists(mimoModel.publicPart.antennaFiles.antenna0FarFieldFile.path)) return new ReturnInfo(false, 0, "Ant file not found");
                     if (!File.Exists(mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path)) return new ReturnInfo(false, 0, "Ant file not found");
-                    UXM4GAntConvert.ToAntFile(1, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna0FarFieldFile.path, path21);
-                    UXM4GAntConvert.ToAntFile(2, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path, path22);
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path, antPath);
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(1, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna0FarFieldFile.path, path21)).isOK) return returnInfo;
+                    if (!(returnInfo = UXM4GAntConvert.ToAntFile(2, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), mimoModel.publicPart.antennaFiles.antenna1FarFieldFile.path, path22)).isOK) return returnInfo;
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path, antPath);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path02, antPath2);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path02, antPath2);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path21, antPath21);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path21, antPath21);
                     if (!returnInfo.isOK)
                         return returnInfo;
-                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("172.31.1.150"), 21), "anonymous", "", path22, antPath22);
+                    returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().UploadFile2CM(CmFtpServer, "anonymous", "", path22, antPath22);
                     if (!returnInfo.isOK)
                         return returnInfo;
                     returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetAntTypeUser();
@@ -423,7 +403,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 int retryCount = 3;
                 do
                 {
-                    resultData = FactoryDevice.Factory.GetMeterUxm7515a().ReadTPT(mimoModel.privatePart.tptPacketNumber.Value, ref tptNumerator, ref tptDenominator);
+                    resultData = FactoryDevice.Factory.GetMeterUxm7515a().ReadTPT(mimoModel.privatePart.tptPacketNumber.Value, out tptNumerator, out tptDenominator);
                 }
                 while (!resultData.isOK && retryCount-- > 0);
 

@@ -1,9 +1,7 @@
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.Algorithm.Model.FarFieldAlgorithm;
 using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
-using GARDENOR.TelriTro.Base.Common.DataHelper;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.App;
@@ -13,7 +11,6 @@ using GARDENOR.TelriTro.Dao.Gtb;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Uxm7515a.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using Newtonsoft.Json;
@@ -23,6 +20,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Threading;
+using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {
@@ -200,7 +198,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 ReturnInfo _return = Init();
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -208,7 +206,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 _return = ConnectDUT();
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -228,7 +226,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                    GetPrimaryPosition2X2(mimoModel.publicPart.antennaFiles.antenna0NearFieldFile.path, mimoModel.publicPart.antennaFiles.antenna1NearFieldFile.path, double.Parse(mimoModel.publicPart.band.rxValue[0].freq), 3, out nearFieldValues);
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -246,7 +244,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         }
                         else
                         {
-                            Status = TestStatus.Canceled;
+                            Status = TestStatusType.Canceled;
                             LogHelper.Test(LogLevel.Info, "Manual canel test");
                             Finish();
                             return _return;
@@ -257,7 +255,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
 
                 if (rtsIM == null)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     string tipInfo = !Utils.GE(isolation, (double)mimoModel.publicPart.expectedIsolation) ? $"Get inverse matrix error.isolation:{isolation:F3}" : "Get inverse matrix error";
                     TestErr(200000, tipInfo, false);
                     Finish();
@@ -270,7 +268,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 _return = TPTInit();
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -278,7 +276,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 _return = PositioningMovement(primaryPosition);
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -287,7 +285,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 _return = ConnectDUT();
                 if (!_return.isOK)
                 {
-                    Status = TestStatus.Error;
+                    Status = TestStatusType.Error;
                     TestErr(_return.errorCode, _return.message, false);
                     Finish();
                     return _return;
@@ -330,7 +328,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                         }
                         else
                         {
-                            Status = TestStatus.Canceled;
+                            Status = TestStatusType.Canceled;
                             LogHelper.Test(LogLevel.Info, "Manual canel test");
                             Finish();
                             return _return;
@@ -343,7 +341,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     CommonFunction.DoBusyWait(2500);
                     testPoint = MoveToNextTestPoint() as LteMimoTestPoint;
                 }
-                Status = TestStatus.Done;
+                Status = TestStatusType.Done;
 
                 _return = Finish();
                 if (!_return.isOK)
@@ -354,7 +352,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             catch (ThreadAbortException)
             {
                 LogHelper.Test(LogLevel.Info, "Manually cancel the test");
-                Status = TestStatus.Canceled;
+                Status = TestStatusType.Canceled;
                 Finish();
                 return new ReturnInfo(true);
             }
@@ -362,7 +360,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             {
                 LogHelper.Test(LogLevel.Fatal, e.ToString());
                 TestErr(CodeList.GetFunctionErrorCode(e), e.Message, false);
-                Status = TestStatus.Error;
+                Status = TestStatusType.Error;
                 Finish();
                 return new ReturnInfo(false, CodeList.GetFunctionErrorCode(e), e.Message);
             }
@@ -382,10 +380,10 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             };
             _return = Factory.GetMiMoArm().HomeArm(derm);
             if (!_return.isOK)
-                return _return;
+                LogHelper.Test(LogLevel.Error, _return.message);
             _return = Factory.GetMiMoArm().HomeSlide(derm);
             if (!_return.isOK)
-                return _return;
+                LogHelper.Test(LogLevel.Error, _return.message);
             _return = DisposeAll();
             EndTest(testStatus);
             //执行完成GUI状态变化

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Numerics;
 using System.Threading;
-using GARDENOR.TelriTro.Algorithm.DirectionOfArrival;
 using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
@@ -15,7 +14,6 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using Meta = GARDENOR.TelriTro.Base.Model.Meta;
 using GARDENOR.TelriTro.Algorithm.Common;
-using IqData = GARDENOR.TelriTro.Base.Model.IqData;
 using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
 
@@ -24,13 +22,6 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
     [TID("003007001")]
     public partial class LteMimoTest : IDataAction, ITestCheck, IDataBaseProcess, ITestFunction, ITestInformation, ITest, ITestProcessCtrl
         {
-            private Thread testWorker;
-            private string templateContent;
-            private LteMimoBaseModel mimoModel;
-            private bool isWorkerRun ;
-
-        
-            public ITemplate Template { get; }
         /// <summary>
         ///  Create test points and test parameters
         /// </summary>

@@ -4,21 +4,11 @@ using System.Linq;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.KeyPointTest;
 using GARDENOR.TelriTro.Base.Model;
-using GARDENOR.TelriTro.DAO.Common;
-using GARDENOR.TelriTro.DAO.DAL.DataAccess;
-using GARDENOR.TelriTro.DAO.DAL.IDataAccess;
-using GARDENOR.TelriTro.DAO.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Devices.Signal;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Placement;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.TelriTro.TestProcess.LTE.FastTestLTE;
 using Newtonsoft.Json;
-using ParameterDB = GARDENOR.TelriTro.DAO.Model.ParameterDB;
-using Switch = GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.Switch;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {

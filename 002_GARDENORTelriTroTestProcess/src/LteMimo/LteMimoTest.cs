@@ -13,7 +13,6 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
-using GARDENOR.TelriTro.TestProcess.Base;
 using GARDENOR.TelriTro.TestProcess.Common;
 using GARDENOR.TelriTro.TestProcess.Common.Model;
 using Newtonsoft.Json;
@@ -23,8 +22,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using GARDENOR.TelriTro.TestProcess.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Common;
 using System.Numerics;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
@@ -177,16 +174,19 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
 
                     DBObj[DBPath.First().Key].MetaUpdate(startTimeMs, endTimeMs, duration, (int)GtbFileType.MIMO_FILE_TYPE);
 
-                    var resultScale = new ResultScale();
+                    var resultScale = DBObj[DBPath.First().Key].SelectScale();
 
                     DBObj[DBPath.First().Key].MetaSelect()
-                        .ForEach(m => { });
+                        .ForEach(m => { if (m.name == "inverse_matrix_info" && GetInverseMatrix(out m.value).isOK) DBObj[DBPath.First().Key].MetaUpdata(m); });
 
+                    // 每个测试点一行: 交叉极化, theta 90 (水平面), real 为吞吐量 (%), imaginary 为小区功率 (dBm)
+                    var results = new List<Result>();
                     testResultMimos
                         .ForEach(r =>
                         {
-
+                            results.Add(new Result { freq = r.freq, polar = Polar.Cross, theta = 90, phi = r.phi, columnValue = new List<double> { r.throughput, r.power } });
                         });
+                    DBObj[DBPath.First().Key].ResultsInsert(results, new List<string> { "real", "imaginary" }, resultScale);
                     DBObj[DBPath.First().Key].Close();
 
                     testResults.state = (int)status;
@@ -197,8 +197,8 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     break;
                 case TestStatusType.Failed:
                 case TestStatusType.IterationFail:
-                    AppService.ResultTestsDelete(TestID);
-                    AppService.ResultTransDelete(TestID);
+                    AppService.TestResultsDelect(reportID);
+                    AppService.ResultLinksDelectWithResultID(reportID);
                     LogHelper.ShutDownTestLog();
                     DBObj[DBPath.First().Key].Close();
                     if (Directory.Exists(Path.GetDirectoryName(DBPath.First().Value)))
@@ -449,7 +449,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             for (int row = 0; row < im.GetLength(0); row++)
             {
                 LogHelper.Test(LogLevel.Info,
-                    $@"[({im[row, 0].Real:F3},{im[row, 0].Imaginary:F3}) , ({im[row, 1].Real:F3},{im[row, 1].Imaginary:F3}) , ({im[row, 2].Real:F3},{im[row, 2].Imaginary:F3}) , ({im[row, 3].Real:F3},{im[row, 3].Imaginary:F3})]");
+                    "[" + string.Join(" , ", Enumerable.Range(0, im.GetLength(1)).Select(col => $@"({im[row, col].Real:F3},{im[row, col].Imaginary:F3})")) + "]");
             }
         }
 
