@@ -11,6 +11,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Amplifier
     /// </summary>
     public class AmplifierPAS60680B : IAmplifier, IConnect
     {
+        public const string DeviceID = "c49eb48bfec94d478bc290fdffbe8e21";
         GPIBNetwork gpib = null;
         #region Constructor
         public AmplifierPAS60680B()

@@ -25,7 +25,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Amplifier
         }
         public ReturnInfo ConnectTwoPorts(string port1CMD, string port2CMD)
         {
-            ReturnInfo info = new ReturnInfo();
+            ReturnInfo info = new ReturnInfo(false, 0, null);
             if (this.ConnectState == false)
             {
                 info.errorCode = 10010;

@@ -8,6 +8,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.RFSwitch
 {
     public class RFSwitchSMAKM3 : GARDENOR.TelriTro.HAL.Interface.DCL.Interface.IRFSwitch,IConnect
     {
+        public const string DeviceID = "1b7f74f21e624c1483c7b22c895755e9";
         public bool ConnectState { get; set; }
         private GARDENOR.TelriTro.HAL.CCL.GPIB.GPIBNetwork gpib = null;
 

@@ -9,6 +9,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
 {
     public class MiMoArmKuka : Interface.DCL.Interface.IMiMoArm
     {
+        public const string DeviceID = "8167e5375a7e4e4ba6e98d5394d4ca36";
         private Dictionary<Tuple<EnumMiMoPosition, EnumMiMoDevice>, object> devicesExample = new Dictionary<Tuple<EnumMiMoPosition, EnumMiMoDevice>, object>();
         /// <summary>
         /// Connect device
