@@ -115,7 +115,11 @@ namespace InstrumentStandIn
             if (query.Header == "*OPC?") return Encoding.ASCII.GetBytes("1");
             byte[] reply = Profile.Reply(query, memory);
             if (reply != null) return reply;
-            if (query.Argument.Length == 0 && memory.TryGetValue(query.Header.TrimEnd('?'), out string value)) return Encoding.ASCII.GetBytes(value);
+            if (query.Argument.Length == 0 && memory.TryGetValue(query.Header.TrimEnd('?'), out string value))
+            {
+                if (Profile.NumericBooleans && (value == "ON" || value == "OFF")) value = value == "ON" ? "1" : "0";
+                return Encoding.ASCII.GetBytes(value);
+            }
             if (query.Header == "*IDN?") return Encoding.ASCII.GetBytes("TelriTro,Stand-in " + Profile.Name + ",0,1.0");
             Unknown.Add(query.Text);
             Log?.WriteLine("{0}: unknown query {1}", Profile.Name, query.Text);

@@ -3,6 +3,7 @@
 // 文件格式 (每行一条, # 开头为注释, 命令头不分大小写, 开头的 ':' 忽略):
 //   name: CMW500                         设备名 (*IDN? 未在表中时用它)
 //   ids: <deviceInfo.ID> [<ID> ...]       本表服务的设备 ID (配置文件中的 deviceInfo.ID)
+//   booleans: 1/0                        记住的 ON/OFF 查询时答 1/0 (SCPI 布尔值的应答形式)
 //   HEADER value                         初始设置 (*RST 后也恢复), 其查询 "HEADER?" 返回 value, 直到再被设置
 //   QUERY? = answer                      固定应答 (优先于记住的设置值)
 //   QUERY? when HEADER < 10 = answer     条件应答: HEADER 记住的值 < > = != 比较成立时用 (按文件顺序取第一条)
@@ -38,6 +39,11 @@ namespace InstrumentStandIn
         public List<string> Ids { get; } = new List<string>();
 
         /// <summary>
+        /// 记住的 ON/OFF 查询时答 1/0
+        /// </summary>
+        public bool NumericBooleans { get; private set; }
+
+        /// <summary>
         /// 初始设置: 命令头 - 值
         /// </summary>
         public Dictionary<string, string> Initial { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -59,6 +65,7 @@ namespace InstrumentStandIn
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (line.StartsWith("name:")) profile.Name = line.Substring(5).Trim();
                 else if (line.StartsWith("ids:")) profile.Ids.AddRange(line.Substring(4).Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries));
+                else if (line.StartsWith("booleans:")) profile.NumericBooleans = line.EndsWith("1/0");
                 else if (line.Contains(" = ")) profile.AddAnswer(line);
                 else
                 {
@@ -79,18 +86,18 @@ namespace InstrumentStandIn
 
         private void AddAnswer(string line)
         {
-            int equal = line.IndexOf(" = ", StringComparison.Ordinal);
-            string key = line.Substring(0, equal).Trim();
-            Answer answer = new Answer { Text = line.Substring(equal + 3).Trim() };
-            Match when = Regex.Match(key, @"^(.*?)\s+when\s+(\S+)\s*(!=|<|>|=)\s*(.*)$");
+            Answer answer = new Answer();
+            Match when = Regex.Match(line, @"^(.*?)\s+when\s+(\S+?)\s*(!=|<|>|=)\s*(\S+)\s+=\s+(.*)$");
+            Match plain = Regex.Match(line, @"^(.*?)\s+=\s+(.*)$");
             if (when.Success)
             {
-                key = when.Groups[1].Value;
                 answer.Condition = Command.Normalize(when.Groups[2].Value);
                 answer.Op = when.Groups[3].Value;
-                answer.Value = when.Groups[4].Value.Trim();
+                answer.Value = when.Groups[4].Value;
+                answer.Text = when.Groups[5].Value.Trim();
             }
-            key = Command.Parse(key).Text;
+            else answer.Text = plain.Groups[2].Value.Trim();
+            string key = Command.Parse((when.Success ? when : plain).Groups[1].Value).Text;
             if (!answers.TryGetValue(key, out List<Answer> list)) answers[key] = list = new List<Answer>();
             list.Add(answer);
         }

@@ -822,7 +822,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 
                 if (!ToConnectDUT(out var state).isOK)
                 {
-                    if (MessageBox.Show("连接失败，是否重试", "错误", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (AskRetry())
                     {
                         continue;
                     }
@@ -854,6 +854,15 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
                 Rx1 += TXMaxstep;
                 step = TXMinstep;
             }
+        }
+
+        /// <summary>
+        /// 连接失败时询问是否重试 (WPF 对话框; 单独成方法, 使 ReadTis 在没有 WPF 的平台上也能编译执行)
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool AskRetry()
+        {
+            return MessageBox.Show("连接失败，是否重试", "错误", MessageBoxButton.YesNo) == MessageBoxResult.Yes;
         }
 
         protected string DecidePort(string port)
