@@ -1291,7 +1291,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                     if (tryCount++ > 1)
                     {
                         LogHelper.Test(LogLevel.Warning, $"Connection established, please make sure the DUT is connected and click 'OK' to continue.", LogDisplay.Form);
-                        if(MessageBox.Show($"Connection established, please make sure the DUT is connected and click 'OK' to continue.", "Tips", MessageBoxButton.OKCancel)== MessageBoxResult.Cancel)
+                        if(AskCancel())
                         {
                             throw new Exception("Abort test manually.");
                         }
@@ -1331,6 +1331,15 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             }
             
             return new ReturnInfo(true);
+        }
+
+        /// <summary>
+        /// 请操作者确认 DUT 已连接, 返回是否取消 (WPF 对话框; 单独成方法, 使 Reconnect 在没有 WPF 的平台上也能编译执行)
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool AskCancel()
+        {
+            return MessageBox.Show($"Connection established, please make sure the DUT is connected and click 'OK' to continue.", "Tips", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel;
         }
 
         /// <summary>

@@ -2406,13 +2406,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC
             switch (wayOfSensFinding)
             {
                 case 1:
-                {
-                    break;
-                }
                 case 2:
-                {
-                    break;
-                }
                 default: // srch by me
                 {
                     FindSensBySrch(out sens);
