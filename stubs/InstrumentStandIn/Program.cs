@@ -48,7 +48,7 @@ namespace InstrumentStandIn
                         log.WriteLine("{0} ({1}): no profile in {2}", info["Name"], id, Profile.Folder);
                         break;
                     }
-                    servers.Add(new Instrument(profile, endPoint) { Log = log, Verbose = verbose });
+                    servers.Add(profile.Name == DutBoard.ProfileName ? new DutBoard(profile, endPoint) : (IDisposable)new Instrument(profile, endPoint) { Log = log, Verbose = verbose });
                     log.WriteLine("{0} ({1}) on {2}", info["Name"], profile.Name, endPoint);
                 }
             }

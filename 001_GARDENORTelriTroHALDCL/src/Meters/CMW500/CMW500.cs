@@ -9,7 +9,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 {
-    public class CMW500 : IMeterCMW500
+    public partial class CMW500 : IMeterCMW500
     {
         public const string DeviceID = "d736f683b2de4d5cb6930bc96dd";
         public string GetDeviceID()
@@ -655,7 +655,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
             result = double.NaN;
             int timeout = 50;
             int times = 0;
-            int step = 3;
+            int step = enpStpInit;
 
             CMW500Reliability reliability = 0;
 

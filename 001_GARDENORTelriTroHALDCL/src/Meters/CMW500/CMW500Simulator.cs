@@ -6,7 +6,7 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 {
-    public class CMW500Simulator : IMeterCMW500
+    public partial class CMW500Simulator : IMeterCMW500
     {
         public const string DeviceID = "d736f683b2de4d5cb6930bc96dd";
 

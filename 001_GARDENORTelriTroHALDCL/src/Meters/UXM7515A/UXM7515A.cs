@@ -22,7 +22,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
     /// <summary>
     /// Keysight UXM 7515 A implementation
     /// </summary>
-    public class UXM7515A : IMeterUXM7515A
+    public partial class UXM7515A : IMeterUXM7515A
     {
         /// <summary>
         /// CCL GPIB Network diver

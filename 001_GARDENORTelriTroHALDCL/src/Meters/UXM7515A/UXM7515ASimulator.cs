@@ -7,7 +7,7 @@ using System.Numerics;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
 {
-    public class UXM7515ASimulator : IMeterUXM7515A
+    public partial class UXM7515ASimulator : IMeterUXM7515A
     {
         #region 常量
 

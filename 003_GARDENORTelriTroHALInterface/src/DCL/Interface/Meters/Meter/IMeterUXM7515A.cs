@@ -145,6 +145,16 @@ namespace GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter
         /// 应用矩阵
         /// </summary>
         ReturnInfo SetApplyMatrix();
+
+        /// <summary>
+        /// 写入逆矩阵 (同 ApplyInverseMatrix)
+        /// </summary>
+        ReturnInfo WriteMatrix(Complex[,] im);
+
+        /// <summary>
+        /// 应用矩阵 (同 SetApplyMatrix)
+        /// </summary>
+        ReturnInfo ApplyMatrix();
         #endregion
     }
 }
