@@ -29,6 +29,11 @@ namespace InstrumentStandIn
 
         public Profile Profile { get; }
 
+        /// <summary>
+        /// 同一配置启动的仪器 (空口信道的另一端, 见 OverTheAir)
+        /// </summary>
+        public List<Instrument> Instruments { get; set; } = new List<Instrument>();
+
         public IPEndPoint EndPoint
         {
             get { return (IPEndPoint)listener.LocalEndpoint; }
@@ -93,6 +98,7 @@ namespace InstrumentStandIn
         /// </summary>
         private byte[] Measure(byte ports)
         {
+            if (OverTheAir.Reply(Instruments, ports) is byte[] air) return air;
             byte[] text = Profile.Reply(Command.Parse("AIR? " + ports), new Dictionary<string, string>());
             if (text == null) return null;
             IEnumerable<float> values = Encoding.ASCII.GetString(text).Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture));

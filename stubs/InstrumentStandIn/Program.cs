@@ -52,6 +52,7 @@ namespace InstrumentStandIn
                     log.WriteLine("{0} ({1}) on {2}", info["Name"], profile.Name, endPoint);
                 }
             }
+            servers.OfType<DutBoard>().ToList().ForEach(d => d.Instruments = servers.OfType<Instrument>().ToList());
             IPEndPoint ftp = Loopback((string)setting["Network"]?["cmFtpServer"]);
             if (ftp != null)
             {

@@ -1,12 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using GARDENOR.TelriTro.Base.Common;
+using GARDENOR.TelriTro.HAL.CCL.GPIB;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {
     public partial class LteMimoTest
     {
+        /// <summary>
+        /// UXM 信道模拟器的 FTP 服务 (设置 Network 的 "cmFtpServer": "host:port"), 方向图文件上传至此
+        /// </summary>
+        private IPEndPoint CmFtpServer
+        {
+            get
+            {
+                GPIBNetwork.ParseAddress(CfgSetting.Setting.Network["cmFtpServer"], out string host, out int port);
+                return new IPEndPoint(IPAddress.Parse(host), port);
+            }
+        }
+
         #region 快速测试项: 四个区间组合 (GetFourAreaCombination) 的工作数据
 
         /// <summary>

@@ -405,7 +405,10 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             Status = TestStatusType.Running;
             TestPointPlace = 0;
             var allMiMoCh = new List<EnumMiMoPosition>() { EnumMiMoPosition.Ch1, EnumMiMoPosition.Ch2, EnumMiMoPosition.Ch3, EnumMiMoPosition.Ch4 };
-            var ret = Factory.GetMiMoArm().HomeArm(allMiMoCh);
+            // 机械臂只在滑轨伸出时运动: 先伸出滑轨再回零机械臂
+            var ret = Factory.GetMiMoArm().MoveSlide(allMiMoCh);
+            if (!ret.isOK) return ret;
+            ret = Factory.GetMiMoArm().HomeArm(allMiMoCh);
             if (!ret.isOK) return ret;
             ret = Factory.GetMiMoArm().HomeSlide(allMiMoCh);
             if (!ret.isOK) return ret;
