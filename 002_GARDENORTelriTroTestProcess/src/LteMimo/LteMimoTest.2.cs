@@ -1,17 +1,11 @@
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.LAL;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
-using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using GARDENOR.TelriTro.Base.Common.Attribute;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {

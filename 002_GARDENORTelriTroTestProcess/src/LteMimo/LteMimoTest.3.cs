@@ -1,7 +1,5 @@
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;

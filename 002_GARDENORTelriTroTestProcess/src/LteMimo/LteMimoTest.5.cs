@@ -1,23 +1,15 @@
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.Base;
-using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Model;
-using GARDENOR.TelriTro.Base.Model.Base;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using GARDENOR.TelriTro.TestProcess.Common;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Numerics;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {

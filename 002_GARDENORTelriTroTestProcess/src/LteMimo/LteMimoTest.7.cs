@@ -1,19 +1,11 @@
 using System;
-using System.Diagnostics;
-using System.Numerics;
 using System.Threading;
-using GARDENOR.TelriTro.Base;
-using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.Base;
-using GARDENOR.TelriTro.Dao;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using Meta = GARDENOR.TelriTro.Base.Model.Meta;
-using GARDENOR.TelriTro.Algorithm.Common;
 using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
 

@@ -4,11 +4,7 @@ using System.Linq;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using Newtonsoft.Json;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
 {

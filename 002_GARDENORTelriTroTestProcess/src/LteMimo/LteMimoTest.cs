@@ -1,19 +1,15 @@
 using GARDENOR.TelriTro.Algorithm.Model;
-using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.App;
-using GARDENOR.TelriTro.Base.Model.Base;
 using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.Dao.Gtb;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
-using GARDENOR.TelriTro.TestProcess.Common;
 using GARDENOR.TelriTro.TestProcess.Common.Model;
 using Newtonsoft.Json;
 using System.Linq;
@@ -25,7 +21,6 @@ using System.Threading;
 using System.Numerics;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters;
 using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo

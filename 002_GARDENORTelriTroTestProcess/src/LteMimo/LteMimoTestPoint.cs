@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 
 namespace GARDENOR.TelriTro.TestProcess.LteMimo
