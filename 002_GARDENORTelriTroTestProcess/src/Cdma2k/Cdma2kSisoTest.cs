@@ -10,7 +10,6 @@ using GARDENOR.TelriTro.Base;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Common.Attribute;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
-using GARDENOR.TelriTro.Base.Interface.ITestProcess.Enum;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.App;
 using GARDENOR.TelriTro.Base.Model.Base;
@@ -24,7 +23,6 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8821c.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500.Function;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Power;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using GARDENOR.TelriTro.TestProcess.Common;
 using System;
@@ -741,7 +739,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                 this.pathLosse = pathLosses;
                 double? maxRbFreq = this.activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb) .FirstOrDefault().rb;
                 double? minRbFreq = this.activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb;
-                if (maxRbFreq < pathLosse.First().freq || minRbFreq > pathLosse.Last().freq)
+                if (minRbFreq < pathLosse.First().freq || maxRbFreq > pathLosse.Last().freq)
                 {
                     return new ReturnInfo(false, 300003);
                 }
@@ -1139,6 +1137,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                 ReturnInfo rt = IniLowerMachine();
                 if (!rt.isOK)
                 {
+                    Status = NewTestStatus.ExceptionStop;
                     Finish();
                     return rt;
                 }

@@ -1,4 +1,3 @@
-using LumenWorks.Framework.IO.Csv;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers.SisoSwitch;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8821c;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8821c.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500;
@@ -37,7 +35,6 @@ using GARDENOR.TelriTro.Algorithm;
 using GARDENOR.TelriTro.Algorithm.Model;
 using GARDENOR.TelriTro.Algorithm.Report;
 using GARDENOR.TelriTro.Algorithm.Report.RoadDamage;
-using GARDENOR.TelriTro.HAL.Interface.Common.Experiment;
 using ProcessStatus = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
 namespace GARDENOR.TelriTro.TestProcess.Egprs
@@ -366,8 +363,8 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 if (!checkResult.isOK)
                     return checkResult;
                 pathLosse = pl;
-                if (activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).FirstOrDefault().rb < pathLosse.First().freq
-                    || activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb > pathLosse.Last().freq)
+                if (activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb < pathLosse.First().freq
+                    || activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).FirstOrDefault().rb > pathLosse.Last().freq)
                     return new ReturnInfo(false, 300003);
                 return new ReturnInfo(true, 0);
             }
@@ -730,6 +727,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 var reg = IniLowerMachine();
                 if (!reg.isOK)
                 {
+                    Status = ProcessStatus.error;
                     Finish();
                     return reg;
                 }
@@ -1130,7 +1128,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
             activeResult.meterReading = readings.Average();
             activeResult.meterAtt = testPoint.testType == EnumModeType.trp ? activeModel.publicPart.externalAttCTSIn.Value : activeModel.publicPart.externalAttCTSOut.Value;
             Utils.ChangeLogPhaseToComplex(ref resultReal, ref resultImag, activeResult.testResult, 0);
-            if (CommonFunction.IsInvalidMeasuredResult(real))
+            if (CommonFunction.IsInvalidMeasuredResult(resultReal))
                 return new ReturnInfo(false, 0);
             testValue.values.Clear();
             testValue.values.Add(resultReal);
@@ -1246,12 +1244,12 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                     CommonFunction.DoBusyWait(50);
                 }
             }
-            if (tryCount != 0)
+            if (tryCount >= 0)
             {
                 LogHelper.Test(LogLevel.Info, $"PrcessCtrl:Cancel", LogDisplay.WEB);
                 Status = ProcessStatus.cancel;
             }
-            return new ReturnInfo(tryCount != 0, 0);
+            return new ReturnInfo(tryCount >= 0, 0);
         }
         public ReturnInfo Suspend()
         {

@@ -160,7 +160,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 if (i.name == "template") passiveTemplate = i.value;
             });
 
-            TemplateParam param = Base.YamlHelper.DeserializerParam<Base.Model.TemplateParam>(passiveTemplate);
+            TemplateParam param = YamlHelper.DeserializerParam<Base.Model.TemplateParam>(passiveTemplate);
             List<double> frequencies = FreqChgHelper.FreqChg(param.modeFreq.frequency);
 
             GprsSisoBaseModel model = null;
@@ -541,8 +541,8 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 if (!ret.isOK) return ret;
                 pathLosse = pl;
 
-                double? minfp = activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).FirstOrDefault().rb;
-                double? maxfp = activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb;
+                double? minfp = activeModel.publicPart.keyActivePoints.freqPoints.OrderBy(p => p.rb).FirstOrDefault().rb;
+                double? maxfp = activeModel.publicPart.keyActivePoints.freqPoints.OrderBy(p => p.rb).LastOrDefault().rb;
 
                 if (minfp < pathLosse.First().freq || maxfp > pathLosse.Last().freq)
                     return new ReturnInfo(false, 300003, null);
@@ -637,6 +637,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 var ret = IniLowerMachine();
                 if (!ret.isOK)
                 {
+                    Status = ProcessStatus.Exception;
                     _ = Finish();
                     return ret;
                 }
@@ -1189,7 +1190,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
 
             Algorithm.Common.Utils.ChangeLogPhaseToComplex(ref trueReal, ref trueImag, eaRsult.testResult);
 
-            if (CommonFunction.IsInvalidMeasuredResult(real))
+            if (CommonFunction.IsInvalidMeasuredResult(trueReal))
                 return new ReturnInfo(false);
 
             // 替换验证过程中的变量，以真实数据走到最后的GTB
@@ -1462,12 +1463,12 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 }
                 CommonFunction.DoBusyWait(50);
             }
-            if (times != 0)
+            if (times >= 0)
             {
                 LogHelper.Test(LogLevel.INFO, "PrcessCtrl:Cancel");
                 Status = ProcessStatus.Cancel;
             }
-            return new ReturnInfo(times != 0);
+            return new ReturnInfo(times >= 0);
         }
 
         public ReturnInfo Suspend()
@@ -1547,6 +1548,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
         #endregion
     }
 
+#if false // 与 GprsSisoTestPoint.cs 重复, 以文件中的为准
     public sealed class GprsSisoTestPoint : ITestPoint
     {
         public int channel;
@@ -1568,4 +1570,5 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
             return $"Ch:{channel},Fr:{Freq},Po:{PhiTarget},Th:{ThetaTarget},RxP:{PolarTarget},Cnt:{measureCount}";
         }
     }
+#endif
 }

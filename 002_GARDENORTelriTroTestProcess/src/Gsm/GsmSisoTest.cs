@@ -22,14 +22,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Configure;
 using System.IO;
 using GARDENOR.TelriTro.Algorithm.KeyValue;
 using GARDENOR.TelriTro.Algorithm.KeyValue.ResultModel;
 using GARDENOR.TelriTro.Algorithm.Common;
-using GARDENOR.TelriTro.HAL.Interface.Common.CaliTable;
-using GARDENOR.TelriTro.Algorithm.Report.Common;
-using GARDENOR.TelriTro.Algorithm.Report.Active;
 using GARDENOR.TelriTro.Algorithm.Report.RoadDamage;
 using ProcessStatus = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
 
@@ -616,7 +612,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
 
                 var high = activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).FirstOrDefault().rb;
                 var low = activeModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb;
-                if (high < pathLosse.First().freq || low > pathLosse.Last().freq)
+                if (low < pathLosse.First().freq || high > pathLosse.Last().freq)
                 {
                     return new ReturnInfo(false, 300003);
                 }
@@ -741,6 +737,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
                 var retInfo = IniLowerMachine();
                 if (!retInfo.isOK)
                 {
+                    Status = ProcessStatus.Error;
                     Finish();
                     return retInfo;
                 }
@@ -1746,12 +1743,12 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
                 break;
             }
 
-            if (cnt_max != 0)
+            if (cnt_max >= 0)
             {
                 LogHelper.Test(LogLevel.Info, "PrcessCtrl:Cancel");
                 Status = ProcessStatus.Cancel;
             }
-            return new ReturnInfo(cnt_max != 0);
+            return new ReturnInfo(cnt_max >= 0);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 {
-    public class CMW500 : IMeterCMW500
+    public partial class CMW500 : IMeterCMW500
     {
         public const string DeviceID = "d736f683b2de4d5cb6930bc96dd";
         public string GetDeviceID()
