@@ -189,7 +189,8 @@ namespace InstrumentStandIn
             return new Command
             {
                 Header = Normalize(space < 0 ? text : text.Substring(0, space)),
-                Argument = space < 0 ? string.Empty : text.Substring(space + 1).Trim(),
+                // 仪器回答参数时逗号两侧不带空格
+                Argument = space < 0 ? string.Empty : Regex.Replace(text.Substring(space + 1).Trim(), @"\s*,\s*", ","),
             };
         }
     }

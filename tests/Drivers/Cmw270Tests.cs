@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC;
+using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB;
+using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI;
+using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Model;
 using InstrumentStandIn;
@@ -16,9 +19,22 @@ namespace GARDENOR.TelriTro.Tests.Drivers
     {
         private static Instrument Start()
         {
-            Instrument standIn = Instrument.Start(CMW270Base.DeviceID);
-            standIn.Log = new System.IO.StreamWriter("/tmp/cmw270.log") { AutoFlush = true }; standIn.Verbose = true;
-            return standIn;
+            return Instrument.Start(CMW270Base.DeviceID);
+        }
+
+        private static void Measured(ReturnInfo info, double value, double expected)
+        {
+            Assert.True(info.isOK, info.message);
+            Assert.Equal(expected, value, 6);
+        }
+
+        /// <summary>
+        /// 模拟器的测量值是 -75..-10 之间的随机数
+        /// </summary>
+        private static void Simulated(ReturnInfo info, double value)
+        {
+            Assert.True(info.isOK, info.message);
+            Assert.InRange(value, -75, -10);
         }
 
         private static T Fill<T>(T part) where T : MeterParameterBTClassic.PublicPart
@@ -59,14 +75,15 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(bt.Connect(standIn.Address, 0, null).isOK);
                 MeterParameterBTClassic model = new MeterParameterBTClassic();
                 Fill(model.publicPart);
-                var ri = bt.InitTemplateBTClassic(model, "1.RF1COM", "1.RF1COM");
+                ReturnInfo ri = bt.InitTemplateBTClassic(model, "1.RF1COM", "1.RF1COM");
                 Assert.True(ri.isOK, ri.message);
-                ri = bt.DataCapture(EnumModeType.EIRP, out double eirp);
-                Assert.True(ri.isOK, ri.message);
-                Assert.Equal(5.2, eirp, 6);
-                ri = bt.DataCapture(EnumModeType.EIS, out double eis);
-                Assert.True(ri.isOK, ri.message);
-                Assert.Equal(-90.1, eis, 6);
+                Measured(bt.DataCapture(EnumModeType.EIRP, out double eirp), eirp, 5.2);
+                Measured(bt.DataCapture(EnumModeType.EIS, out double eis), eis, -90.1);
+
+                CMW270BTSimulator simulator = new CMW270BTSimulator();
+                Assert.True(simulator.InitTemplateBTClassic(model, "1.RF1COM", "1.RF1COM").isOK);
+                Simulated(simulator.DataCapture(EnumModeType.EIRP, out double simEirp), simEirp);
+                Simulated(simulator.DataCapture(EnumModeType.EIS, out double simEis), simEis);
             }
         }
     
@@ -91,14 +108,15 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 model.publicPart.parity = "NONE";
                 model.publicPart.protocol = "NONE";
                 model.publicPart.autoresetEUT = "ON";
-                var ri = bt.InitTemplateBTLE(model, "1.RF1COM", "1.RF1COM");
+                ReturnInfo ri = bt.InitTemplateBTLE(model, "1.RF1COM", "1.RF1COM");
                 Assert.True(ri.isOK, ri.message);
-                ri = bt.DataCapture(EnumModeType.EIRP, out double eirp);
-                Assert.True(ri.isOK, ri.message);
-                Assert.Equal(-2.5, eirp, 6);
-                ri = bt.DataCapture(EnumModeType.EIS, out double eis);
-                Assert.True(ri.isOK, ri.message);
-                Assert.Equal(-90.1, eis, 6);
+                Measured(bt.DataCapture(EnumModeType.EIRP, out double eirp), eirp, -2.5);
+                Measured(bt.DataCapture(EnumModeType.EIS, out double eis), eis, -90.1);
+
+                CMW270BTSimulator simulator = new CMW270BTSimulator();
+                Assert.True(simulator.InitTemplateBTLE(model, "1.RF1COM", "1.RF1COM").isOK);
+                Simulated(simulator.DataCapture(EnumModeType.EIRP, out double simEirp), simEirp);
+                Simulated(simulator.DataCapture(EnumModeType.EIS, out double simEis), simEis);
             }
         }
     
@@ -151,14 +169,156 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 // 仪表发射 (下行) 与接收 (上行) 信道
                 part.band.txValue.Add(new EMTCBandValue { chan = 1575, freq = 1842.5, ulRBSize = 6, ulRBStart = 0, dlRBSize = 6, dlRBStart = 0 });
                 part.band.rxValue.Add(new EMTCBandValue { chan = 19575, freq = 1747.5, ulRBSize = 6, ulRBStart = 0, dlRBSize = 6, dlRBStart = 0 });
-                var ri = emtc.InitTemplate(model);
+                ReturnInfo ri = emtc.InitTemplate(model);
                 Assert.True(ri.isOK, ri.message);
-                ri = emtc.DataCapture(EnumModeType.TRP, out double trp);
+                Measured(emtc.DataCapture(EnumModeType.TRP, out double trp), trp, 20.5);
+                Measured(emtc.DataCapture(EnumModeType.TIS, out double tis, 5.0), tis, -110.1);
+
+                CMW270EMTCSimulator simulator = new CMW270EMTCSimulator();
+                Assert.True(simulator.InitTemplate(model).isOK);
+                Simulated(simulator.DataCapture(EnumModeType.TRP, out double simTrp), simTrp);
+                Simulated(simulator.DataCapture(EnumModeType.TIS, out double simTis, 5.0), simTis);
+            }
+        }
+    
+        [Fact]
+        public void NbIotMeasuresTrpAndTis()
+        {
+            CMW270NBiot nb = new CMW270NBiot();
+            using (Instrument standIn = Start())
+            {
+                Assert.True(nb.Connect(standIn.Address, 0, null).isOK);
+                MeterParameterNB model = new MeterParameterNB();
+                MeterParameterNB.PublicPart part = model.publicPart;
+                part.testType = "TRP8TIS";
+                part.signalingUnit = "SUA1";
+                part.accelerateSearchStrategy = "None";
+                part.mcc = "1";
+                part.mnc = "1";
+                part.integrityAlgorithm = "S3G";
+                part.securityKey = "000102030405060708090A0B0C0D0E0F";
+                part.scheduleType = "UDEF";
+                part.pmaxPower = 23;
+                part.ulSubcarriersNumber = 1;
+                part.ulStartSubcarrier = 0;
+                part.ulMCSIndex = 0;
+                part.ulResourceUnits = 1;
+                part.dlSubcarriersNumber = 12;
+                part.dlStartSubcarrier = 0;
+                part.dlMCSIndex = 0;
+                part.dlSubframes = 1;
+                part.nrsEPRE = -80;
+                part.nrsEPREforConnecting = -80;
+                part.defaultExpectedPower = 15;
+                part.externalAttCTSIn = 0;
+                part.externalAttCTSOut = 0;
+                part.initialSearchNRSEPRE = -100;
+                part.worstEISThreshold = -60;
+                part.maximumBLERorTLRiskThreshold = 10;
+                part.middleBLERorTLRiskThreshold = 5;
+                part.minimumBLERorTLRiskThreshold = 1;
+                part.maximumSearchStepSize = 5;
+                part.middleSearchStepSize = 1;
+                part.minimumSearchPrecision = 0.1;
+                part.minimumnumberofsubframesforSearch = 200;
+                part.middlenumberofsubframesforSearch = 600;
+                part.maximumnumberofsubframesforSearch = 1200;
+                part.eisTailAllowed = false;
+                part.band.bandNum = "Band8";
+                part.band.txValue.Add(new NBChannelInfo { chan = 3625, freq = 942.5 });
+                part.band.rxValue.Add(new NBChannelInfo { chan = 3625, freq = 942.5 });
+                ReturnInfo ri = nb.InitTemplate(model, "1.RF1COM", "1.RF1COM");
                 Assert.True(ri.isOK, ri.message);
-                Assert.Equal(20.5, trp, 6);
-                ri = emtc.DataCapture(EnumModeType.TIS, out double tis, 5.0);
+                Measured(nb.DataCapture(EnumModeType.GET_EIRP, out double trp), trp, 19.5);
+                Measured(nb.DataCapture(EnumModeType.GET_EIS, out double tis, 5.0), tis, -120.1);
+
+                CMW270NBSimulator simulator = new CMW270NBSimulator();
+                Assert.False(simulator.InitTemplate(model, "1.RF1COM", "1.RF1COM").isOK);
+                Assert.True(simulator.AssignConfirmFunction(question => true).isOK);
+                Assert.True(simulator.InitTemplate(model, "1.RF1COM", "1.RF1COM").isOK);
+                Simulated(simulator.DataCapture(EnumModeType.GET_EIRP, out double simTrp), simTrp);
+                Simulated(simulator.DataCapture(EnumModeType.GET_EIS, out double simTis, 5.0), simTis);
+            }
+        }
+    
+        [Fact]
+        public void WifiMeasuresEirpAndEis()
+        {
+            CMW270WIFI wifi = new CMW270WIFI();
+            using (Instrument standIn = Start())
+            {
+                Assert.True(wifi.Connect(standIn.Address, 0, null).isOK);
+                MeterParameterWIFI model = new MeterParameterWIFI();
+                MeterParameterWIFI.PublicPart part = model.publicPart;
+                part.testType = "TRP8TIS";
+                part.trpDataRate = "1";
+                part.tisDataRate = "11";
+                part.testMethod = "Classic Search";
+                part.signalingUint = "SUA1";
+                part.operationMode = "AP";
+                part.operationChannelWidth = "BW20";
+                part.guardInterval = "LGI";
+                part.frequencyOffset = "0";
+                part.ackEirp = "false";
+                part.rateAutoMatic = "false";
+                part.enforceExpectedPowerSelfAdapt = "false";
+                part.basicrateEnable = "false";
+                part.modulationFilterEnable = "false";
+                part.macAddress = "001122334455";
+                part.ssid = "TelriTro";
+                part.dhcp = "ON";
+                part.ipAddressStack = "IPV4";
+                part.ipAddressDestination = "192.168.0.2";
+                part.subnetMask = "255.255.255.0";
+                part.defaultGateway = "192.168.0.1";
+                part.dnsServer = "192.168.0.1";
+                part.securityMode = "Disable";
+                part.password = "";
+                part.packetGenetatorProtocol = "ICMP";
+                part.packetGeneratorStateForPER = "ON";
+                part.pingPacketsType = "ICMP";
+                part.pingPacketsInterval = 20;
+                part.pingPayloadSize = 100;
+                part.ackPacketsInterval = 20;
+                part.ackPayloadSize = 100;
+                part.perPacketsInterval = 20;
+                part.perPayloadSize = 100;
+                part.perACKMethod = "Sync";
+                part.perACKPoll = 10;
+                part.perTestTimeout = 10;
+                part.txBurstPower = -40;
+                part.expectedNominalPower = 15;
+                part.enpGap = 0;
+                part.externalAttCtsIn = 0;
+                part.externalAttCtsOut = 0;
+                part.powerReferencePower = 15;
+                part.triggerThreshold = -30;
+                part.powerStatisticCount = 1;
+                part.powerAverageLength = 1;
+                part.modulationStatisticCount = 1;
+                part.spectrumStatisticCount = 1;
+                part.fdacRxTable = "";
+                part.fdacTxTable = "";
+                part.maximumPERRiskThreshold = 10;
+                part.middlePERRiskThreshold = 5;
+                part.minimumPERRiskThreshold = 1;
+                part.maximumSearchStepSize = 5;
+                part.middleSearchStepSize = 1;
+                part.minimumSearchStepSize = 0.1;
+                part.minimumnumberofPacketsforSearch = 100;
+                part.middlenumberofPacketsforSearch = 300;
+                part.maximumnumberofPacketsforSearch = 1000;
+                part.band.bandNum = "802.11b";
+                part.band.bandDetails.Add(new WIFIChannelInfo { txChNum = 1, txFreq = 2412, rxChNum = 1, rxFreq = 2412 });
+                ReturnInfo ri = wifi.InitTemplate(model, "1.RF1COM", "1.RF1COM");
                 Assert.True(ri.isOK, ri.message);
-                Assert.Equal(-110.1, tis, 6);
+                Measured(wifi.DataCapture(EnumModeType.CMW_EIRP, out double eirp), eirp, 16.5);
+                Measured(wifi.DataCapture(EnumModeType.CMW_EIS, out double eis), eis, -85.1);
+
+                CMW270WIFISimulator simulator = new CMW270WIFISimulator();
+                Assert.True(simulator.InitTemplate(model, "1.RF1COM", "1.RF1COM").isOK);
+                Simulated(simulator.DataCapture(EnumModeType.CMW_EIRP, out double simEirp), simEirp);
+                Simulated(simulator.DataCapture(EnumModeType.CMW_EIS, out double simEis), simEis);
             }
         }
     }
