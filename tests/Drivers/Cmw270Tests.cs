@@ -86,7 +86,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Simulated(simulator.DataCapture(EnumModeType.EIS, out double simEis), simEis);
             }
         }
-    
+
         [Fact]
         public void BtLeMeasuresEirpAndEis()
         {
@@ -120,6 +120,33 @@ namespace GARDENOR.TelriTro.Tests.Drivers
             }
         }
     
+        /// <summary>
+        /// eMTC 与 NB-IoT 模板中同名的网络与灵敏度搜索参数
+        /// </summary>
+        private static void FillLteSearch(dynamic part)
+        {
+            part.testType = "TRP8TIS";
+            part.mcc = "1";
+            part.mnc = "1";
+            part.integrityAlgorithm = "S3G";
+            part.securityKey = "000102030405060708090A0B0C0D0E0F";
+            part.pmaxPower = 23;
+            part.defaultExpectedPower = 15;
+            part.externalAttCTSIn = 0;
+            part.externalAttCTSOut = 0;
+            part.worstEISThreshold = -60;
+            part.maximumBLERorTLRiskThreshold = 10;
+            part.middleBLERorTLRiskThreshold = 5;
+            part.minimumBLERorTLRiskThreshold = 1;
+            part.maximumSearchStepSize = 5;
+            part.middleSearchStepSize = 1;
+            part.minimumSearchPrecision = 0.1;
+            part.minimumnumberofsubframesforSearch = 200;
+            part.middlenumberofsubframesforSearch = 600;
+            part.maximumnumberofsubframesforSearch = 1200;
+            part.eisTailAllowed = false;
+        }
+
         [Fact]
         public void EmtcMeasuresTrpAndTis()
         {
@@ -129,7 +156,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(emtc.Connect(standIn.Address, 0, null).isOK);
                 MeterParameterEMTC model = new MeterParameterEMTC();
                 MeterParameterEMTC.PublicPart part = model.publicPart;
-                part.testType = "TRP8TIS";
+                FillLteSearch(part);
                 part.eisBasedOn = "BLER";
                 part.scheduleType = "RMC";
                 part.uplinkModeforConnecting = "Closed Loop";
@@ -138,33 +165,14 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 part.ulTBS14_69 = 5;
                 part.dlTBS14_69 = 5;
                 part.additionalSpectrumEmission = "NS01";
-                part.mcc = "1";
-                part.mnc = "1";
-                part.integrityAlgorithm = "S3G";
                 part.opc = "00000000000000000000000000000000";
-                part.securityKey = "000102030405060708090A0B0C0D0E0F";
                 part.randomNumber = "EVEN";
                 part.pmax = "ON";
-                part.pmaxPower = 23;
                 part.cellPowerRSEPREforConnecting = -80;
-                part.defaultExpectedPower = 15;
-                part.externalAttCTSIn = 0;
-                part.externalAttCTSOut = 0;
                 part.totalSamplePoint = 1;
                 part.handoverDelay = 100;
                 part.initialSearchPowerRSEPRE = -100;
-                part.worstEISThreshold = -60;
-                part.maximumBLERorTLRiskThreshold = 10;
-                part.middleBLERorTLRiskThreshold = 5;
-                part.minimumBLERorTLRiskThreshold = 1;
-                part.maximumSearchStepSize = 5;
-                part.middleSearchStepSize = 1;
-                part.minimumSearchPrecision = 0.1;
-                part.minimumnumberofsubframesforSearch = 200;
-                part.middlenumberofsubframesforSearch = 600;
-                part.maximumnumberofsubframesforSearch = 1200;
                 part.earlyDecision = true;
-                part.eisTailAllowed = false;
                 part.band.bandNum = "3";
                 // 仪表发射 (下行) 与接收 (上行) 信道
                 part.band.txValue.Add(new EMTCBandValue { chan = 1575, freq = 1842.5, ulRBSize = 6, ulRBStart = 0, dlRBSize = 6, dlRBStart = 0 });
@@ -180,7 +188,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Simulated(simulator.DataCapture(EnumModeType.TIS, out double simTis, 5.0), simTis);
             }
         }
-    
+
         [Fact]
         public void NbIotMeasuresTrpAndTis()
         {
@@ -190,15 +198,10 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(nb.Connect(standIn.Address, 0, null).isOK);
                 MeterParameterNB model = new MeterParameterNB();
                 MeterParameterNB.PublicPart part = model.publicPart;
-                part.testType = "TRP8TIS";
+                FillLteSearch(part);
                 part.signalingUnit = "SUA1";
                 part.accelerateSearchStrategy = "None";
-                part.mcc = "1";
-                part.mnc = "1";
-                part.integrityAlgorithm = "S3G";
-                part.securityKey = "000102030405060708090A0B0C0D0E0F";
                 part.scheduleType = "UDEF";
-                part.pmaxPower = 23;
                 part.ulSubcarriersNumber = 1;
                 part.ulStartSubcarrier = 0;
                 part.ulMCSIndex = 0;
@@ -209,21 +212,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 part.dlSubframes = 1;
                 part.nrsEPRE = -80;
                 part.nrsEPREforConnecting = -80;
-                part.defaultExpectedPower = 15;
-                part.externalAttCTSIn = 0;
-                part.externalAttCTSOut = 0;
                 part.initialSearchNRSEPRE = -100;
-                part.worstEISThreshold = -60;
-                part.maximumBLERorTLRiskThreshold = 10;
-                part.middleBLERorTLRiskThreshold = 5;
-                part.minimumBLERorTLRiskThreshold = 1;
-                part.maximumSearchStepSize = 5;
-                part.middleSearchStepSize = 1;
-                part.minimumSearchPrecision = 0.1;
-                part.minimumnumberofsubframesforSearch = 200;
-                part.middlenumberofsubframesforSearch = 600;
-                part.maximumnumberofsubframesforSearch = 1200;
-                part.eisTailAllowed = false;
                 part.band.bandNum = "Band8";
                 part.band.txValue.Add(new NBChannelInfo { chan = 3625, freq = 942.5 });
                 part.band.rxValue.Add(new NBChannelInfo { chan = 3625, freq = 942.5 });
@@ -240,7 +229,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Simulated(simulator.DataCapture(EnumModeType.GET_EIS, out double simTis, 5.0), simTis);
             }
         }
-    
+
         [Fact]
         public void WifiMeasuresEirpAndEis()
         {
