@@ -5,14 +5,14 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 namespace GARDENOR.TelriTro.Base.Common
 {
     /// <summary>
-    /// 设备设置
+    /// 设备设置 (站点的 Config/Setting.json)
     /// </summary>
     public static class CfgSetting
     {
         public static SettingModel Setting { get; set; } = new SettingModel();
 
         /// <summary>
-        /// 读设置文件 (YAML)
+        /// 读设置文件 (YAML; JSON 也是 YAML)
         /// </summary>
         public static void Load(string settingFile)
         {

@@ -32,7 +32,8 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
 {
     /// <summary>
     /// 设备工厂: 按设置文件 (CfgSetting.Setting.Equipment) 创建, 连接并提供各设备 (驱动或其模拟器).
-    /// 一种设备由一个 DeviceType 字段登记 (设备ID, 驱动, 模拟器); 设置中列出的设备才创建, 设置换了时重新创建
+    /// 一种设备由一个静态 DeviceType 字段登记 (设备ID, 驱动, 模拟器), 其 Get...() 为 Get&lt;接口&gt;(字段);
+    /// 设置中列出的设备才创建 (该设备ID登记的每一种各一个), 设置换了时重新创建
     /// </summary>
     public partial class FactoryDevice
     {
@@ -77,13 +78,23 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
 
         #endregion
 
-        private readonly List<KeyValuePair<EquipmentInfos, object>> devices = new List<KeyValuePair<EquipmentInfos, object>>();
+        /// <summary>
+        /// 按设置创建的一台设备 (同一设备ID可有几种设备, 如同一台仪表的几种功能, 各自连接)
+        /// </summary>
+        private sealed class Device
+        {
+            public EquipmentInfos info;
+            public DeviceType type;
+            public object instance;
+        }
+
+        private readonly List<Device> devices = new List<Device>();
         private SettingModel setting;
 
         /// <summary>
-        /// 设置中列出的各设备及其设置
+        /// 设置中列出的各设备
         /// </summary>
-        private List<KeyValuePair<EquipmentInfos, object>> Devices
+        private List<Device> Devices
         {
             get
             {
@@ -94,12 +105,15 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
                     devices.Clear();
                     foreach (EquipmentInfos info in setting.Equipment.meters.Concat<EquipmentInfos>(setting.Equipment.controllers))
                     {
-                        DeviceType type = DeviceType.All.FirstOrDefault(i => i.ID == info.deviceInfo.ID);
-                        if (type == null)
+                        List<DeviceType> types = DeviceType.All.Where(i => i.ID == info.deviceInfo.ID).ToList();
+                        if (types.Count == 0)
                             LogHelper.DebugSys("FactoryDevice: no driver for device " + info.deviceInfo.Name + " (" + info.deviceInfo.ID + ")");
-                        else
-                            devices.Add(new KeyValuePair<EquipmentInfos, object>(info,
-                                info.deviceInfo.Simulator && type.CreateSimulator != null ? type.CreateSimulator() : type.Create()));
+                        devices.AddRange(types.Select(type => new Device
+                        {
+                            info = info,
+                            type = type,
+                            instance = info.deviceInfo.Simulator && type.CreateSimulator != null ? type.CreateSimulator() : type.Create(),
+                        }));
                     }
                     return devices;
                 }
@@ -111,7 +125,7 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
         /// </summary>
         private T Get<T>(DeviceType type) where T : class
         {
-            return Devices.FirstOrDefault(i => i.Key.deviceInfo.ID == type.ID).Value as T;
+            return Devices.FirstOrDefault(i => i.type == type)?.instance as T;
         }
 
         #region 连接
@@ -121,16 +135,16 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
         /// </summary>
         public ReturnInfo CheckAllDeviceConnect()
         {
-            foreach (var item in Devices)
+            foreach (Device item in Devices)
             {
                 ReturnInfo ri;
-                if (item.Value is IMiMoArm arm)
-                    ri = ForEachArmDevice(item.Key, (device, addr) => arm.Connect(device, addr));
+                if (item.instance is IMiMoArm arm)
+                    ri = ForEachArmDevice(item.info, (device, addr) => arm.Connect(device, addr));
                 else
-                    ri = ((IConnect)item.Value).Connect(item.Key.deviceInfo.Addr, 0, item.Key.extension.Get("cmAddr"));
+                    ri = ((IConnect)item.instance).Connect(item.info.deviceInfo.Addr, 0, item.info.extension.Get("cmAddr"));
                 if (!ri.isOK)
                 {
-                    LogHelper.DebugSys("Connect " + item.Key.deviceInfo.Name + " failed: " + ri.message);
+                    LogHelper.DebugSys("Connect " + item.info.deviceInfo.Name + " failed: " + ri.message);
                     return ri;
                 }
             }
@@ -140,13 +154,13 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
         public ReturnInfo DisposeAllDeviceConnect()
         {
             ReturnInfo result = new ReturnInfo(true);
-            foreach (var item in Devices)
+            foreach (Device item in Devices)
             {
                 ReturnInfo ri;
-                if (item.Value is IMiMoArm arm)
-                    ri = ForEachArmDevice(item.Key, (device, addr) => arm.Dispose(device));
+                if (item.instance is IMiMoArm arm)
+                    ri = ForEachArmDevice(item.info, (device, addr) => arm.Dispose(device));
                 else
-                    ri = ((IConnect)item.Value).Dispose();
+                    ri = ((IConnect)item.instance).Dispose();
                 if (!ri.isOK) result = ri;
             }
             return result;
@@ -181,7 +195,7 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
             t_meters meter = link == null ? null : AppService.QueryMeter(link.meter_id);
             if (meter == null) return null;
 
-            return Devices.FirstOrDefault(i => string.Equals(i.Key.deviceInfo.Name, meter.name, StringComparison.OrdinalIgnoreCase)).Value as IMeter;
+            return Devices.Where(i => string.Equals(i.info.deviceInfo.Name, meter.name, StringComparison.OrdinalIgnoreCase)).Select(i => i.instance).OfType<IMeter>().FirstOrDefault();
         }
 
         public IMeterUXM7515A GetMeterUxm7515a() => Get<IMeterUXM7515A>(uxm7515a);
