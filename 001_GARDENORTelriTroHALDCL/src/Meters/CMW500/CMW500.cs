@@ -655,7 +655,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
             result = double.NaN;
             int timeout = 50;
             int times = 0;
-            int step = 3;
+            int step = enpStpInit;
 
             CMW500Reliability reliability = 0;
 
