@@ -94,7 +94,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
         private string codingScheme = "CS-1";
 
         /// <summary>
-        /// 超时的单位: InitParam 与 Set...Env 的超时为秒
+        /// 连接与测试时的小区功率和期望功率 (连接时的期望功率由 SetENPMode/SetENP 设置), 灵敏度搜索与测量的参数; 超时为秒
         /// </summary>
         public ReturnInfo InitParam(double cellPowerConnect, string inLevelModeConnect, double inLevelConnect, double cellPowerTest, string inLevelModeTest, double inLevelTest,
             int selfAdaptStep, double threshold, double riskThreshold, int testTimeout, int minFrames, int maxFrames,
@@ -179,14 +179,14 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
         }
 
         /// <summary>
-        /// 频带: GSM "GSM900" -> G09, "DCS1800" -> G18; CDMA2000 "BC0" -> BC0 (取名称中的数字)
+        /// 频带: GSM "GSM850" -> G085, "GSM900" -> G09, "DCS1800" -> G18, "PCS1900" -> G19; CDMA2000 "BC0" -> BC0 (取名称中的数字)
         /// </summary>
         private ReturnInfo SetBand2G(Cmd2G cmd, string band)
         {
             string number = new string(band.Where(char.IsDigit).ToArray());
             if (number.Length == 0)
                 return new ReturnInfo(false, 0, "Unknown band " + band);
-            gpib.Control(cmd.Band + " {0}", cmd == cdma ? "BC" + int.Parse(number) : number == "850" ? "G085" : "G" + number.Substring(0, 2));
+            gpib.Control(cmd.Band + " {0}", cmd == cdma ? "BC" + int.Parse(number) : number == "850" ? "G085" : number.Length == 3 ? "G0" + number[0] : "G" + number.Substring(0, 2));
             CommonFunction.DoBusyWait(50);
             return new ReturnInfo(true);
         }
