@@ -16,7 +16,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
     /// <summary>
     /// 
     /// </summary>
-    public class CMW270BT : CMW270Base, IMeterCMW270BT
+    public partial class CMW270BT : CMW270Base, IMeterCMW270BT
     {
         private const int WaitENPAlter = 10;
         private const int SignalOnOffTimeout = 120000;

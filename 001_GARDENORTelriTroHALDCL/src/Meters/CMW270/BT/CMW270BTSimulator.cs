@@ -12,7 +12,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
     /// <summary>
     /// Meter advanced function.
     /// </summary>
-    public class CMW270BTSimulator:CMW270BaseSimulator, IMeterCMW270BT
+    public partial class CMW270BTSimulator:CMW270BaseSimulator, IMeterCMW270BT
     {
         MeterParameterBTClassic classicModel;
         MeterParameterBTLE leModel;

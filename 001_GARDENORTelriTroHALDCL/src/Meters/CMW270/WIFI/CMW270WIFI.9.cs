@@ -175,7 +175,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             gpib.Control(GetCmd("Signal"), state);
             for (; timeout > 0; timeout -= 500)
             {
-                if (gpib.Collect(GetCmd("Signal?"), out string now) && now.Trim().ToUpper() == state)
+                if (!gpib.Collect(GetCmd("Signal?"), out string now))
+                {
+                    return new ReturnInfo(false, 0, "Failed to query signal off/on.");
+                }
+                if (now.Trim().ToUpper() == state)
                 {
                     return new ReturnInfo(true);
                 }

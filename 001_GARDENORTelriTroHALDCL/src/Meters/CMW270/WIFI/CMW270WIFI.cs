@@ -60,26 +60,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             var ret = new ReturnInfo(false);
             this.wifiModel = wifiModel;
             this.SetPort(ulInsPort, dlInsPort);
-            this.testTypeMode = (CMW270Enum.TestMode)Enum.Parse(typeof(CMW270Enum.TestMode), this.wifiModel.publicPart.testType);
-            GetParaB37();
-            GetParaB38();
-            this.signalingUnit = Utils.CastEnumStr<CMW270Enum.SU>(this.wifiModel.publicPart.signalingUint);
-            this.guardInterval = DecideGuardIntervalB38(this.wifiModel.publicPart.guardInterval);
-
-            if (this.wifiModel.publicPart.trpDataRate == "5.5")
-                this.wifiModel.publicPart.trpDataRate = "5";
-            this.dataRateTrpTag = (WifiDataRate)Utils.CastEnumStr<WifiDataRate>(this.wifiModel.publicPart.trpDataRate);
-            if (this.wifiModel.publicPart.tisDataRate == "5.5")
-                this.wifiModel.publicPart.tisDataRate = "5";
-            this.dataRateTisTag = (WifiDataRate)Utils.CastEnumStr<WifiDataRate>(this.wifiModel.publicPart.tisDataRate);
-            this.dataRate = this.dataRateTrpTag.ToString();
-            this.expectedNominalPower = (double)this.wifiModel.publicPart.expectedNominalPower.Value;
-            this.modFilter = (this.wifiModel.publicPart.modulationFilterEnable.ToUpper().Contains("TRUE"));
-            this.tisAmplitude = this.InitTISAmplitude((double)wifiModel.publicPart.txBurstPower.Value);
-            this.isPerAck = Convert.ToBoolean(wifiModel.publicPart.ackEirp);
-            this.wifiModel.publicPart.ackPacketsInterval = (Utils.CheckRange(wifiModel.publicPart.ackPacketsInterval.Value, 1, 100, 20));
-
-            this.InitGPIBCmdSet();
+            this.InitTemplatePara();
             ret = Restart();
             if (!ret.isOK)
                 return ret;
@@ -106,6 +87,33 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             if (!ret.isOK)
                 return ret;
             return SetMeasPara();
+        }
+
+        /// <summary>
+        /// 由模板参数得到测试模式, 速率, 功率等设置, 并登记命令集
+        /// </summary>
+        private void InitTemplatePara()
+        {
+            this.testTypeMode = (CMW270Enum.TestMode)Enum.Parse(typeof(CMW270Enum.TestMode), this.wifiModel.publicPart.testType);
+            GetParaB37();
+            GetParaB38();
+            this.signalingUnit = Utils.CastEnumStr<CMW270Enum.SU>(this.wifiModel.publicPart.signalingUint);
+            this.guardInterval = DecideGuardIntervalB38(this.wifiModel.publicPart.guardInterval);
+
+            if (this.wifiModel.publicPart.trpDataRate == "5.5")
+                this.wifiModel.publicPart.trpDataRate = "5";
+            this.dataRateTrpTag = (WifiDataRate)Utils.CastEnumStr<WifiDataRate>(this.wifiModel.publicPart.trpDataRate);
+            if (this.wifiModel.publicPart.tisDataRate == "5.5")
+                this.wifiModel.publicPart.tisDataRate = "5";
+            this.dataRateTisTag = (WifiDataRate)Utils.CastEnumStr<WifiDataRate>(this.wifiModel.publicPart.tisDataRate);
+            this.dataRate = this.dataRateTrpTag.ToString();
+            this.expectedNominalPower = (double)this.wifiModel.publicPart.expectedNominalPower.Value;
+            this.modFilter = (this.wifiModel.publicPart.modulationFilterEnable.ToUpper().Contains("TRUE"));
+            this.tisAmplitude = this.InitTISAmplitude((double)wifiModel.publicPart.txBurstPower.Value);
+            this.isPerAck = Convert.ToBoolean(wifiModel.publicPart.ackEirp);
+            this.wifiModel.publicPart.ackPacketsInterval = (Utils.CheckRange(wifiModel.publicPart.ackPacketsInterval.Value, 1, 100, 20));
+
+            this.InitGPIBCmdSet();
         }
 
         private void GetParaB38()

@@ -7,7 +7,7 @@ using System;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 {
-    public class CMW270WIFISimulator : CMW270BaseSimulator , IMeterCMW270WIFI, IInteractive
+    public partial class CMW270WIFISimulator : CMW270BaseSimulator , IMeterCMW270WIFI, IInteractive
     {
         MeterParameterWIFI wifiModel;
 
