@@ -90,11 +90,11 @@ namespace GARDENOR.TelriTro.Tests.Base
         }
 
         [Fact]
-        public void PathLossIsTakenAtTheNearestCalibratedFrequencyOfEachLink()
+        public void PathLossIsTakenAtTheCalibratedFrequenciesAroundEachFrequencyOfEachLink()
         {
-            Assert.True(VnaLoss.GetActiveFuzzyFreqLoss("005002001", EnumModeType.TRP | EnumModeType.TIS, new[] { 1950.1, 899 }.ToList(), out var losses, out double average).isOK);
+            Assert.True(VnaLoss.GetActiveFuzzyFreqLoss("005002001", EnumModeType.TRP | EnumModeType.TIS, new[] { 1950.1, 899, 1000 }.ToList(), out var losses, out double average).isOK);
 
-            Assert.Equal(new[] { 800.0, 800, 2000, 2000 }, losses.Select(l => l.freq));
+            Assert.Equal(new[] { 800.0, 800, 1000, 1000, 1800, 1800, 2000, 2000 }, losses.Select(l => l.freq));
             Assert.Equal(new[] { 4, 8 }, losses.Where(l => l.freq == 800).Select(l => (int)l.mode).OrderBy(m => m));
             Assert.False(VnaLoss.GetActiveFuzzyFreqLoss("005002001", EnumModeType.NONE, new[] { 900.0 }.ToList(), out losses, out average).isOK);
         }

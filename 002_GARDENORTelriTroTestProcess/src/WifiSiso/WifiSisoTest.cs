@@ -26,6 +26,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Cmw500.Function;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.MeterBase;
+using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using static GARDENOR.TelriTro.HAL.LAL.DeviceControl.FactoryDevice;
 using GARDENOR.TelriTro.TestProcess.Common;
 using TestStatusType = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus;
@@ -1368,7 +1369,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             double realRealPart = 0, realImagPart = 0;
             Utils.ChangeLogPhaseToComplex(ref realRealPart, ref realImagPart, activeResult.testResult, 0);
 
-            if (CommonFunction.IsInvalidMeasuredResult(realPart))
+            if (CommonFunction.IsInvalidMeasuredResult(realRealPart))
             {
                 return new ReturnInfo(false);
             }

@@ -18,7 +18,7 @@ namespace GARDENOR.TelriTro.Algorithm.FileOperation
         public const string TableFile = "PathLoss.csv";
 
         /// <summary>
-        /// 有源测试频率的路损: 每个测试链路 (TRP, TIS) 取每个频率最近的校准频率, 按频率排序
+        /// 有源测试频率的路损: 每个测试链路 (TRP, TIS) 取每个频率两侧最近的校准频率 (首尾覆盖测试频率), 按频率排序
         /// </summary>
         /// <param name="templateId">有源模板ID</param>
         /// <param name="mode">测试链路</param>
@@ -51,7 +51,8 @@ namespace GARDENOR.TelriTro.Algorithm.FileOperation
                 List<PathLoss> rows = table.Where(r => r.mode == link).ToList();
                 if (rows.Count == 0)
                     return new ReturnInfo(false, 300003, string.Format("No {0} path loss for template {1}", link, templateId));
-                pathLosses.AddRange(freqs.Select(f => rows.OrderBy(r => Math.Abs(r.freq - f)).First()));
+                // 频率两侧最近的校准频率 (频率在表外时只有一侧)
+                pathLosses.AddRange(freqs.SelectMany(f => new[] { rows.Where(r => r.freq <= f).OrderBy(r => f - r.freq).FirstOrDefault(), rows.Where(r => r.freq >= f).OrderBy(r => r.freq - f).FirstOrDefault() }).Where(r => r != null));
             }
             if (pathLosses.Count == 0)
                 return new ReturnInfo(false, 300003, "No path loss for template " + templateId);

@@ -36,6 +36,8 @@ namespace GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter
 
         ReturnInfo SetRMC_DL(string dlRBSize, string dlRBStart, string Modulation, string dlTBS);
 
+        ReturnInfo SetRMC_UL(string ulRBSize, string ulRBStart, string Modulation, string ulTBS);
+
         ReturnInfo SetMCC(int? value);
 
         ReturnInfo SetMNC(int? value);
