@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,10 +17,10 @@ using GARDENOR.TelriTro.HAL.DCL.Meters.CMW500;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.Station;
 using GARDENOR.TelriTro.TestProcess.Service;
+using InstrumentStandIn;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 using Xunit;
-using StandIn = InstrumentStandIn.Program;
 
 namespace GARDENOR.TelriTro.Tests.Siso
 {
@@ -41,18 +39,18 @@ namespace GARDENOR.TelriTro.Tests.Siso
         private readonly string oldDirectory = Environment.CurrentDirectory;
         private readonly string oldDataFolder = GlobalConfig.DataFolder;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "telritro-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> standIns;
+        private readonly List<Instrument> standIns = new List<Instrument>();
 
         public SisoRunTests()
         {
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;
             AppService.DbPath = Path.Combine(folder, "app.db");
-            object Device(string id, string name, object extension = null) => new
+            object Device(string id, string name, object extension = null)
             {
-                deviceInfo = new { ID = id, Name = name, Addr = "TCPIP0::127.0.0.1::" + FreePort() + "::SOCKET", Simulator = false },
-                extension = extension ?? new { },
-            };
+                standIns.Add(Instrument.Start(id));
+                return new { deviceInfo = new { ID = id, Name = name, Addr = standIns.Last().Address, Simulator = false }, extension = extension ?? new { } };
+            }
             File.WriteAllText("Setting.json", JsonConvert.SerializeObject(new
             {
                 Equipment = new
@@ -67,7 +65,6 @@ namespace GARDENOR.TelriTro.Tests.Siso
                     },
                 },
             }));
-            standIns = StandIn.Start("Setting.json", folder, TextWriter.Null);
             CfgSetting.Load("Setting.json");
             CreatePassiveReport();
         }
@@ -79,15 +76,6 @@ namespace GARDENOR.TelriTro.Tests.Siso
             GlobalConfig.DataFolder = oldDataFolder;
             AppService.DbPath = null;
             Directory.Delete(folder, true);
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>
@@ -161,8 +149,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
         }
 
         /// <summary>
-        /// 运行成功: 每点一个原始数据; TRP, TIS 各一个完成的报告与结果文件 (元数据, 结果, 一个有源行 = 读数 - 外部衰减, 路损);
-        /// 结果中 TRP 的最大与 TIS 的最小为测量点的值; 关键值算在最后的 TIS 文件; linkType 非 0 时无源报告复制到各方向并登记
+        /// 运行成功: 每点一个原始数据; TRP, TIS 各一个完成的报告与结果文件 (元数据, 结果, 路损; 加载时一个有源行 = 读数 - 外部衰减);
+        /// 结果中 TRP 的最大与 TIS 的最小为测量点的值; 关键值算在最后的 TIS 文件; 加载时 (linkType 非 0) 无源报告复制到各方向并登记
         /// </summary>
         private static void AssertReports(Tuple<int, string> run, string templateId, double trp, double tis, GtbFileType tisType, int rows, int linkType)
         {
@@ -208,7 +196,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
         [Fact]
         public void LteSisoRunsEndToEnd()
         {
-            AssertReports(Run("LteSiso.yaml"), "002002001", 21.3 - 1, -70, (GtbFileType)8194, 4, 2);
+            // EIRP 21.3 dBm; EIS: 替身在 RS EPRE 低于 -100 dBm/15kHz 时误块, 灵敏度为全带宽功率 -72 dBm; 加减上下行衰减
+            AssertReports(Run("LteSiso.yaml"), "002002001", 21.3 - 1, -72 + 2, (GtbFileType)8194, 4, 2);
         }
 
         [Fact]
