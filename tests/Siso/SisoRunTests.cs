@@ -79,7 +79,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
         }
 
         /// <summary>
-        /// 无源报告 passive.gtb (如无源测试所存, 并登记在应用数据库): theta 90, phi 0 与 180, 两个极化, 增益 0 dB 或 -6 dB
+        /// 无源报告 passive.gtb (如无源测试所存, 并登记在应用数据库): theta 90, phi 0 与 180, 两个极化的增益 0 dB 或 -6 dB,
+        /// 及合成极化 (加载的结果不含合成极化)
         /// </summary>
         private static void CreatePassiveReport()
         {
@@ -99,6 +100,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
                 new Result { freq = freq, polar = Polar.Phi, theta = 90, phi = 0, columnValue = new List<double> { 0.5, 0 } },
                 new Result { freq = freq, polar = Polar.Theta, theta = 90, phi = 180, columnValue = new List<double> { 0, 0.5 } },
                 new Result { freq = freq, polar = Polar.Phi, theta = 90, phi = 180, columnValue = new List<double> { 0, 1 } },
+                new Result { freq = freq, polar = Polar.Total, theta = 90, phi = 0, columnValue = new List<double> { 1.1, 0 } },
+                new Result { freq = freq, polar = Polar.Total, theta = 90, phi = 180, columnValue = new List<double> { 0, 1.1 } },
             }).ToList();
             using (GtbService gtb = new GtbService("passive.gtb"))
             {
