@@ -567,27 +567,22 @@ namespace GARDENOR.TelriTro.TestProcess.Passive
         }
 
         /// <summary>
-        /// 中止测试线程 (暂停中的线程先恢复); 线程在 Launch 中以取消状态结束
+        /// 中止测试线程 (暂停中的线程先恢复, Mono 不中止暂停的线程); 线程在 Launch 中以取消状态结束
         /// </summary>
         private ReturnInfo AbortWorker()
         {
             if (testWorker == null) return new ReturnInfo(false);
-            int cnt_max = 100;
-            while (testWorker.IsAlive && cnt_max-- > 0)
+            try
             {
-                try
-                {
-                    testWorker.Abort();
-                    break;
-                }
-                catch (ThreadStateException)
-                {
-                    if ((testWorker.ThreadState & ThreadState.Suspended) == ThreadState.Suspended)
-                        testWorker.Resume();
-                }
-                CommonFunction.DoBusyWait(50);
+                if ((testWorker.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
+                    testWorker.Resume();
+                testWorker.Abort();
+                return new ReturnInfo(true);
             }
-            return new ReturnInfo(cnt_max > 0);
+            catch (ThreadStateException ex)
+            {
+                return new ReturnInfo(false, 0, ex.Message);
+            }
         }
 
         #endregion
