@@ -249,7 +249,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
         }
 
         [Fact]
-        public void CancelDuringTheRunRemovesTheReports()
+        public async Task CancelDuringTheRunRemovesTheReports()
         {
             // 第一个点测完后取消 (中止测试线程): 测试以取消结束, 报告行与结果文件夹都删除
             StringWriter text = new StringWriter();
@@ -258,8 +258,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
             Task<Tuple<int, string>> run = Task.Run(() => Run("LteSiso.yaml", output: output));
             Assert.True(SpinWait.SpinUntil(() => printed().Contains(" MHz "), 60000));
             Assert.True(TestTaskService.Factory.CancelTest(Regex.Match(printed(), @"test (\w+) ").Groups[1].Value).isOK);
-            Assert.Equal(1, run.Result.Item1);
-            Assert.Single(printed().Split('\n').Where(l => l.Contains(" MHz ")));
+            Assert.Equal(1, (await run).Item1);
+            Assert.Single(printed().Split('\n'), l => l.Contains(" MHz "));
             Assert.Empty(Reports("002002001"));
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine("Result", "LteSiso")));
         }
