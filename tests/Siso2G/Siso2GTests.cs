@@ -26,18 +26,11 @@ using Xunit;
 namespace GARDENOR.TelriTro.Tests.Siso2G
 {
     /// <summary>
-    /// 改设置, 当前目录与测试队列的测试: 不与其他测试并行
-    /// </summary>
-    [CollectionDefinition("Siso2G", DisableParallelization = true)]
-    public class Siso2GCollection
-    {
-    }
-
-    /// <summary>
     /// GSM, GPRS, EGPRS, CDMA2000 有源测试: 模板 (Siso2G/*.yaml) 经测试队列在替身仪器与暗室设备上运行,
-    /// 结果关联无源报告 Passive/Passive.gtb (800, 1000, 1800 MHz; theta 90, phi 0 与 180)
+    /// 结果关联无源报告 Passive/Passive.gtb (800, 1000, 1800 MHz; theta 90, phi 0 与 180).
+    /// 改设置, 当前目录与测试队列: 与其他单探头运行测试同在不并行的 "Siso" 集合
     /// </summary>
-    [Collection("Siso2G")]
+    [Collection("Siso")]
     public class Siso2GTests : IDisposable
     {
         private readonly string oldDirectory = Environment.CurrentDirectory;
@@ -162,7 +155,7 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
                 }
                 // 关联的无源报告: 复制到结果旁并登记 (GSM, GPRS, EGPRS 类型 4, CDMA2000 类型 7)
                 Assert.True(File.Exists(Path.Combine(report.path, "passive", "Passive.gtb")));
-                Assert.Equal(templateId.StartsWith("008") ? 7 : 4, Query(Path.Combine("Component", "TelriTro.db"), "SELECT type FROM t_result_links WHERE result_id = '" + report.id + "'").Single()[0]);
+                Assert.Equal(templateId.StartsWith("008") ? 7 : 4, Query(AppService.DbPath, "SELECT type FROM t_result_links WHERE result_id = '" + report.id + "'").Single()[0]);
 
                 // 测量点: 读数 (dBm) 与扣除 (TRP) 或加上 (TIS) 外部衰减后的结果
                 double[] point = Query(path, "SELECT meter_reading, test_result FROM result_active").First();
