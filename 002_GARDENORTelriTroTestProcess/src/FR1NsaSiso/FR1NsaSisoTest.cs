@@ -12,7 +12,6 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.TestProcess.Common;
-using GARDENOR.TelriTro.TestProcess.FR1NsaSiso.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -649,7 +648,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                 id = Guid.NewGuid().ToString("N"),
                 name = Path.GetFileName(transPath),
                 result_id = testResultsId,
-                type = (int)GARDENOR.TelriTro.HAL.Interface.Common.Model.TestMode.Active_relevance,
+                type = (int)GARDENOR.TelriTro.HAL.Interface.Common.Model.ResultInfo.TestMode.Active_relevance,
                 path = Path.GetDirectoryName(targetPath),
                 create_time = createTime,
             };

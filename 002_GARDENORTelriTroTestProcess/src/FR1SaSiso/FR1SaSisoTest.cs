@@ -16,7 +16,6 @@ using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.Dao.Gtb;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8000a;
