@@ -1337,7 +1337,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
             double imag = 0;
             Algorithm.Common.Utils.ChangeLogPhaseToComplex(ref real, ref imag, activeResultModel.testResult, 0);
 
-            if (CommonFunction.IsInvalidMeasuredResult(testValueReal)) return new ReturnInfo(false);
+            if (CommonFunction.IsInvalidMeasuredResult(real)) return new ReturnInfo(false);
 
             testResultData.values.Clear();
             testResultData.values.Add(real);
@@ -1403,7 +1403,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                     }
 
                     // 连接
-                    if (!ConnectDUT().isOK)
+                    if (!(ret = ConnectDUT()).isOK)
                     {
                         if (!TestErr(ret.errorCode, ret.message).isOK)
                         {

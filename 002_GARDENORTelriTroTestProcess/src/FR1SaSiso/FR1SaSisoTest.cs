@@ -1206,7 +1206,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 Utils.ChangeLogPhaseToComplex(ref lineFitR, ref LineFitI, activeResult.testResult);
 
                 //非数
-                if (CommonFunction.IsInvalidMeasuredResult(real))
+                if (CommonFunction.IsInvalidMeasuredResult(lineFitR))
                 {
                     return new ReturnInfo(false);
                 }
@@ -1264,7 +1264,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
-                    if (!ConnectDUT().isOK)
+                    if (!(returnInfo = ConnectDUT()).isOK)
                     {
                         choose = this.TestErr(returnInfo.errorCode, returnInfo.message);
                         if (!choose.isOK)
