@@ -857,7 +857,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
 
 
             LogHelper.Test(LogLevel.ToDo, "Turn OFF Signal");
-            FactoryDevice.Factory.GetAr8820cAndAr8000aNsaFunction().TurnOffCall();
+            FactoryDevice.Factory.GetMeterAnritsu8000A().TurnOffCall();
             DisposeAll();
 
             EndTest(status);

@@ -308,13 +308,17 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8000A
         }
 
         /// <summary>
-        /// 未接通时发起呼叫, 在 timeout 内等待接通
+        /// 未接通时以接通电平开启呼叫处理并发起呼叫, 在 timeout 内等待接通
         /// </summary>
         public ReturnInfo Reconnect()
         {
             ReturnInfo ret = IsConnected();
             Stopwatch watch = Stopwatch.StartNew();
-            if (!ret.isOK) StartCall();
+            if (!ret.isOK)
+            {
+                TurnOnCall();
+                StartCall();
+            }
             while (!ret.isOK && watch.ElapsedMilliseconds < timeout)
             {
                 CommonFunction.DoBusyWait(500);

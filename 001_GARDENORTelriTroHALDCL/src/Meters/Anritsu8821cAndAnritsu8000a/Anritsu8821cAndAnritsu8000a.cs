@@ -201,7 +201,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
         /// <summary>
         /// 所测链路的 EIS: 从 testPower 起以 maxStep 粗搜 (smallPacket 个子帧, 判据 riskThreshold),
         /// 到误块率超出后退回一步, 以 minStep 细搜 (largePacket 个子帧, 判据 threshold); 结果为最后一个满足判据的电平.
-        /// isTrigger (模板 triggerLTE) 在 SA 测试 ReadEis 的 isBLER 位置, 传给仪表的误块率读数.
+        /// isTrigger (模板 triggerLTE): 每轮搜索前经 LTE 锚点重新接通 (Reconnect), 否则只接通所测链路.
         /// </summary>
         public ReturnInfo ReadEis(TypeOfTestNSA type, bool isTrigger, int largePacket, int smallPacket, int inputPower, int testPower,
             double maxStep, double minStep, int timeout, double riskThreshold, double threshold, ref double eis, int retryCount)
@@ -213,7 +213,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
             double level = testPower, lower = testPower;
             while (true)
             {
-                ReturnInfo ret = cell.Reconnect();
+                ReturnInfo ret = isTrigger ? Reconnect(retryCount) : cell.Reconnect();
                 if (!ret.isOK)
                 {
                     eis = double.NaN;
@@ -225,7 +225,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
                     bler = double.NaN;
                     for (int retry = retryCount; retry > 0; retry--)
                     {
-                        ret = cell.ReadBLER(packet, isTrigger, timeout, inputPower, level, ref bler);
+                        ret = cell.ReadBLER(packet, true, timeout, inputPower, level, ref bler);
                         LogHelper.Test(LogLevel.Info, $"{type} power:{level:0.##}(packet:{packet}):: BLER:{bler:0.##}%");
                         if (ret.isOK) break;
                         bler = double.NaN;
