@@ -41,6 +41,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(rfSwitch.SwitchDPDTPort("DPDT 2").isOK);
                 Assert.True(rfSwitch.SwitchSP4TPort("SP4T 3").isOK);
                 Assert.True(((IConnect)rfSwitch).Dispose().isOK);
+                System.Threading.SpinWait.SpinUntil(() => standIn["SP4T"] != null, 2000);
                 Assert.Equal("2", standIn["DPDT"]);
                 Assert.Equal("3", standIn["SP4T"]);
             }

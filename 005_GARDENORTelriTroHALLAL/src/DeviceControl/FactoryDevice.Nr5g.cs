@@ -1,3 +1,5 @@
+using System.Linq;
+using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8000A;
 using GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8000a.Function;
@@ -10,23 +12,16 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
     /// </summary>
     public partial class FactoryDevice
     {
-        private Anritsu8000A anritsu8000A;
-        private Anritsu8821cAndAnritsu8000a anritsuNsa;
+        private static readonly DeviceType anritsu8000a = new DeviceType(Anritsu8000A.DeviceID, () => new Anritsu8000A());
 
         /// <summary>
-        /// MT8000A (5G NR SA)
+        /// NSA 系统: 设置的地址为 MT8821C, extension 的 "nrAddr" 为 MT8000A
         /// </summary>
-        public IAnritsu8000aSA GetMeterAnritsu8000A()
-        {
-            return anritsu8000A ?? (anritsu8000A = new Anritsu8000A());
-        }
+        private static readonly DeviceType anritsuNsa = new DeviceType(Anritsu8821cAndAnritsu8000a.DeviceID,
+            () => new Anritsu8821cAndAnritsu8000a(CfgSetting.Setting.Equipment.meters.FirstOrDefault(i => i.deviceInfo.ID == Anritsu8821cAndAnritsu8000a.DeviceID)?.extension.Get("nrAddr")));
 
-        /// <summary>
-        /// MT8821C + MT8000A (5G NR NSA)
-        /// </summary>
-        public IAr8820cAndAr8000aNsa GetAr8820cAndAr8000aNsaFunction()
-        {
-            return anritsuNsa ?? (anritsuNsa = new Anritsu8821cAndAnritsu8000a());
-        }
+        public IAnritsu8000aSA GetMeterAnritsu8000A() => Get<IAnritsu8000aSA>(anritsu8000a);
+
+        public IAr8820cAndAr8000aNsa GetAr8820cAndAr8000aNsaFunction() => Get<IAr8820cAndAr8000aNsa>(anritsuNsa);
     }
 }
