@@ -23,9 +23,9 @@ namespace GARDENOR.TelriTro.Tests.Lal
 {
     /// <summary>
     /// 设备工厂: 按设置文件创建设备, 经替身仪器连接并交出; 暗室设备的命令到达替身.
-    /// 改 CfgSetting.Setting 的测试都在 "CurrentDirectory" 集合中, 不并行
+    /// 改 CfgSetting.Setting 的测试都在 "Settings" 集合中, 不并行
     /// </summary>
-    [Collection("CurrentDirectory")]
+    [Collection("Settings")]
     public class FactoryDeviceTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "telritro-" + Guid.NewGuid().ToString("N"));
