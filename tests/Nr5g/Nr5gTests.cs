@@ -35,12 +35,14 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
         private readonly string oldDirectory = Environment.CurrentDirectory;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "telritro-" + Guid.NewGuid().ToString("N"));
         private readonly List<IDisposable> standIns;
-        private readonly string saAddress = Address();
+        private readonly List<TcpListener> freePorts = new List<TcpListener>();
+        private readonly string saAddress;
 
         public Nr5gTests()
         {
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;
+            saAddress = Address();
             object Device(string id, string name, object extension = null, string addr = null) =>
                 new { deviceInfo = new { ID = id, Name = name, Addr = addr ?? Address() }, extension = extension ?? new { } };
             File.WriteAllText("Setting.json", JsonConvert.SerializeObject(new
@@ -61,6 +63,7 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
                     },
                 },
             }));
+            freePorts.ForEach(l => l.Stop());
             standIns = StandIn.Start("Setting.json", folder, TextWriter.Null);
             CfgSetting.Load("Setting.json");
         }
@@ -73,13 +76,15 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
             Directory.Delete(folder, true);
         }
 
-        private static string Address()
+        /// <summary>
+        /// 一个空闲端口的地址; 端口保留到替身仪器启动前, 以免两台设备得到同一端口
+        /// </summary>
+        private string Address()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            string address = "TCPIP0::127.0.0.1::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
-            listener.Stop();
-            return address;
+            freePorts.Add(listener);
+            return "TCPIP0::127.0.0.1::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
         }
 
         /// <summary>
