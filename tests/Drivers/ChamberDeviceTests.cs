@@ -1,3 +1,4 @@
+using System.Threading;
 using GARDENOR.TelriTro.HAL.DCL.Amplifier;
 using GARDENOR.TelriTro.HAL.DCL.RFSwitch;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface;
@@ -41,7 +42,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(rfSwitch.SwitchDPDTPort("DPDT 2").isOK);
                 Assert.True(rfSwitch.SwitchSP4TPort("SP4T 3").isOK);
                 Assert.True(((IConnect)rfSwitch).Dispose().isOK);
-                System.Threading.SpinWait.SpinUntil(() => standIn["SP4T"] != null, 2000);
+                SpinWait.SpinUntil(() => standIn["SP4T"] != null, 2000);
                 Assert.Equal("2", standIn["DPDT"]);
                 Assert.Equal("3", standIn["SP4T"]);
             }
