@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GARDENOR.TelriTro.Base.Common;
+using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.HAL.DCL.Dongle;
 using GARDENOR.TelriTro.HAL.Interface.Common;
@@ -51,7 +52,9 @@ namespace GARDENOR.TelriTro.Station
             }
 
             QueueRunner runner = new QueueRunner(Console.In, Console.Out);
-            return args[0] == "run" ? runner.Run(contents) : runner.Continue(args[1]);
+            return args[0] == "run"
+                ? runner.Run(contents.Select(c => new TestTemplatePara { Content = c, TestID = Guid.NewGuid().ToString("N") }).ToList())
+                : runner.Continue(args[1]);
         }
     }
 }

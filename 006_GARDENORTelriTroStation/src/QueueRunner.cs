@@ -25,7 +25,6 @@ namespace GARDENOR.TelriTro.Station
         private readonly TestTaskService service = TestTaskService.Factory;
         private readonly ManualResetEvent queueEnd = new ManualResetEvent(false);
         private readonly Dictionary<string, TestStatus> lastStatus = new Dictionary<string, TestStatus>();
-        private readonly List<string> reportIDs = new List<string>();
 
         public QueueRunner(TextReader input, TextWriter output)
         {
@@ -37,9 +36,8 @@ namespace GARDENOR.TelriTro.Station
         /// 每个模板一条任务记录 (t_task_items) 与一个测试, 检查后运行队列直到结束
         /// </summary>
         /// <returns>0 全部测试成功, 否则 1</returns>
-        public int Run(IEnumerable<string> contents)
+        public int Run(List<TestTemplatePara> paras)
         {
-            List<TestTemplatePara> paras = contents.Select(c => new TestTemplatePara { Content = c, TestID = Guid.NewGuid().ToString("N") }).ToList();
             paras.ForEach(p => AppService.TaskItemsInsert(new t_task_items { id = p.TestID, func_meter_id = TemplateBase.GetTemplateID(p.Content) ?? string.Empty }));
             return Execute(() =>
             {
@@ -57,12 +55,15 @@ namespace GARDENOR.TelriTro.Station
         /// <returns>0 测试成功, 否则 1</returns>
         public int Continue(string reportID)
         {
-            reportIDs.Add(reportID);
-            return Execute(() => service.ContinueTest(reportID, Guid.NewGuid().ToString("N")));
+            return Execute(() => service.ContinueTest(reportID, Guid.NewGuid().ToString("N")), reportID);
         }
 
-        private int Execute(Func<ReturnInfo> start)
+        /// <summary>
+        /// 开始并等到队列结束, 然后打印本次的报告 (新的报告与继续的报告)
+        /// </summary>
+        private int Execute(Func<ReturnInfo> start, string reportID = null)
         {
+            HashSet<string> before = new HashSet<string>(AppService.ResultTestsSelect().Select(r => r.id).Where(id => id != reportID));
             service.OnTestStatus += OnTestStatus;
             service.DrawRawData += OnRawData;
             service.OnException += OnException;
@@ -81,14 +82,10 @@ namespace GARDENOR.TelriTro.Station
                 queueEnd.WaitOne();
                 // 队列线程在最后一个测试之后还等待一个测试间隔才退出
                 Thread.Sleep(TestTaskService.TestInterval + 100);
-                foreach (string reportID in reportIDs.Distinct())
+                foreach (t_test_results report in AppService.ResultTestsSelect().Where(r => !before.Contains(r.id)))
                 {
-                    t_test_results report = AppService.TestResultsSelect(reportID);
-                    if (report == null)
-                        output.WriteLine("report {0}: removed", reportID);
-                    else
-                        output.WriteLine("report {0}: {1} ({2})", reportID, Path.Combine(Environment.CurrentDirectory, report.path, report.name),
-                            report.state == 2 ? "complete" : "unfinished, continue with: Station.exe continue " + reportID);
+                    output.WriteLine("report {0}: {1} ({2})", report.id, Path.Combine(Environment.CurrentDirectory, report.path, report.name),
+                        report.state == 2 ? "complete" : "unfinished, continue with: Station.exe continue " + report.id);
                 }
                 return lastStatus.Count > 0 && lastStatus.Values.All(s => s == TestStatus.Successful || s == TestStatus.SuccessNext) ? 0 : 1;
             }
@@ -110,17 +107,21 @@ namespace GARDENOR.TelriTro.Station
         private void OnTestStatus(string testID, string templateID, DateTime actionTime, TestStatus status)
         {
             lastStatus[testID] = status;
-            // 状态的各个写法中取第一个声明的名称
-            string name = typeof(TestStatus).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => (TestStatus)f.GetValue(null) == status).Name;
-            output.WriteLine("{0:HH:mm:ss} test {1} ({2}): {3}", actionTime, testID, templateID, name);
+            output.WriteLine("{0:HH:mm:ss} test {1} ({2}): {3}", actionTime, testID, templateID, Name(status));
         }
 
         private void OnRawData(RawDataArgs args)
         {
-            if (!reportIDs.Contains(args.ReportID))
-                reportIDs.Add(args.ReportID);
             foreach (TestResultData data in args.Data)
-                output.WriteLine("  {0} MHz {1} theta {2} phi {3}: {4}", data.freq, data.polar, data.thetaAngle, data.phiAngle, string.Join(" ", data.values.Select(v => v.ToString("G6"))));
+                output.WriteLine("  {0} MHz {1} theta {2} phi {3}: {4}", data.freq, Name(data.polar), data.thetaAngle, data.phiAngle, string.Join(" ", data.values.Select(v => v.ToString("G6"))));
+        }
+
+        /// <summary>
+        /// 枚举值的名称: 各个写法中第一个声明的
+        /// </summary>
+        private static string Name(Enum value)
+        {
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).First(f => f.GetValue(null).Equals(value)).Name;
         }
 
         private ReturnInfo OnException(string msg, bool isContinue, string testID, int errorCode)

@@ -76,7 +76,7 @@ namespace GARDENOR.TelriTro.Tests.Lal
             Directory.Delete(folder, true);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
