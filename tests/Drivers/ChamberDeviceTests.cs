@@ -25,6 +25,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                     Assert.True(((IConnect)amplifier).Dispose().isOK);
                     Assert.False(amplifier.ConnectState);
                 }
+                System.Threading.SpinWait.SpinUntil(() => standIn["OUTP2"] != null, 2000); // 命令不等应答: 等替身处理完
                 Assert.Equal("ON", standIn["OUTP1"]);
                 Assert.Equal("OFF", standIn["OUTP2"]);
             }
@@ -41,6 +42,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(rfSwitch.SwitchDPDTPort("DPDT 2").isOK);
                 Assert.True(rfSwitch.SwitchSP4TPort("SP4T 3").isOK);
                 Assert.True(((IConnect)rfSwitch).Dispose().isOK);
+                System.Threading.SpinWait.SpinUntil(() => standIn["SP4T"] != null, 2000); // 命令不等应答: 等替身处理完
                 Assert.Equal("2", standIn["DPDT"]);
                 Assert.Equal("3", standIn["SP4T"]);
             }
