@@ -208,7 +208,7 @@ namespace GARDENOR.TelriTro.Tests.Station
             Assert.Equal(new[] { "t1", "t3", "t4", "t2" }, started);
             Assert.All(started, id => Assert.Equal(TestStatus.Defect, statuses[id].Last()));
             Assert.Contains(TestStatus.Suspend, statuses["t1"]);
-            Assert.Equal(4, AppService.ResultTestsSelect().Count(r => r.state == 1));
+            Assert.Equal(4, AppService.ResultTestsSelect().Where(r => r.state == 1).Select(r => r.path).Distinct().Count());
         }
 
         [Fact]

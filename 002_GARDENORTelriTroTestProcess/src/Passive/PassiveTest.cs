@@ -204,7 +204,7 @@ namespace GARDENOR.TelriTro.TestProcess.Passive
                 t_functions func = AppService.QueryFunction(funcMeterLink.function_id);
 
                 testStartTime = DateTime.Now;
-                string str = testStartTime.ToString("yyyyMMddHHmmss");
+                string str = testStartTime.ToString("yyyyMMddHHmmssfff"); // 取消后紧接着开始的测试不会用同一文件夹
                 testBasePath = Path.Combine("Result", func.name, passiveModel.id + "_" + str);
                 testResults = new t_test_results
                 {
