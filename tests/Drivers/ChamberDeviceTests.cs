@@ -26,6 +26,7 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                     Assert.True(((IConnect)amplifier).Dispose().isOK);
                     Assert.False(amplifier.ConnectState);
                 }
+                System.Threading.SpinWait.SpinUntil(() => standIn["OUTP2"] != null, 2000); // 命令不等应答: 等替身处理完
                 Assert.Equal("ON", standIn["OUTP1"]);
                 Assert.Equal("OFF", standIn["OUTP2"]);
             }

@@ -20,6 +20,7 @@ using GARDENOR.TelriTro.Station;
 using InstrumentStandIn;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
+using GARDENOR.TelriTro.Tests.Station;
 using Xunit;
 using StandIn = InstrumentStandIn.Program;
 
@@ -99,7 +100,7 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
         {
             StringWriter output = new StringWriter();
             int code = new QueueRunner(new StringReader(input), output)
-                .Run(templates.Select(t => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Nr5g", t))));
+                .Run(StationRunTests.Paras(templates.Select(t => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Nr5g", t))).ToArray()));
             return Tuple.Create(code, output.ToString());
         }
 

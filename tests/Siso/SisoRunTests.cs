@@ -20,6 +20,7 @@ using GARDENOR.TelriTro.TestProcess.Service;
 using InstrumentStandIn;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
+using GARDENOR.TelriTro.Tests.Station;
 using Xunit;
 
 namespace GARDENOR.TelriTro.Tests.Siso
@@ -119,7 +120,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
         {
             output = output ?? new StringWriter();
             string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Siso", template));
-            int code = new QueueRunner(new StringReader(answers), output).Run(new[] { from == null ? content : content.Replace(from, to) });
+            int code = new QueueRunner(new StringReader(answers), output).Run(StationRunTests.Paras(from == null ? content : content.Replace(from, to)));
             return Tuple.Create(code, output.ToString());
         }
 
