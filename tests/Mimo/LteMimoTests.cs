@@ -24,14 +24,6 @@ using StandIn = InstrumentStandIn.Program;
 
 namespace GARDENOR.TelriTro.Tests.Mimo
 {
-    /// <summary>
-    /// 改当前目录, 设置, 应用数据库与设备工厂的 MIMO 运行: 在其余测试之后单独运行
-    /// </summary>
-    [CollectionDefinition("Mimo", DisableParallelization = true)]
-    public class MimoCollection
-    {
-    }
-
     public class ToleranceComparer : IEqualityComparer<double>
     {
         public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-9;
@@ -42,7 +34,6 @@ namespace GARDENOR.TelriTro.Tests.Mimo
     /// <summary>
     /// LTE MIMO 测试 (003007001) 经测试队列 (启动程序的运行类) 对替身仪器运行: UXM 与信道模拟器, KUKA 机械臂与滑轨, MIMO/SISO 开关, DUT 板
     /// </summary>
-    [Collection("Mimo")]
     public class LteMimoTests : IDisposable
     {
         /// <summary>
@@ -160,7 +151,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
         private static int Run(string content, string answers, out string output)
         {
             StringWriter writer = new StringWriter();
-            int exit = new QueueRunner(new StringReader(answers), writer).Run(new[] { content });
+            int exit = new QueueRunner(new StringReader(answers), writer).Run(Station.StationRunTests.Paras(content));
             output = writer.ToString();
             return exit;
         }

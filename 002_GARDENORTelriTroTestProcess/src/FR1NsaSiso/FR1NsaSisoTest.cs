@@ -12,7 +12,6 @@ using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.TestProcess.Common;
-using GARDENOR.TelriTro.TestProcess.FR1NsaSiso.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -649,7 +648,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                 id = Guid.NewGuid().ToString("N"),
                 name = Path.GetFileName(transPath),
                 result_id = testResultsId,
-                type = (int)GARDENOR.TelriTro.HAL.Interface.Common.Model.TestMode.Active_relevance,
+                type = (int)GARDENOR.TelriTro.HAL.Interface.Common.Model.ResultInfo.TestMode.Active_relevance,
                 path = Path.GetDirectoryName(targetPath),
                 create_time = createTime,
             };
@@ -1338,7 +1337,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
             double imag = 0;
             Algorithm.Common.Utils.ChangeLogPhaseToComplex(ref real, ref imag, activeResultModel.testResult, 0);
 
-            if (CommonFunction.IsInvalidMeasuredResult(testValueReal)) return new ReturnInfo(false);
+            if (CommonFunction.IsInvalidMeasuredResult(real)) return new ReturnInfo(false);
 
             testResultData.values.Clear();
             testResultData.values.Add(real);
@@ -1404,7 +1403,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                     }
 
                     // 连接
-                    if (!ConnectDUT().isOK)
+                    if (!(ret = ConnectDUT()).isOK)
                     {
                         if (!TestErr(ret.errorCode, ret.message).isOK)
                         {

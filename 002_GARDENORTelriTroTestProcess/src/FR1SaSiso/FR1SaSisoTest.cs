@@ -16,7 +16,6 @@ using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.Dao.Gtb;
 using GARDENOR.TelriTro.HAL.Interface.Common;
 using GARDENOR.TelriTro.HAL.Interface.Common.Model;
-using GARDENOR.TelriTro.HAL.Interface.DCL.Global;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter.Anritsu.Anritsu8000a;
@@ -858,7 +857,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
 
 
             LogHelper.Test(LogLevel.ToDo, "Turn OFF Signal");
-            FactoryDevice.Factory.GetAr8820cAndAr8000aNsaFunction().TurnOffCall();
+            FactoryDevice.Factory.GetMeterAnritsu8000A().TurnOffCall();
             DisposeAll();
 
             EndTest(status);
@@ -1207,7 +1206,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 Utils.ChangeLogPhaseToComplex(ref lineFitR, ref LineFitI, activeResult.testResult);
 
                 //非数
-                if (CommonFunction.IsInvalidMeasuredResult(real))
+                if (CommonFunction.IsInvalidMeasuredResult(lineFitR))
                 {
                     return new ReturnInfo(false);
                 }
@@ -1265,7 +1264,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
-                    if (!ConnectDUT().isOK)
+                    if (!(returnInfo = ConnectDUT()).isOK)
                     {
                         choose = this.TestErr(returnInfo.errorCode, returnInfo.message);
                         if (!choose.isOK)
