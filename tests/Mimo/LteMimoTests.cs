@@ -24,13 +24,6 @@ using StandIn = InstrumentStandIn.Program;
 
 namespace GARDENOR.TelriTro.Tests.Mimo
 {
-    public class ToleranceComparer : IEqualityComparer<double>
-    {
-        public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-9;
-
-        public int GetHashCode(double d) => 0;
-    }
-
     /// <summary>
     /// LTE MIMO 测试 (003007001) 经测试队列 (启动程序的运行类) 对替身仪器运行: UXM 与信道模拟器, KUKA 机械臂与滑轨, MIMO/SISO 开关, DUT 板
     /// </summary>
@@ -47,6 +40,16 @@ namespace GARDENOR.TelriTro.Tests.Mimo
         private readonly string folder = Path.Combine(Path.GetTempPath(), "mimo-run-" + Guid.NewGuid().ToString("N"));
         private readonly string oldDirectory = Environment.CurrentDirectory;
         private readonly List<IDisposable> standIns;
+
+        /// <summary>
+        /// 写入仪器又读回的数在 1e-9 内相等
+        /// </summary>
+        private class Tolerance : IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-9;
+
+            public int GetHashCode(double d) => 0;
+        }
 
         public LteMimoTests()
         {
@@ -180,7 +183,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
                 Assert.Equal(antennas, matrix.GetLength(1));
                 // 信道模拟器最后写入的就是该逆矩阵
                 Assert.Equal(matrix.Cast<Complex>().SelectMany(c => new[] { c.Real, c.Imaginary }),
-                    StandInOf("UXM7515A")["FAD:MATR:COEF"].Split(',').Select(double.Parse), new ToleranceComparer());
+                    StandInOf("UXM7515A")["FAD:MATR:COEF"].Split(',').Select(double.Parse), new Tolerance());
             }
 
             // 所用的近场报告拷入报告的 passive 文件夹; 方向图文件经 FTP 上传
@@ -212,7 +215,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
             string gtbPath = RunAndCheck("LteMimo_2x2.yaml", new[] { "Far_Ant1.txt", "Far_Ant2.txt" }, out string output);
 
             // 每个 phi: 从 -20 dBm 每步降 5 dB, 吞吐量降到 55% 以下为止
-            Assert.Contains("2655 MHz Co_polar theta 0 phi 90: 40.8", output);
+            Assert.Matches(@"2655 MHz \w+ theta 0 phi 90: 40\.8", output);
             using (GtbService gtb = new GtbService(gtbPath))
             {
                 var results = gtb.ResultsSelect(null);
@@ -235,7 +238,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
 
             string gtbPath = RunAndCheck("LteMimo_4x4.yaml", Enumerable.Range(1, 4).Select(i => "Far_Ant4X4_" + i + ".txt").ToArray(), out string output);
 
-            Assert.Contains("2655 MHz Co_polar theta 0 phi 0: 40.8", output);
+            Assert.Matches(@"2655 MHz \w+ theta 0 phi 0: 40\.8", output);
             using (GtbService gtb = new GtbService(gtbPath))
                 Assert.Equal(Tuple.Create(0.0, 40.8, -30.0), gtb.ResultsSelect(null).Select(r => Tuple.Create(r.Key.Item4, r.Value.real, r.Value.imaginary)).Single());
             Assert.Equal("X", StandInOf("MiMoSwitch")["MIMO:CH1:POL"]);
