@@ -100,7 +100,7 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
         {
             StringWriter output = new StringWriter();
             int code = new QueueRunner(new StringReader(input), output)
-                .Run(StationRunTests.Paras(templates.Select(t => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Nr5g", t))).ToArray()));
+                .Run(StationRunTests.NewParas(templates.Select(t => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Nr5g", t))).ToArray()));
             return Tuple.Create(code, output.ToString());
         }
 

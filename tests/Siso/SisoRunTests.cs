@@ -120,7 +120,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
         {
             output = output ?? new StringWriter();
             string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Siso", template));
-            int code = new QueueRunner(new StringReader(answers), output).Run(StationRunTests.Paras(from == null ? content : content.Replace(from, to)));
+            int code = new QueueRunner(new StringReader(answers), output).Run(StationRunTests.NewParas(from == null ? content : content.Replace(from, to)));
             return Tuple.Create(code, output.ToString());
         }
 

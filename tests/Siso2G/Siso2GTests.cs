@@ -135,7 +135,7 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
         public void TemplateRunsTrpAndTisIntoResultFiles(string file, string templateId, string function, double txPower, double sensitivity, string channel)
         {
             StringWriter output = new StringWriter();
-            int exitCode = new QueueRunner(new StringReader(string.Empty), output).Run(StationRunTests.Paras(Template(file, templateId)));
+            int exitCode = new QueueRunner(new StringReader(string.Empty), output).Run(StationRunTests.NewParas(Template(file, templateId)));
             Assert.True(exitCode == 0, output.ToString());
 
             List<t_test_results> reports = AppService.ResultTestsSelect().Where(r => r.func_meter_id == templateId).ToList();

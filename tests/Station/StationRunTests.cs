@@ -67,9 +67,17 @@ namespace GARDENOR.TelriTro.Tests.Station
         /// <summary>
         /// 队列的模板: 测试ID 为 t1, t2 ...
         /// </summary>
-        internal static List<TestTemplatePara> Paras(params string[] contents)
+        private static List<TestTemplatePara> Paras(params string[] contents)
         {
             return contents.Select((c, i) => new TestTemplatePara { Content = c, TestID = "t" + (i + 1) }).ToList();
+        }
+
+        /// <summary>
+        /// 同启动程序: 每个模板一个新的测试ID
+        /// </summary>
+        internal static List<TestTemplatePara> NewParas(params string[] contents)
+        {
+            return contents.Select(c => new TestTemplatePara { Content = c, TestID = Guid.NewGuid().ToString("N") }).ToList();
         }
 
         /// <summary>
