@@ -154,7 +154,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
         private static int Run(string content, string answers, out string output)
         {
             StringWriter writer = new StringWriter();
-            int exit = new QueueRunner(new StringReader(answers), writer).Run(Station.StationRunTests.Paras(content));
+            int exit = new QueueRunner(new StringReader(answers), writer).Run(Station.StationRunTests.NewParas(content));
             output = writer.ToString();
             return exit;
         }
