@@ -58,12 +58,6 @@ namespace GARDENOR.TelriTro.Tests.Mimo
             AppService.DbPath = Path.Combine(folder, "app.db");
             GtbService.CreateFile(GtbService.TemplateFile);
 
-            // 基站天线方向图随程序在 Component/Directional_Diagram 中
-            string diagram = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Component", "Directional_Diagram");
-            Directory.CreateDirectory(diagram);
-            foreach (string bs in new[] { "BS_Ant1.txt", "BS_Ant2.txt" })
-                File.WriteAllLines(Path.Combine(diagram, bs), new[] { "begin_<parameters>", "format free", "end_<parameters>", "9.00000000E+001\t0.00000000E+000\t0.00000000E+000\t0.00000000E+000\t0.00000000E+000\t0.00000000E+000\t" });
-
             object Device(string id, string name, string addr, object extension = null) => new
             {
                 deviceInfo = new { ID = id, Name = name, Addr = addr, Simulator = false },
