@@ -12,7 +12,7 @@ namespace GARDENOR.TelriTro.Base.Model
         public DependentFileSetting DependentFile = new DependentFileSetting();
 
         /// <summary>
-        /// 网络地址 (原先写在代码中): "cmFtpServer" 信道模拟器的 FTP 服务 (host:port), "wifiDutIp" WiFi DUT 的 IP
+        /// 网络地址 (原先写在代码中): "cmFtpServer" 信道模拟器的 FTP 服务 (host:port); 仪表自己的参数 (如 CMW270 的 "DutIp") 在其 extension 中
         /// </summary>
         public Dictionary<string, string> Network = new Dictionary<string, string>();
     }

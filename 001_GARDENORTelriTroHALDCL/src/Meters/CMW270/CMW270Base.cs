@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using GARDENOR.TelriTro.HAL.Interface.Common;
@@ -7,6 +8,7 @@ using GARDENOR.TelriTro.HAL.Interface.Common.Model;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
+using GARDENOR.TelriTro.Base.Common;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
 {
@@ -469,9 +471,21 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
 
         #region Private Functions
 
+        /// <summary>
+        /// 仪表参数: 设置文件中本仪表 extension 的同名项, 没有或无法转换时用默认值
+        /// </summary>
         protected T GetParaValueSafe<T>(string key, T dflt)
         {
-            return dflt;
+            string value = CfgSetting.Setting?.Equipment?.meters?.FirstOrDefault(m => m.deviceInfo?.ID == DeviceID)?.extension?.Get(key);
+            if (value == null) return dflt;
+            try
+            {
+                return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            }
+            catch (FormatException)
+            {
+                return dflt;
+            }
         }
 
         #endregion
