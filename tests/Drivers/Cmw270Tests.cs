@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC;
+using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.GSM;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI;
 using GARDENOR.TelriTro.HAL.Interface.Common;
@@ -186,6 +187,12 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(simulator.InitTemplate(model).isOK);
                 Simulated(simulator.DataCapture(EnumModeType.TRP, out double simTrp), simTrp);
                 Simulated(simulator.DataCapture(EnumModeType.TIS, out double simTis, 5.0), simTis);
+
+                // GSM 只有模拟器 (没有 CMW270 GSM 驱动), 同样的调用
+                CMW270GSMSimulator gsm = new CMW270GSMSimulator();
+                Assert.True(gsm.InitTemplate(new MeterParameterGSM()).isOK);
+                Simulated(gsm.DataCapture(EnumModeType.TRP, out double gsmTrp), gsmTrp);
+                Simulated(gsm.DataCapture(EnumModeType.TIS, out double gsmTis, 5.0), gsmTis);
             }
         }
 
