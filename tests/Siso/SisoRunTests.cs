@@ -11,7 +11,6 @@ using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.App;
 using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.Dao.Gtb;
-using GARDENOR.TelriTro.HAL.DCL.Controllers;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW500;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
@@ -19,7 +18,6 @@ using GARDENOR.TelriTro.Station;
 using GARDENOR.TelriTro.TestProcess.Service;
 using InstrumentStandIn;
 using Microsoft.Data.Sqlite;
-using Newtonsoft.Json;
 using GARDENOR.TelriTro.Tests.Station;
 using Xunit;
 
@@ -35,48 +33,11 @@ namespace GARDENOR.TelriTro.Tests.Siso
     /// 当前目录, 应用数据库与设置都换成临时的, 不与其他测试并行
     /// </summary>
     [Collection("Siso")]
-    public class SisoRunTests : IDisposable
+    public class SisoRunTests : SisoStation
     {
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string oldDataFolder = GlobalConfig.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "telritro-" + Guid.NewGuid().ToString("N"));
-        private readonly List<Instrument> standIns = new List<Instrument>();
-
-        public SisoRunTests()
+        public SisoRunTests() : base(Tuple.Create(CMW500.DeviceID, "R&S CMW500"), Tuple.Create(CMW270Base.DeviceID, "R&S CMW270"))
         {
-            Directory.CreateDirectory(folder);
-            Environment.CurrentDirectory = folder;
-            AppService.DbPath = Path.Combine(folder, "app.db");
-            object Device(string id, string name, object extension = null)
-            {
-                standIns.Add(Instrument.Start(id));
-                return new { deviceInfo = new { ID = id, Name = name, Addr = standIns.Last().Address, Simulator = false }, extension = extension ?? new { } };
-            }
-            File.WriteAllText("Setting.json", JsonConvert.SerializeObject(new
-            {
-                Equipment = new
-                {
-                    meters = new[] { Device(CMW500.DeviceID, "R&S CMW500"), Device(CMW270Base.DeviceID, "R&S CMW270") },
-                    controllers = new[]
-                    {
-                        Device(PositionController.DeviceID, "Positioner"),
-                        Device(Turntable.DeviceID, "Turntable", new { direction = "0" }),
-                        Device(SisoSwitch.DeviceID, "SISO switch"),
-                        Device(LinkControl.DeviceID, "Link control"),
-                    },
-                },
-            }));
-            CfgSetting.Load("Setting.json");
             CreatePassiveReport();
-        }
-
-        public void Dispose()
-        {
-            standIns.ForEach(s => s.Dispose());
-            Environment.CurrentDirectory = oldDirectory;
-            GlobalConfig.DataFolder = oldDataFolder;
-            AppService.DbPath = null;
-            Directory.Delete(folder, true);
         }
 
         /// <summary>
@@ -86,16 +47,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
         private static void CreatePassiveReport()
         {
             const string frequency = "1950,2140,2412,2441,5180";
-            Assert.True(FileHelper.CopyFile(GtbService.TemplateFile, "passive.gtb"));
-            GtbMetaModel meta = new GtbMetaModel
-            {
-                Template = "id: '001005001'\nmodeFreq: {frequency: '" + frequency + "'}\n",
-                ResultScale = GlobalConfig.ResultScale,
-                ThetaScale = GlobalConfig.ThetaScale,
-                PhiScale = GlobalConfig.PhiScale,
-                FreqScale = GlobalConfig.FreqScale,
-            };
-            List<Result> results = FreqChgHelper.FreqChg(frequency).SelectMany(freq => new[]
+            CreatePassiveReport("passive.gtb", frequency, FreqChgHelper.FreqChg(frequency), freq => new[]
             {
                 new Result { freq = freq, polar = Polar.Theta, theta = 90, phi = 0, columnValue = new List<double> { 1, 0 } },
                 new Result { freq = freq, polar = Polar.Phi, theta = 90, phi = 0, columnValue = new List<double> { 0.5, 0 } },
@@ -103,14 +55,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
                 new Result { freq = freq, polar = Polar.Phi, theta = 90, phi = 180, columnValue = new List<double> { 0, 1 } },
                 new Result { freq = freq, polar = Polar.Total, theta = 90, phi = 0, columnValue = new List<double> { 1.1, 0 } },
                 new Result { freq = freq, polar = Polar.Total, theta = 90, phi = 180, columnValue = new List<double> { 0, 1.1 } },
-            }).ToList();
-            using (GtbService gtb = new GtbService("passive.gtb"))
-            {
-                gtb.MetaDeleteAll();
-                gtb.MetaInsert(meta.GetMeta());
-                gtb.ResultsInsert(results, new List<string> { "real", "imaginary" }, gtb.SelectScale());
-            }
-            AppService.TestResultsInsert(new t_test_results { id = "passive", name = "passive.gtb", func_meter_id = "001005001", path = ".", state = 2, create_time = new DateTime(2024, 1, 2) });
+            });
         }
 
         /// <summary>

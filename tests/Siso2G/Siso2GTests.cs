@@ -4,23 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Interface.ITestProcess;
 using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.Base.Model.App;
 using GARDENOR.TelriTro.Dao.App;
 using GARDENOR.TelriTro.Dao.Gtb;
-using GARDENOR.TelriTro.HAL.DCL.Controllers;
 using GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821C;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW500;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
-using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using GARDENOR.TelriTro.Station;
 using GARDENOR.TelriTro.TestProcess.Gsm;
 using GARDENOR.TelriTro.TestProcess.Service;
 using InstrumentStandIn;
 using Microsoft.Data.Sqlite;
-using Newtonsoft.Json;
+using GARDENOR.TelriTro.Tests.Siso;
 using GARDENOR.TelriTro.Tests.Station;
 using Xunit;
 
@@ -32,67 +29,18 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
     /// 改设置, 当前目录与测试队列: 与其他单探头运行测试同在不并行的 "Siso" 集合
     /// </summary>
     [Collection("Siso")]
-    public class Siso2GTests : IDisposable
+    public class Siso2GTests : SisoStation
     {
-        private readonly string oldDirectory = Environment.CurrentDirectory;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "telritro-" + Guid.NewGuid().ToString("N"));
-        private readonly List<Instrument> standIns;
-
-        public Siso2GTests()
+        public Siso2GTests() : base(Tuple.Create(CMW500.DeviceID, "R&S CMW500"), Tuple.Create(Anritsu8821C.DeviceID, "Anritsu MT8821C"))
         {
-            Directory.CreateDirectory(folder);
-            Environment.CurrentDirectory = folder;
-            // 每台设备一个替身 (任选空闲端口), 设置文件指向它们
-            standIns = new List<Instrument>();
-            object Device(string id, string name, object extension = null)
-            {
-                standIns.Add(Instrument.Start(id));
-                return new { deviceInfo = new { ID = id, Name = name, Addr = standIns.Last().Address, Simulator = false }, extension = extension ?? new { } };
-            }
-            File.WriteAllText("Setting.json", JsonConvert.SerializeObject(new
-            {
-                Equipment = new
-                {
-                    meters = new[] { Device(CMW500.DeviceID, "R&S CMW500"), Device(Anritsu8821C.DeviceID, "Anritsu MT8821C") },
-                    controllers = new[]
-                    {
-                        Device(PositionController.DeviceID, "Positioner"),
-                        Device(Turntable.DeviceID, "Turntable", new { direction = "0" }),
-                        Device(SisoSwitch.DeviceID, "SISO switch"),
-                        Device(LinkControl.DeviceID, "Link control"),
-                    },
-                },
-            }));
-            CfgSetting.Load("Setting.json");
-
             // 无源测试的报告: 登记在应用数据库中
-            Directory.CreateDirectory("Passive");
-            FileHelper.CopyFile(GtbService.TemplateFile, "Passive/Passive.gtb");
-            using (GtbService gtb = new GtbService("Passive/Passive.gtb"))
+            CreatePassiveReport("Passive/Passive.gtb", "800-1800:200", new[] { 800.0, 1000.0, 1800.0 }, f => new[]
             {
-                gtb.MetaDeleteAll();
-                gtb.MetaInsert(new GtbMetaModel
-                {
-                    Template = "id: '001005001'\nmodeFreq: {frequency: '800-1800:200'}\n",
-                    ResultScale = GlobalConfig.ResultScale, ThetaScale = GlobalConfig.ThetaScale, PhiScale = GlobalConfig.PhiScale, FreqScale = GlobalConfig.FreqScale,
-                }.GetMeta());
-                gtb.ResultsInsert(new[] { 800.0, 1000.0, 1800.0 }.SelectMany(f => new[]
-                {
-                    new Result { freq = f, polar = Polar.Theta, theta = 90, phi = 0, columnValue = new List<double> { 0.5, 0 } },
-                    new Result { freq = f, polar = Polar.Phi, theta = 90, phi = 0, columnValue = new List<double> { 0.1, 0 } },
-                    new Result { freq = f, polar = Polar.Theta, theta = 90, phi = 180, columnValue = new List<double> { 0.25, 0 } },
-                    new Result { freq = f, polar = Polar.Phi, theta = 90, phi = 180, columnValue = new List<double> { 0.5, 0 } },
-                }).ToList(), new List<string> { "real", "imaginary" }, gtb.SelectScale());
-            }
-            AppService.TestResultsInsert(new t_test_results { id = "passive", name = "Passive.gtb", func_meter_id = "001005001", path = "Passive", state = 2, create_time = DateTime.Now });
-        }
-
-        public void Dispose()
-        {
-            FactoryDevice.Factory.DisposeAllDeviceConnect();
-            standIns.ForEach(s => s.Dispose());
-            Environment.CurrentDirectory = oldDirectory;
-            Directory.Delete(folder, true);
+                new Result { freq = f, polar = Polar.Theta, theta = 90, phi = 0, columnValue = new List<double> { 0.5, 0 } },
+                new Result { freq = f, polar = Polar.Phi, theta = 90, phi = 0, columnValue = new List<double> { 0.1, 0 } },
+                new Result { freq = f, polar = Polar.Theta, theta = 90, phi = 180, columnValue = new List<double> { 0.25, 0 } },
+                new Result { freq = f, polar = Polar.Phi, theta = 90, phi = 180, columnValue = new List<double> { 0.5, 0 } },
+            });
         }
 
         /// <summary>
@@ -102,11 +50,6 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
         {
             string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Siso2G", file));
             return content.Replace("id: '" + templateId.Substring(0, 3) + "002001'", "id: '" + templateId + "'");
-        }
-
-        private Instrument StandIn(string name)
-        {
-            return standIns.First(i => i.Profile.Name == name);
         }
 
         private static List<double[]> Query(string path, string sql)
