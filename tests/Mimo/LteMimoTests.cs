@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Numerics;
 using GARDENOR.TelriTro.Base.Common;
 using GARDENOR.TelriTro.Base.Model;
@@ -17,6 +15,7 @@ using GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Controllers;
 using GARDENOR.TelriTro.HAL.LAL.DeviceControl;
 using GARDENOR.TelriTro.Station;
+using GARDENOR.TelriTro.Tests.Lal;
 using InstrumentStandIn;
 using Newtonsoft.Json;
 using Xunit;
@@ -68,14 +67,14 @@ namespace GARDENOR.TelriTro.Tests.Mimo
             {
                 Equipment = new
                 {
-                    meters = new[] { Device(UXM7515A.DeviceID, "Keysight UXM E7515A", Local(FreePort())) },
+                    meters = new[] { Device(UXM7515A.DeviceID, "Keysight UXM E7515A", Local(FactoryDeviceTests.FreePort())) },
                     controllers = new[]
                     {
-                        Device(SisoSwitch.DeviceID, "SISO switch", Local(FreePort())),
-                        Device(MiMoSwitch.DeviceID, "MIMO switch", Local(FreePort())),
+                        Device(SisoSwitch.DeviceID, "SISO switch", Local(FactoryDeviceTests.FreePort())),
+                        Device(MiMoSwitch.DeviceID, "MIMO switch", Local(FactoryDeviceTests.FreePort())),
                         Device(DUTBoard.DeviceID, "DUT board", Local(DutPort)),
                         // 四条臂各一个回环地址 (固定端口 54600), 滑轨为内存中的 PLC
-                        Device(MiMoArmKuka.DeviceID, "KUKA", Local(FreePort()), Enumerable.Range(1, 4).SelectMany(i => new[]
+                        Device(MiMoArmKuka.DeviceID, "KUKA", Local(FactoryDeviceTests.FreePort()), Enumerable.Range(1, 4).SelectMany(i => new[]
                         {
                             new KeyValuePair<string, string>("Ch" + i + "Addr", "127.0.0.8" + i + ":" + FunctionKuKa.Port),
                             new KeyValuePair<string, string>("Ch" + i + "Slide", "127.0.0.8" + i),
@@ -83,7 +82,7 @@ namespace GARDENOR.TelriTro.Tests.Mimo
                     },
                 },
                 DependentFile = new { armMap = new { Path = Path.Combine(GlobalConfig.DataFolder, "ArmMap.txt") } },
-                Network = new { cmFtpServer = "127.0.0.1:" + FreePort() },
+                Network = new { cmFtpServer = "127.0.0.1:" + FactoryDeviceTests.FreePort() },
             }));
             standIns = StandIn.Start(setting, Path.Combine(folder, "ftp"), TextWriter.Null);
             CfgSetting.Load(setting);
@@ -101,15 +100,6 @@ namespace GARDENOR.TelriTro.Tests.Mimo
         private static string Local(int port)
         {
             return "TCPIP0::127.0.0.1::" + port + "::SOCKET";
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private Instrument StandInOf(string profile, string address = "127.0.0.1")

@@ -33,7 +33,7 @@ namespace GARDENOR.TelriTro.Algorithm
             var points = results.GroupBy(r => Tuple.Create(r.Key.Item3, r.Key.Item4))
                 .Select(g => new
                 {
-                    weight = Math.Sin(g.Key.Item1 * Math.PI / 180),
+                    weight = Math.Sin(Utils.DegreeToRadian(g.Key.Item1)),
                     power = g.Sum(r => isTis ? 1 / Utils.LogToReal(r.Value.real) : Utils.LogToReal(r.Value.real)),
                 }).ToList();
             double weightSum = points.Sum(p => p.weight);

@@ -83,8 +83,8 @@ namespace GARDENOR.TelriTro.Algorithm.Common
         /// </summary>
         public static void ChangeLogPhaseToComplex(ref double real, ref double imaginary, double logValue, double phase = 0)
         {
-            double magnitude = Math.Pow(10, logValue / 20);
-            double radian = phase * Math.PI / 180;
+            double magnitude = logValue.LogToReal(20);
+            double radian = DegreeToRadian(phase);
             real = magnitude * Math.Cos(radian);
             imaginary = magnitude * Math.Sin(radian);
         }
@@ -105,7 +105,7 @@ namespace GARDENOR.TelriTro.Algorithm.Common
         public static void ChangeComplexToLogPhase(double real, double imaginary, out double logValue, out double phase)
         {
             logValue = 10 * Math.Log10(real * real + imaginary * imaginary);
-            phase = Math.Atan2(imaginary, real) * 180 / Math.PI;
+            phase = RadianToDegree(Math.Atan2(imaginary, real));
         }
 
         /// <summary>
