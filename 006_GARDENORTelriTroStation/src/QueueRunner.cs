@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,7 +17,7 @@ using GARDENOR.TelriTro.TestProcess.Service;
 namespace GARDENOR.TelriTro.Station
 {
     /// <summary>
-    /// 运行测试队列 (在授权检查之后): 打印状态, 原始数据, 异常与结果文件; 异常时的选择 (重试或取消) 读自输入
+    /// 运行测试队列 (在授权检查之后): 打印状态, 原始数据, 异常与结果文件; 输入的每一行是队列的一个命令, 异常时的选择 (重试或取消) 也读自输入
     /// </summary>
     public class QueueRunner
     {
@@ -25,11 +26,21 @@ namespace GARDENOR.TelriTro.Station
         private readonly TestTaskService service = TestTaskService.Factory;
         private readonly ManualResetEvent queueEnd = new ManualResetEvent(false);
         private readonly Dictionary<string, TestStatus> lastStatus = new Dictionary<string, TestStatus>();
+        /// <summary>
+        /// 提示等待时读到的行: 提示的回答
+        /// </summary>
+        private readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+        private volatile bool prompting;
+
+        /// <summary>
+        /// 队列的命令
+        /// </summary>
+        public const string Commands = "commands: add <template.yaml> | suspend [<testID>] | resume <testID> | next <testID> | startnext [<testID>] | cancel <testID>... | cancelall | stop";
 
         public QueueRunner(TextReader input, TextWriter output)
         {
             this.input = input;
-            this.output = output;
+            this.output = TextWriter.Synchronized(output);
         }
 
         /// <summary>
@@ -38,7 +49,7 @@ namespace GARDENOR.TelriTro.Station
         /// <returns>0 全部测试成功, 否则 1</returns>
         public int Run(List<TestTemplatePara> paras)
         {
-            paras.ForEach(p => AppService.TaskItemsInsert(new t_task_items { id = p.TestID, func_meter_id = TemplateBase.GetTemplateID(p.Content) ?? string.Empty }));
+            paras.ForEach(InsertTask);
             return Execute(() =>
             {
                 ReturnInfo ri = service.CreateNewTestQueue(paras);
@@ -47,6 +58,16 @@ namespace GARDENOR.TelriTro.Station
                 if (!ri.isOK) output.WriteLine("test {0} failed its check", testID);
                 return ri.isOK ? service.RunTestQueue() : ri;
             });
+        }
+
+        /// <summary>
+        /// 测试的任务记录 (t_task_items); 打印测试ID, 供命令使用
+        /// </summary>
+        private void InsertTask(TestTemplatePara para)
+        {
+            string templateID = TemplateBase.GetTemplateID(para.Content) ?? string.Empty;
+            AppService.TaskItemsInsert(new t_task_items { id = para.TestID, func_meter_id = templateID });
+            output.WriteLine("test {0} ({1}): {2}", para.TestID, templateID, Name(TestStatus.Wait));
         }
 
         /// <summary>
@@ -79,6 +100,7 @@ namespace GARDENOR.TelriTro.Station
                     output.WriteLine("not started: " + msg);
                     return 1;
                 }
+                new Thread(ReadCommands) { IsBackground = true }.Start();
                 queueEnd.WaitOne();
                 // 队列线程在最后一个测试之后还等待一个测试间隔才退出
                 Thread.Sleep(TestTaskService.TestInterval + 100);
@@ -129,10 +151,70 @@ namespace GARDENOR.TelriTro.Station
             output.WriteLine("test {0} error {1}: {2}", testID, errorCode, msg);
             if (!isContinue)
                 return null;
+            prompting = true;
             output.Write("retry or cancel? [r/c] ");
-            string answer = input.ReadLine();
+            answers.TryTake(out string answer, Timeout.Infinite);
+            prompting = false;
             output.WriteLine(answer);
             return new ReturnInfo(answer == null || !answer.Trim().StartsWith("r", StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// 唯一读输入者: 提示等待时, 下一行是它的回答, 否则是一个命令; 输入结束后, 提示取消
+        /// </summary>
+        private void ReadCommands()
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                if (prompting)
+                    answers.Add(line);
+                else
+                    Command(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            answers.CompleteAdding();
+        }
+
+        /// <summary>
+        /// 执行一个命令, 测试ID 同运行所打印的; 失败时打印其信息 (没有当前测试时, 服务的部分命令抛出异常; 读不到的模板也是)
+        /// </summary>
+        private void Command(string[] words)
+        {
+            if (words.Length == 0) return;
+            string id = words.Length > 1 ? words[1] : null;
+            ReturnInfo ri;
+            try
+            {
+                switch (words[0])
+                {
+                    case "add" when id != null: ri = Add(id); break;
+                    case "suspend": ri = id == null ? service.SuspendTest() : service.SuspendTest(id); break;
+                    case "resume" when id != null: ri = service.ResumeTest(id); break;
+                    case "next" when id != null: ri = service.SetNextTest(id); break;
+                    case "startnext": ri = id == null ? service.StartNext() : service.StartNext(id); break;
+                    case "cancel" when id != null: ri = words.Length == 2 ? service.CancelTest(id) : service.CancelTests(words.Skip(1).ToArray()); break;
+                    case "cancelall": ri = service.CancelAllTests(); break;
+                    case "stop": ri = service.EmergencyStop(); break;
+                    default: output.WriteLine(Commands); return;
+                }
+            }
+            catch (Exception e)
+            {
+                ri = new ReturnInfo(false, 0, e.Message);
+            }
+            if (!ri.isOK)
+                output.WriteLine("{0}: {1}", string.Join(" ", words), string.IsNullOrEmpty(ri.message) ? "failed" : ri.message);
+        }
+
+        /// <summary>
+        /// 把模板加入队列: 一个新的测试ID 与一条任务记录, 同 run; 然后检查队列 (测试在检查时读模板与路损)
+        /// </summary>
+        private ReturnInfo Add(string file)
+        {
+            TestTemplatePara para = new TestTemplatePara { Content = File.ReadAllText(file), TestID = Guid.NewGuid().ToString("N") };
+            InsertTask(para);
+            ReturnInfo ri = service.AddTestObject(para);
+            return ri.isOK ? service.CheckTestQueue(out string _) : ri;
         }
     }
 }

@@ -137,8 +137,9 @@ namespace GARDENOR.TelriTro.Tests.Mimo
         /// </summary>
         private static int Run(string content, string answers, out string output)
         {
-            StringWriter writer = new StringWriter();
-            int exit = new QueueRunner(new StringReader(answers), writer).Run(Station.StationRunTests.NewParas(content));
+            Station.Operator writer = new Station.Operator(answers);
+            int exit = new QueueRunner(writer.Input, writer).Run(Station.StationRunTests.NewParas(content));
+            writer.Input.End();
             output = writer.ToString();
             return exit;
         }

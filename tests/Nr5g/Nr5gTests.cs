@@ -98,9 +98,10 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
         /// </summary>
         private static Tuple<int, string> Run(string input, params string[] templates)
         {
-            StringWriter output = new StringWriter();
-            int code = new QueueRunner(new StringReader(input), output)
+            Operator output = new Operator(input);
+            int code = new QueueRunner(output.Input, output)
                 .Run(StationRunTests.NewParas(templates.Select(t => File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Nr5g", t))).ToArray()));
+            output.Input.End();
             return Tuple.Create(code, output.ToString());
         }
 

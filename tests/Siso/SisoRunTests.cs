@@ -63,9 +63,11 @@ namespace GARDENOR.TelriTro.Tests.Siso
         /// </summary>
         private static Tuple<int, string> Run(string template, string answers = "", TextWriter output = null, string from = null, string to = null)
         {
-            output = output ?? new StringWriter();
+            Operator screen = new Operator(answers);
+            output = output ?? screen;
             string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Siso", template));
-            int code = new QueueRunner(new StringReader(answers), output).Run(StationRunTests.NewParas(from == null ? content : content.Replace(from, to)));
+            int code = new QueueRunner(screen.Input, output).Run(StationRunTests.NewParas(from == null ? content : content.Replace(from, to)));
+            screen.Input.End();
             return Tuple.Create(code, output.ToString());
         }
 

@@ -179,41 +179,48 @@ namespace GARDENOR.TelriTro.Tests.Station
                 }
             };
             service.OnTestStatus += onStatus;
+            TypedInput input = new TypedInput();
+            File.WriteAllText("added.yaml", Template);
             try
             {
-                Task<int> run = Task.Run(() => new QueueRunner(new StringReader(""), output).Run(Paras(Template, Template, Template, Template, Template)));
+                // 命令键入启动程序的输入, 同操作员
+                Task<int> run = Task.Run(() => new QueueRunner(input, output).Run(Paras(Template, Template, Template, Template)));
                 Assert.True(held.TryTake(out string current, 10000));
                 Assert.Equal("t1", current);
-                Assert.True(service.SuspendTest("t1").isOK);
-                Assert.False(service.ResumeTest("t2").isOK);
-                Assert.True(service.ResumeTest("t1").isOK);
-                Assert.False(service.SetNextTest("x").isOK);
-                Assert.True(service.SetNextTest("t3").isOK);
-                Assert.True(service.StartNext().isOK);
+                input.Type("suspend t1", "resume t2", "resume t1", "next x", "next t3", "startnext");
 
                 Assert.True(held.TryTake(out current, 10000));
                 Assert.Equal("t3", current);
-                Assert.Equal("not found test where ID = x", service.StartNext("x").message);
-                Assert.True(service.StartNext("t4").isOK);
+                input.Type("add added.yaml", "startnext x", "startnext t4");
 
                 Assert.True(held.TryTake(out current, 10000));
                 Assert.Equal("t4", current);
-                Assert.False(service.CancelTest("t2").isOK);
-                Assert.True(service.CancelTest("t4").isOK);
+                input.Type("cancel t2", "help", "cancel t2 t4");
 
                 Assert.True(held.TryTake(out current, 10000));
-                Assert.Equal("t2", current);
-                Assert.True(service.CancelAllTests().isOK);
+                input.Type("cancelall");
                 Assert.Equal(1, run.Result);
+                // 队列结束后没有当前测试: 服务抛出的异常作为命令的失败打印, 程序不停
+                input.Type("next t1", "add missing.yaml");
+                input.End();
+                Assert.True(input.Read.WaitOne(10000));
             }
             finally
             {
+                input.End();
                 service.OnTestStatus -= onStatus;
             }
-            Assert.Equal(new[] { "t1", "t3", "t4", "t2" }, started);
+            string added = Regex.Matches(output.ToString(), @"test (\w+) \(001005001\): Wait").Cast<Match>().Last().Groups[1].Value;
+            Assert.Equal(new[] { "t1", "t3", "t4", added }, started);
+            Assert.Equal("001005001", AppService.QueryTaskItembyId(added).func_meter_id);
             Assert.All(started, id => Assert.Equal(TestStatus.Defect, statuses[id].Last()));
             Assert.Contains(TestStatus.Suspend, statuses["t1"]);
             Assert.Equal(4, AppService.ResultTestsSelect().Where(r => r.state == 1).Select(r => r.path).Distinct().Count());
+            // 命令的打印: 失败的命令与命令列表
+            string[] printed = output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).Where(l => !Regex.IsMatch(l, @"^(\d|test |report |$)")).ToArray();
+            Assert.Equal(new[] { "resume t2: failed", "next x: not found test where ID = x", "startnext x: not found test where ID = x", "cancel t2: failed", QueueRunner.Commands }, printed.Take(5));
+            Assert.StartsWith("next t1: Object reference not set", printed[5]);
+            Assert.StartsWith("add missing.yaml: Could not find file", printed[6]);
         }
 
         [Fact]
@@ -231,7 +238,8 @@ namespace GARDENOR.TelriTro.Tests.Station
         public void FailedPointIsRetriedOrCancelledFromInput()
         {
             BlockingCollection<string> held = HoldFirstPoints();
-            Task<int> run = Task.Run(() => new QueueRunner(new StringReader("r\nc\n"), output).Run(Paras(Template)));
+            Operator output = new Operator("r\nc\n");
+            Task<int> run = Task.Run(() => new QueueRunner(output.Input, output).Run(Paras(Template)));
             Assert.True(held.TryTake(out string _, 10000));
             StandIn("PositionController").Dispose();
             release.Set();
