@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using GARDENOR.TelriTro.Algorithm.Common;
 using GARDENOR.TelriTro.Algorithm.GtbManage;
 using GARDENOR.TelriTro.Algorithm.KeyValue;
@@ -165,6 +166,48 @@ namespace GARDENOR.TelriTro.Tests.Base
             Assert.Equal(-20 - 20 * Math.Log10(0.5), trp.powerRev, 6);
             Assert.Equal("RX", tis.direction);
             Assert.Equal(-20 + 20 * Math.Log10(0.5), tis.powerRev, 6);
+        }
+
+        /// <summary>
+        /// 取消测试时写入结果的线程被中止 (Abort): 只出现 ThreadAbortException, 文件中只有整批的结果
+        /// </summary>
+        [Fact]
+        public void AbortedResultsInsertLeavesWholeBatchesAndOnlyThreadAbort()
+        {
+            string path = CreateGtb("abort.gtb", "id: '001001001'", null, new List<Result>());
+            Random random = new Random(1);
+            int batch = 0;
+            for (int i = 0; i < 60; i++)
+            {
+                Exception error = null;
+                Thread writer = new Thread(() =>
+                {
+                    try
+                    {
+                        using (GtbService gtb = new GtbService(path))
+                        {
+                            while (true)
+                            {
+                                batch++;
+                                gtb.ResultsInsert(Enumerable.Range(0, 100).Select(f => Point(f, Polar.Phi, batch, 0, 1)).ToList(), new List<string> { "real", "imaginary" }, gtb.SelectScale());
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                });
+                writer.Start();
+                Thread.Sleep(random.Next(5, 30));
+                writer.Abort();
+                writer.Join();
+                Assert.IsType<ThreadAbortException>(error);
+            }
+            using (GtbService gtb = new GtbService(path))
+            {
+                Assert.Equal(0, gtb.ResultsSelect(null).Count % 100);
+            }
         }
     }
 }

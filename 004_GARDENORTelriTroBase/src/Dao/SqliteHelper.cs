@@ -44,16 +44,21 @@ namespace GARDENOR.TelriTro.Dao
 
         /// <summary>
         /// 在一个事务中对每一项执行语句
+        /// 事务在 finally 中执行: 取消测试时的线程中止 (Abort) 推迟到事务结束之后, 文件中是全部行或没有一行
         /// </summary>
         public static void ExecuteEach<T>(SqliteConnection connection, string sql, IEnumerable<T> items, Func<T, object[]> args)
         {
-            using (SqliteTransaction transaction = connection.BeginTransaction())
+            try { }
+            finally
             {
-                foreach (T item in items)
+                using (SqliteTransaction transaction = connection.BeginTransaction())
                 {
-                    Execute(connection, sql, args(item));
+                    foreach (T item in items)
+                    {
+                        Execute(connection, sql, args(item));
+                    }
+                    transaction.Commit();
                 }
-                transaction.Commit();
             }
         }
 
