@@ -200,7 +200,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
 
         /// <summary>
         /// 所测链路的 EIS: 从 testPower 起以 maxStep 粗搜 (smallPacket 个子帧, 判据 riskThreshold),
-        /// 到误块率超出后退回一步, 以 minStep 细搜 (largePacket 个子帧, 判据 threshold); 结果为最后一个满足判据的电平.
+        /// 到误块率超出后回到最后一个满足判据的电平之上一步, 以 minStep 细搜 (largePacket 个子帧, 判据 threshold); 结果为最后一个满足判据的电平.
         /// isTrigger (模板 triggerLTE): 每轮搜索前经 LTE 锚点重新接通 (Reconnect), 否则只接通所测链路.
         /// </summary>
         public ReturnInfo ReadEis(TypeOfTestNSA type, bool isTrigger, int largePacket, int smallPacket, int inputPower, int testPower,
@@ -238,9 +238,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
                     }
                     if (level < lower)
                     {
-                        double swap = level;
-                        level = lower;
-                        lower = swap;
+                        lower = level;
                     }
                     level -= step;
                 }
@@ -251,7 +249,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
                     return new ReturnInfo(true, 0, eis >= testPower ? "result is unreliable" : string.Empty);
                 }
                 lower = level - step;
-                level += step * 2;
+                level += step * 3;
                 step = minStep;
                 packet = largePacket;
                 risk = threshold;
