@@ -124,8 +124,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
         private int signalNo = 1;
         private int queryDelay = 50;
         private int eirpTrgTimeOutCnt = 0;
-        protected int ulMsTmt = 2;
-        protected int dlMsTmt = 30;
+        protected int ulMsTmt = 2000;
+        protected int dlMsTmt = 30000;
 
         private double enpCon = 10;
         private double enpDft = 15;
