@@ -280,7 +280,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
 
             bool tempTimeout = gpib.Collect<string>(GetCmd(cmdName), out retVal, args);
 
-            return retVal;
+            return tempTimeout ? retVal : ifError;
         }
 
 
