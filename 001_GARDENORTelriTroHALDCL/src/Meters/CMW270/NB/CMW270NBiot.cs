@@ -35,7 +35,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
         private double uplinkFrequency = 0.0;
         private int downlinkChannel = 0;
         private double downlinkFrequency = 0.0;
-        private int dlMsTmt = 30;
+        private int dlMsTmt = 30000;
         private int currentChannel = 0;
         private double olnp = -20.0;
         private double cltp = 23.0;
@@ -1320,7 +1320,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                         if (ah + ai > nbiotModel.publicPart.worstEISThreshold)
                         {
                             sens = nbiotModel.publicPart.worstEISThreshold.Value;
-                            break;
+                            goto skip;
                         }//end if
                         sRngMax = ah;
                         break;
@@ -1329,7 +1329,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     this.MoveInSrch(ai);
                 }//end while
 
-                sRngDt = nbiotModel.publicPart.eisTailAllowed.Value ? (sRngMax - sRngMin) / 2 : 0;
+                sRngDt = (nbiotModel.publicPart.eisTailAllowed.Value && Utils.NE(sRngMin, NeedFix)) ? (sRngMax - sRngMin) / 2 : 0;
                 if (!is75)
                 {
                     sens = GetEisEdgePwr() + sRngDt;
@@ -1402,6 +1402,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                         {
                             bler1tput = this.isBLER ? 100.0 : 0.0;
                         }
+                        bler1tput = this.isBLER ? bler1tput : 100 - bler1tput;
                         break;
                     }//end if
                 }
@@ -1573,8 +1574,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 rst = this.IsTransientState(out status, out rlt);
                 if (!rst.isOK) { return rst; }
             }//end while
-            if (t <= 0)
+            if (rlt)
             {
+                rst.isOK = false;
                 rst.message = "cannot page yet, settings may be wrong.";
                 return rst;
             }
@@ -1630,7 +1632,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                         }
                     }//end if
                     rst = this.CorrectUplinkStatus(out j, out eirp, out rlt);
-                    if (!rst.isOK) { return rst; }
+                    if (!rst.isOK && !rlt) { return rst; }
 
                     if (rlt)
                     {
