@@ -458,6 +458,10 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 {
                     byte[] recMessage = new byte[1024 * 1024];
                     int readLen = client.Receive(recMessage);
+                    if (readLen == 0)
+                    {
+                        break;
+                    }
                     string msgFromGPS = Encoding.UTF8.GetString(recMessage, 0, readLen);
                     if (msgFromGPS.Contains("hasIperf"))//server开启的瞬间
                         hasIperf = false;
@@ -506,7 +510,17 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             if (client == null)
                 return;
             if (client.Connected == false)
+            {
+                try
+                {
+                    client.Close();
+                }
+                catch (Exception ex)
+                {
+                }
+                client = null;
                 return;
+            }
             try
             {
                 client.Shutdown(SocketShutdown.Receive);//不允许接收数据
