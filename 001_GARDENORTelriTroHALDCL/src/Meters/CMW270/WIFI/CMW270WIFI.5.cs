@@ -584,7 +584,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             while (true)
             {
                 CommonFunction.DoBusyWait(eisDelay1);
-                ReadBLER(wifiModel.publicPart.minimumnumberofPacketsforSearch.Value, out ber);
+                rl = ReadBLER(wifiModel.publicPart.minimumnumberofPacketsforSearch.Value, out ber);
+                if (!rl.isOK) return rl;
                 if (Utils.GE(ber, wifiModel.publicPart.maximumPERRiskThreshold.Value))
                 {
                     break;
@@ -615,7 +616,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             while (true)
             {
                 CommonFunction.DoBusyWait(eisDelay);
-                ReadBLER(wifiModel.publicPart.maximumnumberofPacketsforSearch.Value, out ber);
+                rl = ReadBLER(wifiModel.publicPart.maximumnumberofPacketsforSearch.Value, out ber);
+                if (!rl.isOK) return rl;
                 if (ber.Equals(100))
                 {
                     num2++;
@@ -647,7 +649,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             while (true)
             {
                 CommonFunction.DoBusyWait(eisDelay);
-                ReadBLER(wifiModel.publicPart.maximumnumberofPacketsforSearch.Value, out ber);
+                rl = ReadBLER(wifiModel.publicPart.maximumnumberofPacketsforSearch.Value, out ber);
+                if (!rl.isOK) return rl;
                 if (ber.Equals(100))
                 {
                     num2++;
