@@ -713,12 +713,14 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
         public bool MeasUETxOnce(out CMW500Reliability reliability,out double power)
         {
             reliability = CMW500Reliability.ERROR;
+            power = double.NaN;
 
-            gpib.Collect(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CMW500_Query_MEAS_States), out string ret);
+            if (!gpib.Collect(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CMW500_Query_MEAS_States), out string ret) || ret == null)
+                return false;
 
             string[] arr = ret.Split(',');
 
-            if (!double.TryParse(arr[17], out power))
+            if (arr.Length < 18 || !double.TryParse(arr[17], out power))
             {
                 return false;
             }
@@ -745,11 +747,12 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 
                 CommonFunction.DoBusyWait(50);
 
-                gpib.Collect(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CMW500_Query_LTE_MEAS_TPUT_INST), out state);
+                if (!gpib.Collect(CommonFunction.GetDirective(EnumFunctionCMD.CMW500LTEFunc.CMW500_Query_LTE_MEAS_TPUT_INST), out state) || state == null)
+                    continue;
 
                 rstArr = state.Split(',');
 
-                if (!int.TryParse(rstArr[0], out int rliability))
+                if (rstArr.Length < 5 || !int.TryParse(rstArr[0], out int rliability))
                     continue;
                 if (!double.TryParse(rstArr[3], out v))
                     continue;
@@ -828,8 +831,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
                     }
                     return new ReturnInfo(false, 0, "连接失败，手动取消");
                 }
-                ReadBLER(out double bler, out double throughput);
-                tisValue = isBLER ? bler : 100 - throughput;
+                ReturnInfo blerRet = ReadBLER(out double bler, out double throughput);
+                tisValue = isBLER ? (blerRet.isOK ? bler : 100) : 100 - throughput;
                 while (ConnectState == "CEST" && tisValue <= threshold)
                 {
                     if (Rx1 < Rx2)
@@ -839,8 +842,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
                         Rx2 = temp;
                     }
                     SetCTSTxPower(Rx1 -= step);
-                    ReadBLER(out bler, out throughput);
-                    tisValue = isBLER ? bler : 100 - throughput;
+                    blerRet = ReadBLER(out bler, out throughput);
+                    tisValue = isBLER ? (blerRet.isOK ? bler : 100) : 100 - throughput;
 
                 }
                 
