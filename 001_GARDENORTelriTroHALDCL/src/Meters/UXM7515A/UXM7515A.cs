@@ -645,7 +645,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
                 if (MeasTxOnce(out lastTxMeas).isOK)
                 {
                     if (Math.Abs(lastTxMeas - inPwr) > 3)
-                        SetEIP(lastTxMeas);
+                        SetEIP(inPwr);
                     else
                         break;
                 }
@@ -1638,7 +1638,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
         public ReturnInfo SetCallOffValue<T>(T t, EnumFunctionCMD.UXMLTEMIMOFunc setCMD, EnumFunctionCMD.UXMLTEMIMOFunc queryCMD)
         {
             ReadCMD(instrument, GetDirective(queryCMD), out T cur);
-            if (cur.Equals(t))
+            if (object.Equals(cur, t))
                 return new ReturnInfo(true);
 
             var ri = ReadCMD(instrument, GetDirective(UXMLTEMIMOFunc.Getstaiu), out int rawStatus);
@@ -1656,7 +1656,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.UXM7515A
             }
 
             ReadCMD(instrument, GetDirective(queryCMD), out cur);
-            return new ReturnInfo(cur.Equals(t));
+            return new ReturnInfo(object.Equals(cur, t));
 
         }
 
