@@ -148,6 +148,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
             try
             {
                 ReturnInfo rInfo;
+                ReturnInfo result = new ReturnInfo(true);
                 FunctionKuKa kuka;
                 FunctionSlide slide;
                 foreach (var item in positions)
@@ -155,11 +156,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                     kuka = (devicesExample[new Tuple<EnumMiMoPosition, EnumMiMoDevice>(item, EnumMiMoDevice.MiMoArm)] as FunctionKuKa);
                     slide = (devicesExample[new Tuple<EnumMiMoPosition, EnumMiMoDevice>(item, EnumMiMoDevice.MiMoSlide)] as FunctionSlide);
                     kuka.Start();
-                    if (!(rInfo = kuka.EmergencyStop(slide.plc)).isOK) return rInfo;
+                    if (!(rInfo = kuka.EmergencyStop(slide.plc)).isOK && result.isOK) result = rInfo;
                     kuka.Dispose();
-                    if (!(rInfo = slide.EmergencyStop()).isOK) return rInfo;
+                    if (!(rInfo = slide.EmergencyStop()).isOK && result.isOK) result = rInfo;
                 }
-                return new ReturnInfo(true);
+                return result;
             }
             catch (Exception ex)
             {
@@ -254,7 +255,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.MiMoArm.KuKa
                 }
                 //Home Arm
                 List<EnumMiMoPosition> armHomes;
-                IsHomeSlideArm(positions, out armHomes);
+                if (!(rInfo = IsHomeSlideArm(positions, out armHomes)).isOK) return rInfo;
                 if (armHomes.Count != 0)
                 {
                     if (!(rInfo = HomeArm(armHomes)).isOK) return rInfo;
