@@ -246,7 +246,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                 //联合查询条件
                 Dictionary<string, int> dicCriteria = new Dictionary<string, int>
                 {
-                    {"freq",(int)(passiveFreq*passiveFreqScale)}
+                    {"freq",(int)Math.Round(passiveFreq*passiveFreqScale)}
                 };
                 //被查询联合字段
                 List<string> lstColumAlias = new List<string>
@@ -417,7 +417,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
             switch (activeModel.id)
             {
                 case "011002001":
-                    var meta = new GtbBtSisoMetaModel
+                    Func<GtbBtSisoMetaModel> createMeta = () => new GtbBtSisoMetaModel
                     {
                         Instrument = meter.name,
                         FunctionId = function.id,
@@ -438,6 +438,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                         KeyValue = "",
 
                     };
+                    var meta = createMeta();
                     if (CommonFunction.JudgmentDataBit((int)TestMode, 2))
                     {
                         if (activeModel.publicPart.keyActivePoints.patternResult == "Load")
@@ -471,6 +472,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                     }
                     if (CommonFunction.JudgmentDataBit((int)TestMode, 3))
                     {
+                        meta = createMeta();
                         if (activeModel.publicPart.keyActivePoints.patternResult == "Load")
                         {
                             using (var gtb = new GtbService(activeModel.publicPart.keyActivePoints.passiveReport))
@@ -546,7 +548,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
             FileHelper.CopyFile(releSourcePath,transPath);
             
             //关联到数据库
-           var deta = DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath)).createTime, out var time);
+           var deta = DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath))?.createTime, out var time);
             if (!deta)
             {
                 time = testStartTime;
@@ -759,20 +761,28 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
             DisposeAll();
             
             //结束阶段
-            EndTest(status);
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(status);
+            if (!endRet.isOK)
             {
-                List<IResultModel> models = new List<IResultModel>();
-                GtbDataBtClassicSiso GtbData = new GtbDataBtClassicSiso(fullPath, false);
-                using (GtbService gtbService = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message);
+            }
+            foreach (var testResult in dicTestResults.Values)
+            {
+                var resultPath = Path.Combine(System.Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (File.Exists(resultPath))
                 {
-                    KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, GtbData, out models);
+                    List<IResultModel> models = new List<IResultModel>();
+                    GtbDataBtClassicSiso GtbData = new GtbDataBtClassicSiso(resultPath, false);
+                    using (GtbService gtbService = new GtbService(resultPath))
+                    {
+                        KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, GtbData, out models);
+                    }
                 }
             }            
             TestStatus?.Invoke(new EndArgs(status, TestMode, TestID));
             Status = status;
             LogHelper.Test(LogLevel.Info, "Complete Finish");
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         /// <summary>
@@ -781,6 +791,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
         /// <param name="status"></param>
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime testEndTime = DateTime.Now;
             switch (status)
             {
@@ -822,7 +833,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
 
                     if (!OnWritePathloss().isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
                     
                     //处理数据，关联修正，构建二次加工数据
@@ -856,7 +867,7 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                 }
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         public void CancelTest(t_test_results testResults, GtbService gtbService)
@@ -1135,8 +1146,10 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
 
             if (!ret.isOK)
             {
-                TestErr(ret.errorCode,
+                ReturnInfo choose = TestErr(ret.errorCode,
                     $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, 0, "Manually cancel");
                 return new ReturnInfo(false, 0, "Continue");
             }
 
@@ -1220,8 +1233,15 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                 var testPoint = MoveToNextTestPoint() as BtSisoTestPoint;
                 while (testPoint != null)
                 {
-                    if (!PositioningMovement(testPoint).isOK)
+                    if (!(ret = PositioningMovement(testPoint)).isOK)
                     {
+                        ReturnInfo choose = TestErr(ret.errorCode, "PositioningMovement:" + ret.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = Base.Interface.ITestProcess.TestStatus.Cancle;
+                            Finish();
+                            return ret;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1241,8 +1261,14 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                         return ret;
                     }
 
-                    if (!DataOutput(testPoint).isOK)
+                    if (!(ret = DataOutput(testPoint)).isOK)
                     {
+                        if (ret.message == "Manually cancel")
+                        {
+                            Status = Base.Interface.ITestProcess.TestStatus.Cancle;
+                            Finish();
+                            return ret;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1556,8 +1582,9 @@ namespace GARDENOR.TelriTro.TestProcess.BtSiso
                 if (isWorkerRun == false)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); });
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                     testWorker.IsBackground = true;
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = Base.Interface.ITestProcess.TestStatus.Start;
                     LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest");
