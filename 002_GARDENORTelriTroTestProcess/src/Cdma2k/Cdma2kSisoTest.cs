@@ -215,7 +215,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
             {
                 GtbDataModel gtbDataModel = GtbDataFactory.CreateInstance(this.activeModel.publicPart.keyActivePoints.passiveReport);
                 Dictionary<string, int> dic = new Dictionary<string, int>();
-                dic.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                dic.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> colmenus = new List<string>() { "real", "imaginary" };
                 gtbDataModel.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(dic, colmenus);
                 GridTestData gridTestData;
@@ -927,9 +927,10 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                 testStartTime = DateTime.Now;
                 testWorker = new Thread(() =>
                 {
-                    Launch();
+                    try { Launch(); } finally { isWorkerRun = false; }
                 });
                 testWorker.IsBackground = true;
+                isWorkerRun = true;
                 testWorker.Start();
                 Status = NewTestStatus.Continue;
                 LogHelper.Test(LogLevel.Debug, "PrcessCtrl:StartTest", LogDisplay.Form);
@@ -1151,14 +1152,27 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                 var testPoint = MoveToNextTestPoint() as Cdma2kSisoTestPoint;
                 while (testPoint != null)
                 {
-                    if (!PositioningMovement(testPoint).isOK)
+                    if (!(rt = PositioningMovement(testPoint)).isOK)
                     {
+                        ReturnInfo choose = TestErr(rt.errorCode, "PositioningMovement:" + rt.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = NewTestStatus.ManuallyExit;
+                            Finish();
+                            return rt;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
 
-                    if (!DataOutput(testPoint).isOK)
+                    if (!(rt = DataOutput(testPoint)).isOK)
                     {
+                        if (rt.message == "Manually cancel")
+                        {
+                            Status = NewTestStatus.ManuallyExit;
+                            Finish();
+                            return rt;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1207,12 +1221,18 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                 LogHelper.Test(LogLevel.Warn, "Reset:" + rt.message, LogDisplay.Form);
             }
             DisposeAll();
-            EndTest(status);
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(status);
+            if (!endRet.isOK)
             {
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message, LogDisplay.Form);
+            }
+            foreach (var testResult in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (!File.Exists(resultPath)) continue;
                 List<IResultModel> keyValues = new List<IResultModel>();
-                GtbDataModel gtbDataModel = GtbDataFactory.CreateInstance(fullPath);
-                using (GtbService gtbService = new GtbService(fullPath))
+                GtbDataModel gtbDataModel = GtbDataFactory.CreateInstance(resultPath);
+                using (GtbService gtbService = new GtbService(resultPath))
                 {
                     KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbDataModel, out keyValues);
                 }
@@ -1220,7 +1240,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
             TestStatus?.Invoke(new EndArgs(status, TestMode, TestID));
             Status = status;
             LogHelper.Test(LogLevel.Debug, "Complete Finish", LogDisplay.Form);
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         /// <summary>
@@ -1230,6 +1250,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
         /// <returns></returns>
         private ReturnInfo EndTest(NewTestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime endTime = DateTime.Now;
             switch (status)
             {
@@ -1265,7 +1286,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                     }
                     if (!OnWritePathloss().isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
                     if (activeModel.publicPart.keyActivePoints.patternResult == "Load")
                     {
@@ -1293,7 +1314,7 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
                     break;
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         /// <summary>
@@ -1373,7 +1394,9 @@ namespace GARDENOR.TelriTro.TestProcess.Cdma2k
             }
             if (!rt.isOK)
             {
-                TestErr(rt.errorCode, $"MeterGetData:{rt.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                ReturnInfo choose = TestErr(rt.errorCode, $"MeterGetData:{rt.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, 0, "Manually cancel");
 
                 return new ReturnInfo(false, 0, "Continue");
 
