@@ -270,7 +270,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 //获取无源测试数据
                 GtbDataModel gtbDataModel = GtbDataFactory.CreateInstance(activeModel.publicPart.keyActivePoints.passiveReport, false);
                 Dictionary<string, int> dicFreq = new Dictionary<string, int>();
-                dicFreq.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                dicFreq.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> dicColumns = new List<string> { "real", "imaginary" };
                 gtbDataModel.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(dicFreq, dicColumns);
                 #region 测试结果替换
@@ -573,7 +573,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
             FileHelper.CopyFile(passivePath, transPath);
             var alltest = AppService.ResultTestsSelect();
             var t = alltest.Find(o => o.name == Path.GetFileName(transPath));
-            if (!DateTime.TryParse(t.createTime, out DateTime creattime))
+            if (!DateTime.TryParse(t?.createTime, out DateTime creattime))
             {
                 creattime = testStartTime;
             }
@@ -741,12 +741,25 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 var testPoint = MoveToNextTestPoint() as EgprsSisoTestPoint;
                 while (testPoint != null)
                 {
-                    if (!PositioningMovement(testPoint).isOK)
+                    if (!(reg = PositioningMovement(testPoint)).isOK)
                     {
+                        ReturnInfo choose = TestErr(reg.errorCode, "PositioningMovement:" + reg.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = ProcessStatus.cancel;
+                            Finish();
+                            return reg;
+                        }
                         CommonFunction.DoBusyWait(1000);
                     }
-                    else if (!DataOutput(testPoint).isOK)
+                    else if (!(reg = DataOutput(testPoint)).isOK)
                     {
+                        if (reg.message == "Manually cancel")
+                        {
+                            Status = ProcessStatus.cancel;
+                            Finish();
+                            return reg;
+                        }
                         CommonFunction.DoBusyWait(1000);
                     }
                     else
@@ -783,18 +796,25 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 LogHelper.Test(LogLevel.Warn, "Reset:" + reg.message, LogDisplay.WEB);
             }
             DisposeAll();
-            EndTest(Status);
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(Status);
+            if (!endRet.isOK)
             {
-                GtbDataEgprsSiso gtbData = new GtbDataEgprsSiso(fullPath, false);
-                using (GtbService gtbService = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message, LogDisplay.WEB);
+            }
+            foreach (var testResult in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (!File.Exists(resultPath))
+                    continue;
+                GtbDataEgprsSiso gtbData = new GtbDataEgprsSiso(resultPath, false);
+                using (GtbService gtbService = new GtbService(resultPath))
                 {
                     KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbData, out List<IResultModel> keyValues);
                 }
             }
             TestStatus?.Invoke(new EndArgs(Status, TestMode, TestID));
             LogHelper.Test(LogLevel.Info, "Complete Finish", LogDisplay.WEB);
-            return new ReturnInfo(true, 0);
+            return endRet;
         }
         /// <summary>
         /// 结束测试，根据测试状态保存或删除测试结果
@@ -803,6 +823,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
         /// <returns></returns>
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime endTime = DateTime.Now;
             switch (status)
             {
@@ -830,7 +851,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                             AttachPassiveResult(Path.Combine(testBasePath, TisValue.ToUpper(), "passive"), dicTestResults[TisValue].id);
                     }
                     if (!OnWritePathloss().isOK)
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     if (activeModel.publicPart.keyActivePoints.patternResult == "Load")
                     {
                         if (DBObj.ContainsKey(TrpValue) && DBObj[TrpValue] != null)
@@ -857,7 +878,7 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                     break;
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo(true, 0);
+            return endRet;
         }
         public void CancelTest(t_test_results testResults, GtbService gtbService)
         {
@@ -1090,7 +1111,9 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
             }
             if (!reg.isOK)
             {
-                TestErr(reg.errorCode, $"MeterGetData:{reg.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                ReturnInfo choose = TestErr(reg.errorCode, $"MeterGetData:{reg.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, 0, "Manually cancel");
                 return new ReturnInfo(false, 0, "Continue");
             }
             LogHelper.Test(LogLevel.Info, $"Complete reading {testPoint.testType} data", LogDisplay.WEB);
@@ -1147,8 +1170,9 @@ namespace GARDENOR.TelriTro.TestProcess.Egprs
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); });
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                     testWorker.IsBackground = true;
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = ProcessStatus.runing;
                     LogHelper.Test(LogLevel.Info, $"PrcessCtrl:StartTest", LogDisplay.WEB);
