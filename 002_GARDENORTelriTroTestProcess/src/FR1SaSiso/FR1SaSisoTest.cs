@@ -613,7 +613,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 GtbDataModel passiveGtb = GtbDataFactory.CreateInstance(SaModel.publicPart.keyActivePoints.passiveReport, false);
                 Dictionary<string, int> args = new Dictionary<string, int>
                 {
-                    { "freq", (int)(passiveFreq * passiveFreqScale) }
+                    { "freq", (int)Math.Round(passiveFreq * passiveFreqScale) }
                 };
 
                 List<string> columnName = new List<string>() { "real", "imaginary" };
@@ -715,7 +715,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
             FileHelper.CopyFile(passivePath, transPath);
 
 
-            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath)).createTime, out DateTime time))
+            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath))?.createTime, out DateTime time))
             {
                 time = testStartTime;
             }
@@ -781,8 +781,8 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 if (!returnInfo.isOK) return returnInfo;
                 pathLosse = paramResults;
 
-                if (SaModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).FirstOrDefault().rb < pathLosse.First().freq ||
-                    SaModel.publicPart.keyActivePoints.freqPoints.OrderByDescending(p => p.rb).LastOrDefault().rb > pathLosse.Last().freq)
+                if (SaModel.publicPart.keyActivePoints.freqPoints.OrderBy(p => p.rb).FirstOrDefault().rb < pathLosse.First().freq ||
+                    SaModel.publicPart.keyActivePoints.freqPoints.OrderBy(p => p.rb).LastOrDefault().rb > pathLosse.Last().freq)
                 {
                     return new ReturnInfo(false, 300003);
                 }
@@ -860,25 +860,34 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
             FactoryDevice.Factory.GetMeterAnritsu8000A().TurnOffCall();
             DisposeAll();
 
-            EndTest(status);
-
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(status);
+            if (!endRet.isOK)
             {
-                List<IResultModel> resultModels = new List<IResultModel>();
-                GtbDataFR1Sa gtbDataFR1Sa = new GtbDataFR1Sa(fullPath, false);
-                using (GtbService gtbService = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message);
+            }
+
+            foreach (t_test_results testResults in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResults.path, testResults.name);
+                if (File.Exists(resultPath))
                 {
-                    KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbDataFR1Sa, out resultModels);
+                    List<IResultModel> resultModels = new List<IResultModel>();
+                    GtbDataFR1Sa gtbDataFR1Sa = new GtbDataFR1Sa(resultPath, false);
+                    using (GtbService gtbService = new GtbService(resultPath))
+                    {
+                        KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbDataFR1Sa, out resultModels);
+                    }
                 }
             }
             Status = status;
             TestStatus?.Invoke(new EndArgs(Status, TestMode, TestID));
             LogHelper.Test(LogLevel.Info, "Complete Finish");
-            return new ReturnInfo();
+            return endRet;
         }
 
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime endTime = DateTime.Now;
             switch (status)
             {
@@ -912,7 +921,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
 
                     if (!OnWritePathloss().isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
                     if (SaModel.publicPart.keyActivePoints.patternResult == "Load")
                     {
@@ -941,7 +950,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                     break;
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo();
+            return endRet;
         }
 
         public void CancelTest(t_test_results testResults, GtbService gtbService)
@@ -1162,7 +1171,9 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
             }
             if (!returnInfo.isOK)
             {
-                TestErr(returnInfo.errorCode, $"MeterGetData:{returnInfo.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                ReturnInfo choose = TestErr(returnInfo.errorCode, $"MeterGetData:{returnInfo.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, 0, "Manually cancel");
                 return new ReturnInfo(false, 0, "Continue");
             }
             else
@@ -1259,8 +1270,15 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 while (testPoint != null)
                 {
                     ReturnInfo choose;
-                    if (!PositioningMovement(testPoint).isOK)
+                    if (!(returnInfo = PositioningMovement(testPoint)).isOK)
                     {
+                        choose = TestErr(returnInfo.errorCode, "PositioningMovement:" + returnInfo.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus.Cancel;
+                            Finish();
+                            return returnInfo;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1284,8 +1302,14 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                         return returnInfo;
                     }
 
-                    if (!DataOutput(testPoint).isOK)
+                    if (!(returnInfo = DataOutput(testPoint)).isOK)
                     {
+                        if (returnInfo.message == "Manually cancel")
+                        {
+                            Status = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus.Cancel;
+                            Finish();
+                            return returnInfo;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1572,8 +1596,9 @@ namespace GARDENOR.TelriTro.TestProcess.FR1SaSiso
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); });
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                     testWorker.IsBackground = true;
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = GARDENOR.TelriTro.Base.Interface.ITestProcess.TestStatus.Testing;
                     LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest");
