@@ -211,7 +211,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 var keydv = activeModel.publicPart.keyActivePoints.passiveReport;
                 var dv = GtbDataFactory.CreateInstance(keydv, false);
                 Dictionary<string, int> conditions = new Dictionary<string, int>();
-                conditions.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                conditions.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> lstCol = new List<string> { "real", "imaginary" };
                 dv.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(conditions, lstCol);
                 CalcTest.CalcTestValue(dv, out Algorithm.Model.GridTestData testValue);
@@ -443,7 +443,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
             FileHelper.CopyFile(srcggtbPath, transFullPath);
 
             if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transFullPath))
-                    .createTime, out DateTime createTime))
+                    ?.createTime, out DateTime createTime))
             {
                 createTime = testStartTime;
             }
@@ -656,12 +656,26 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                     var ret1 = PositioningMovement(tpr);
                     if (!ret1.isOK)
                     {
+                        var res1 = TestErr(ret1.errorCode, "PositioningMovement:" + ret1.message);
+                        if (res1 == null || res1.isOK)
+                        {
+                            Status = ProcessStatus.Exception;
+                            _ = Finish();
+                            return ret1;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
                     var ret2 = DataOutput(tpr);
                     if (!ret2.isOK)
                     {
+                        var res2 = TestErr(ret2.errorCode, "DataOutput:" + ret2.message);
+                        if (res2 == null || res2.isOK)
+                        {
+                            Status = ProcessStatus.Exception;
+                            _ = Finish();
+                            return ret2;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -701,14 +715,21 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
             }
 
             DisposeAll();
-            EndTest(finishStatus);
+            ReturnInfo endRet = EndTest(finishStatus);
+            if (!endRet.isOK)
+            {
+                LogHelper.Test(LogLevel.ERROR, "EndTest:" + endRet.message);
+            }
 
             #region DEBUG LOG EXPORT KEY VALUE
-            if (File.Exists(fullPath))
+            foreach (var testResult in dicTestResults.Values)
             {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (!File.Exists(resultPath))
+                    continue;
                 var kvf = new List<IResultModel>();
-                GtbDataGprsSiso gtbDataModel = new GtbDataGprsSiso(fullPath, false);
-                using (GtbService gtbProcess = new GtbService(fullPath))
+                GtbDataGprsSiso gtbDataModel = new GtbDataGprsSiso(resultPath, false);
+                using (GtbService gtbProcess = new GtbService(resultPath))
                 {
                     KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbProcess, gtbDataModel, out kvf);
                 };
@@ -717,12 +738,13 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
             TestStatus?.Invoke(new EndArgs(finishStatus, TestMode, TestID));
 
             LogHelper.Test(LogLevel.INFO, "Complete Finish");
-            return new ReturnInfo(true);
+            return endRet;
 
         }
 
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime testEndTime = DateTime.Now;
             switch (status)
             {
@@ -765,7 +787,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                     var ret = OnWritePathloss();
                     if (!ret.isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
 
                     if (activeModel.publicPart.keyActivePoints.patternResult == "Load")
@@ -800,7 +822,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                     break;
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         public void CancelTest(t_test_results testResults, GtbService gtbService)
@@ -1141,7 +1163,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
             }
             if (!ret.isOK)
             {
-                TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}", false);
                 return new ReturnInfo(false, 0, "Continue");
             }
 
@@ -1368,9 +1390,17 @@ namespace GARDENOR.TelriTro.TestProcess.Gprs
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
+                    isWorkerRun = true;
                     testWorker = new Thread(() =>
                     {
-                        _ = Launch();
+                        try
+                        {
+                            _ = Launch();
+                        }
+                        finally
+                        {
+                            isWorkerRun = false;
+                        }
                     })
                     { IsBackground = true };
                     testWorker.Start();
