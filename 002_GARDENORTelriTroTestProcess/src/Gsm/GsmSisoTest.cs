@@ -251,7 +251,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
 
                 //read passive data
                 Dictionary<string, int> queryParam = new Dictionary<string, int>();
-                queryParam.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                queryParam.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> queryColumn = new List<string>
                 {
                     "real",
@@ -514,7 +514,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
 
             //create link file
             DateTime time;
-            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath)).createTime, out time))
+            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath))?.createTime, out time))
             {
                 time = testStartTime;
             }
@@ -759,6 +759,13 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
                     retInfo = PositioningMovement(testPoint);
                     if (!retInfo.isOK)
                     {
+                        ReturnInfo choose = TestErr(retInfo.errorCode, "PositioningMovement:" + retInfo.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = ProcessStatus.Cancel;
+                            Finish();
+                            return retInfo;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -813,15 +820,23 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
                 LogHelper.Test(LogLevel.Warn, "Reset:" + retInfo.message);
             }
             DisposeAll();
-            EndTest(tmpstatus);
-
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(tmpstatus);
+            if (!endRet.isOK)
             {
-                List<IResultModel> results = new List<IResultModel>();
-                GtbDataModel data = GtbDataFactory.CreateInstance(fullPath);
-                using (GtbService db = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message);
+            }
+
+            foreach (t_test_results testResult in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (File.Exists(resultPath))
                 {
-                    KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(db, data, out results);
+                    List<IResultModel> results = new List<IResultModel>();
+                    GtbDataModel data = GtbDataFactory.CreateInstance(resultPath);
+                    using (GtbService db = new GtbService(resultPath))
+                    {
+                        KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(db, data, out results);
+                    }
                 }
             }
 
@@ -831,7 +846,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
             Status = tmpstatus;
 
             LogHelper.Test(LogLevel.Info, "Complete Finish");
-            return new ReturnInfo(true, 0);
+            return endRet;
         }
 
         /// <summary>
@@ -842,6 +857,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
         /// <returns>end result</returns>
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime tempEndTime = DateTime.Now;
 
             switch (status)
@@ -882,7 +898,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
 
                     if (!OnWritePathloss().isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
 
                     if(activeModel.publicPart.keyActivePoints.patternResult == "Load")
@@ -913,7 +929,7 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
 
             LogHelper.ShutDownTestLog();
 
-            return new ReturnInfo(true, 0);
+            return endRet;
         }
 
         /// <summary>
@@ -1635,8 +1651,9 @@ namespace GARDENOR.TelriTro.TestProcess.Gsm
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); });
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                     testWorker.IsBackground = true;
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = ProcessStatus.Start;
                     LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest");
