@@ -178,11 +178,13 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
 
             double firstFilesPower = 0, firstFilesOutPwr = 0, tempFilesOutPwr = 0;
             int minPortS = 0;
+            Complex[,] firstIm = null;
             //测两次，第一次看能不能收敛，如果可以就不做第二次了
             for (int num = 0; num < 2; num++)
             {
                 powerPhase[0] = new double[4];
                 powerPhase[1] = new double[4];
+                tempTotalPowerPhase = new double[2];
                 for (int port = 0; port < 4; port++)
                 {
                     rxPowerdBm = Utils.ForeachFunc(rxPowerdBm, (power) => power = new double[readReceiverPowerNum]);
@@ -259,6 +261,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         firstFilesPower = tempTotalPowerPhase[0];
                         firstFilesOutPwr = tempFilesOutPwr;
+                        firstIm = (Complex[,])im.Clone();
                     }
                 }
                 else
@@ -267,6 +270,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     {
                         tempTotalPowerPhase[0] = firstFilesPower;
                         tempFilesOutPwr = firstFilesOutPwr;
+                        Array.Copy(firstIm, im, im.Length);
                         LogHelper.Test(LogLevel.DEBUG, "Correction discarded.");
                     }
                     break;
@@ -549,7 +553,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
 
                 pwr -= powerStep;
             }
-            FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower(mimoModel.publicPart.cellPowerForConnect.Value);
+            FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower((double)(mimoModel.publicPart.cellPowerForConnect ?? -20));
             return new ReturnInfo();
         }
 
@@ -596,6 +600,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     break;
                 }
                 LogHelper.Test(LogLevel.WARN, result.message);
+                rtsIM = null;
             }
             if (rtsIM == null)
                 return new ReturnInfo(false, 0, "All the position  get inverse matrix error");
