@@ -312,7 +312,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     #endregion
                 }
 
-                returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower(mimoModel.publicPart.cellPowerForConnect.Value);
+                returnInfo = FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower((double)(mimoModel.publicPart.cellPowerForConnect ?? -20));
                 if (!returnInfo.isOK)
                     return returnInfo;
 
@@ -417,14 +417,14 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                     if (isExceedThreshold)
                     {
                         power = current + 5;
-                        FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower(mimoModel.publicPart.cellPowerForConnect.Value);
+                        FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower((double)(mimoModel.publicPart.cellPowerForConnect ?? -20));
                         return new ReturnInfo(true);
                     }
                     break;
                 }
                 current -= delta;
             }
-            FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower(mimoModel.publicPart.cellPowerForConnect.Value);
+            FactoryDevice.Factory.GetMeterUxm7515a().SetOutputPower((double)(mimoModel.publicPart.cellPowerForConnect ?? -20));
             return new ReturnInfo(false);
         }
     }
