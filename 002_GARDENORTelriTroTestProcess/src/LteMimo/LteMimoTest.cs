@@ -336,6 +336,8 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
         {
             reportID = Guid.NewGuid().ToString("N");
             CreateResultFile();
+            if (!DBPath.Any(p => p.Key == "mimo"))
+                return new ReturnInfo(false, 0, "Create result file failed");
             return new ReturnInfo(true);
         }
 
@@ -423,6 +425,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 return new ReturnInfo(false, 0);
 
             var ret = Factory.GetMeterUxm7515a().WriteMatrix(im);
+            if (!ret.isOK) return ret;
 
             CommonFunction.DoBusyWait(100);
 
