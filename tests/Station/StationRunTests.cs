@@ -200,7 +200,7 @@ namespace GARDENOR.TelriTro.Tests.Station
                 Assert.True(held.TryTake(out current, 10000));
                 input.Type("cancelall");
                 Assert.Equal(1, run.Result);
-                // 队列结束后没有当前测试: 服务抛出的异常作为命令的失败打印, 程序不停
+                // 队列结束后没有当前测试: 命令失败; 服务抛出的异常也作为命令的失败打印, 程序不停
                 input.Type("next t1", "add missing.yaml");
                 input.End();
                 Assert.True(input.Read.WaitOne(10000));
@@ -219,7 +219,7 @@ namespace GARDENOR.TelriTro.Tests.Station
             // 命令的打印: 失败的命令与命令列表
             string[] printed = output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).Where(l => !Regex.IsMatch(l, @"^(\d|test |report |$)")).ToArray();
             Assert.Equal(new[] { "resume t2: failed", "next x: not found test where ID = x", "startnext x: not found test where ID = x", "cancel t2: failed", QueueRunner.Commands }, printed.Take(5));
-            Assert.StartsWith("next t1: Object reference not set", printed[5]);
+            Assert.Equal("next t1: failed", printed[5]);
             Assert.StartsWith("add missing.yaml: Could not find file", printed[6]);
         }
 

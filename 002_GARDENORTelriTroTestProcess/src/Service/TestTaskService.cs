@@ -437,6 +437,8 @@ namespace GARDENOR.TelriTro.TestProcess.Service
         /// <returns></returns>
         public ReturnInfo StartNext()
         {
+            if (currentTest == null)
+                return new ReturnInfo(false);
             ITestProcessCtrl test = currentTest as ITestProcessCtrl;
             return test.Cancel();
         }
@@ -467,6 +469,8 @@ namespace GARDENOR.TelriTro.TestProcess.Service
         /// <returns></returns>
         public ReturnInfo SetNextTest(string testID)
         {
+            if (currentTest == null)
+                return new ReturnInfo(false);
             ITestProcessCtrl ctrl = currentTest as ITestProcessCtrl;
             ctrl.Suspend();
             ITest test = testQueue.FirstOrDefault(p => p.TestID == testID);
