@@ -278,7 +278,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             {
                 GtbDataModel gdm = GtbDataFactory.CreateInstance(apModel == null ? staModel.publicPart.keyActivePoints.passiveReport : apModel.publicPart.keyActivePoints.passiveReport, false);
                 Dictionary<string, int> extend = new Dictionary<string, int>();
-                extend.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                extend.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> columns = new List<string> { "real", "imaginary" };
                 gdm.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(extend, columns);
                 GridTestData gtd;
@@ -404,7 +404,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             var meter = AppService.QueryMeter(funcMeterConfig.meter_id);
             var function = AppService.QueryFunction(funcMeterConfig.function_id);
             testBasePath = Path.Combine("Result", function.name, $"{id}_{timeFormat}");
-            var testMetaModel = new GtbWifiSisoMetaModel
+            Func<GtbWifiSisoMetaModel> createMetaModel = () => new GtbWifiSisoMetaModel
             {
                 Instrument = meter.name,
                 FunctionId = function.id,
@@ -425,6 +425,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                 OperationMode = wifiOperationMode.ToString(),
                 KeyValue = ""
             };
+            var testMetaModel = createMetaModel();
             if (CommonFunction.JudgmentDataBit((int)TestMode, 2))
             {
                 if (KeyActivePoints.patternResult == "Load")
@@ -462,6 +463,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             }
             if (CommonFunction.JudgmentDataBit((int)TestMode, 3))
             {
+                testMetaModel = createMetaModel();
                 if (KeyActivePoints.patternResult == "Load")
                 {
                     using (GtbService gtbService = new GtbService(KeyActivePoints.passiveReport))
@@ -527,7 +529,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             Directory.CreateDirectory(Path.GetDirectoryName(transPath));
             //复制文件到指定目录
             FileHelper.CopyFile(passiveReportFilePath, transPath);
-            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath)).createTime, out DateTime fileTime))
+            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath))?.createTime, out DateTime fileTime))
             {
                 fileTime = testStartTime;
             }
@@ -867,24 +869,33 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             }
             TurnOFFSignal();
             DisposeAll();
-            EndTest(status);
-            if (File.Exists(fullPath))
+            ReturnInfo endRet = EndTest(status);
+            if (!endRet.isOK)
             {
-                List<IResultModel> bLists = new List<IResultModel>();
-                GtbDataModel gtbdm = GtbDataFactory.CreateInstance(fullPath, false);
-                using (GtbService gtbService = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message, LogDisplay.Local);
+            }
+            foreach (t_test_results testResults in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResults.path, testResults.name);
+                if (File.Exists(resultPath))
                 {
-                    KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbdm, out bLists);
+                    List<IResultModel> bLists = new List<IResultModel>();
+                    GtbDataModel gtbdm = GtbDataFactory.CreateInstance(resultPath, false);
+                    using (GtbService gtbService = new GtbService(resultPath))
+                    {
+                        KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbdm, out bLists);
+                    }
                 }
             }
             TestStatus?.Invoke(new EndArgs(status, this.TestMode, this.TestID));
             this.Status = status;
             LogHelper.Test(LogLevel.Info, "Complete Finish", LogDisplay.Local);
-            return new ReturnInfo(true);
+            return endRet;
         }
 
         private ReturnInfo EndTest(TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime endTime = DateTime.Now;
             switch (status)
             {
@@ -922,7 +933,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                     ReturnInfo pathlossRet = OnWritePathloss();
                     if (!pathlossRet.isOK)
                     {
-                        return new ReturnInfo(false, 0, "Write pathloss error");
+                        endRet = new ReturnInfo(false, 0, "Write pathloss error");
                     }
                     if (KeyActivePoints.patternResult == "Load")
                     {
@@ -950,7 +961,7 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                     break;
             }
             LogHelper.ShutDownTestLog();
-            return new ReturnInfo(true);
+            return endRet;
         }
 
 
@@ -1328,7 +1339,9 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
             }
             if (!ret.isOK)
             {
-                TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                ReturnInfo choose = TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, 0, "Manually cancel");
                 return new ReturnInfo(false, 0, "Continue");
             }
             LogHelper.Test(LogLevel.Info, $"Complete reading {testPoint.testType} data", LogDisplay.Local);
@@ -1407,8 +1420,15 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                 WifiSisoTestPoint testPoint = this.MoveToNextTestPoint() as WifiSisoTestPoint;
                 while (testPoint != null)
                 {
-                    if (!this.PositioningMovement(testPoint).isOK)
+                    if (!(ret = this.PositioningMovement(testPoint)).isOK)
                     {
+                        ReturnInfo choose = TestErr(ret.errorCode, "PositioningMovement:" + ret.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = TestStatusType.Canceled;
+                            Finish();
+                            return ret;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1425,8 +1445,14 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                         Finish();
                         return ret;
                     }
-                    if (!this.DataOutput(testPoint).isOK)
+                    if (!(ret = this.DataOutput(testPoint)).isOK)
                     {
+                        if (ret.message == "Manually cancel")
+                        {
+                            Status = TestStatusType.Canceled;
+                            Finish();
+                            return ret;
+                        }
                         CommonFunction.DoBusyWait(1000);
                         continue;
                     }
@@ -1462,8 +1488,9 @@ namespace GARDENOR.TelriTro.TestProcess.WifiSiso
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); });
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                     testWorker.IsBackground = true;
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = TestStatusType.Running;
                     LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest", LogDisplay.Local);
