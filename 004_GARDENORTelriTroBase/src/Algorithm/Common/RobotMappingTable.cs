@@ -83,7 +83,7 @@ namespace GARDENOR.TelriTro.Algorithm.Common
                 return new ReturnInfo(false, 400000, "File not found: " + gtbFile);
             using (GtbService gtb = new GtbService(gtbFile))
             {
-                var results = gtb.ResultsSelect(new Dictionary<string, int> { { "freq", (int)(freq * gtb.SelectScale().freq) } });
+                var results = gtb.ResultsSelect(new Dictionary<string, int> { { "freq", (int)Math.Round(freq * gtb.SelectScale().freq) } });
                 foreach (var result in results)
                 {
                     RobotPosition position = GetRobotPosition(result.Key.Item3, result.Key.Item4);
