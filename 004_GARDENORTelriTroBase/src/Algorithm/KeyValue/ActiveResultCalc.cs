@@ -74,7 +74,7 @@ namespace GARDENOR.TelriTro.Algorithm.KeyValue
         {
             using (GtbService service = new GtbService(passivePath))
             {
-                Dictionary<string, int> where = new Dictionary<string, int> { { "freq", (int)(passiveFreq * service.SelectScale().freq) } };
+                Dictionary<string, int> where = new Dictionary<string, int> { { "freq", (int)Math.Round(passiveFreq * service.SelectScale().freq) } };
                 IQResult nearest = service.ResultsSelect(where).Where(r => r.Key.Item2 == point.polar)
                     .OrderBy(r => Math.Pow(r.Key.Item3 - point.thetaAngle, 2) + Math.Pow(r.Key.Item4 - point.phiAngle, 2))
                     .Select(r => r.Value).FirstOrDefault();
