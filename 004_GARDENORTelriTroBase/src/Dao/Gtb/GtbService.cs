@@ -138,7 +138,7 @@ namespace GARDENOR.TelriTro.Dao.Gtb
                 + ") VALUES (@p0, @p1, @p2, @p3" + string.Concat(columnNames.Select((c, i) => ", @p" + (i + 4))) + ")";
             SqliteHelper.ExecuteEach(connection, sql, results, r => new object[]
                 {
-                    (int)(r.freq * resultScale.freq), (int)r.polar, (int)(r.theta * resultScale.theta), (int)(r.phi * resultScale.phi)
+                    (int)Math.Round(r.freq * resultScale.freq), (int)r.polar, (int)Math.Round(r.theta * resultScale.theta), (int)Math.Round(r.phi * resultScale.phi)
                 }.Concat(r.columnValue.Select(v => (object)(v * resultScale.result))).ToArray());
         }
 
