@@ -102,6 +102,13 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
                 {
                     if (setting == CfgSetting.Setting) return devices;
                     setting = CfgSetting.Setting;
+                    foreach (Device item in devices)
+                    {
+                        if (item.instance is IMiMoArm arm)
+                            ForEachArmDevice(item.info, (device, addr) => arm.Dispose(device));
+                        else
+                            (item.instance as IConnect)?.Dispose();
+                    }
                     devices.Clear();
                     foreach (EquipmentInfos info in setting.Equipment.meters.Concat<EquipmentInfos>(setting.Equipment.controllers))
                     {
