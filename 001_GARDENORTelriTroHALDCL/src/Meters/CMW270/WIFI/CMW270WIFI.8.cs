@@ -450,7 +450,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     MoveInSrch(0.0);
                     do
                     {
-                        ReadBLER((int)wifiModel.publicPart.minimumnumberofPacketsforSearch, out bler);
+                        ar = ReadBLER((int)wifiModel.publicPart.minimumnumberofPacketsforSearch, out bler);
+                        if (!ar.isOK) return ar;
                         if (bler > (double)wifiModel.publicPart.maximumPERRiskThreshold) //ReadBLER达到集环者特性极限，直接退出
                         {
                             if (searchPower + middleSearchStepSize > searchLowerLimit)
@@ -483,7 +484,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     middleSearchStepSize = (double)wifiModel.publicPart.middleSearchStepSize;
                     do
                     {
-                        ReadBLER((int)wifiModel.publicPart.middlenumberofPacketsforSearch, out bler);
+                        ar = ReadBLER((int)wifiModel.publicPart.middlenumberofPacketsforSearch, out bler);
+                        if (!ar.isOK) return ar;
                         if (bler >= wifiModel.publicPart.middlePERRiskThreshold)//ReadBLER达到集环者特性极限，直接退出
                         {
                             if (searchPower + middleSearchStepSize > searchLowerLimit)
@@ -516,7 +518,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                     MoveInSrch(0.0);
                     do
                     {
-                        ReadBLER((int)wifiModel.publicPart.maximumnumberofPacketsforSearch, out bler);
+                        ar = ReadBLER((int)wifiModel.publicPart.maximumnumberofPacketsforSearch, out bler);
+                        if (!ar.isOK) return ar;
                         if (bler > wifiModel.publicPart.minimumPERRiskThreshold)
                         {
                             linEdgeMax = searchPower;//上边沿
