@@ -30,7 +30,7 @@ namespace GARDENOR.TelriTro.TestProcess.Common
                     foreach (var freq in gtbData.TemplateModel.Freqs)
                     {
                         Dictionary<string, int> where = new Dictionary<string, int>();
-                        where.Add("freq", (int)(freq * gtbData.MetaModel.FreqScale));
+                        where.Add("freq", (int)Math.Round(freq * gtbData.MetaModel.FreqScale));
 
                         List<string> fields = new List<string>() { "real", "imaginary" };
                         gtbData.ResultModel.ResultSet = gtbService.ResultsSelect(where, fields);

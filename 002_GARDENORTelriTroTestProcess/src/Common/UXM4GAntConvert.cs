@@ -85,7 +85,7 @@ namespace GARDENOR.TelriTro.TestProcess.Common
                          theta_min = temlate.publicPart.range.theta.start.Value, theta_max= temlate.publicPart.range.theta.stop.Value, theta_inc = temlate.publicPart.range.theta.step.Value
                     };
 
-                    var dicTestData = gtbService.ResultsSelect(new Dictionary<string, int>() { { "freq", (int)(fre * gtbData.MetaModel.FreqScale) } });
+                    var dicTestData = gtbService.ResultsSelect(new Dictionary<string, int>() { { "freq", (int)Math.Round(fre * gtbData.MetaModel.FreqScale) } });
 
                     if (dicTestData == null)
                         return new ReturnInfo(false, 400000, "Data error");
