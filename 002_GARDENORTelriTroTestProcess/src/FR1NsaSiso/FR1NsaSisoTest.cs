@@ -389,7 +389,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                 // 0. 读取被动的PHI,THETA,POLAR
                 var result = Algorithm.GtbManage.GtbDataFactory.CreateInstance(sisoNsaModel.publicPart.keyActivePoints.passiveReport, false);
                 Dictionary<string, int> conditions = new Dictionary<string, int>();
-                conditions.Add("freq", (int)(passiveFreq * passiveFreqScale));
+                conditions.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
                 List<string> valuesKeys = new List<string> { { "real" }, { "imaginary" }, };
                 result.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(conditions, valuesKeys);
   
@@ -638,7 +638,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
             Directory.CreateDirectory(Path.GetDirectoryName(transPath));
             FileHelper.CopyFile(sourcePath, transPath);
 
-            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath)).createTime, out DateTime createTime))
+            if (!DateTime.TryParse(AppService.ResultTestsSelect().Find(o => o.name == Path.GetFileName(transPath))?.createTime, out DateTime createTime))
             {
                 createTime = testStartTime;
             }
@@ -881,15 +881,23 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
             // 处理连接
             DisposeAll();
             // 写测试状态
-            EndTest(status);
-
-            if (File.Exists(fullPath))
+            HAL.Interface.Common.ReturnInfo endRet = EndTest(status);
+            if (!endRet.isOK)
             {
-                List<IResultModel> results = new List<IResultModel>();
-                Algorithm.GtbManage.GtbDataFR1Nsa gtbDataFR1Nsa = new Algorithm.GtbManage.GtbDataFR1Nsa(fullPath, false);
-                using (var gtb = new GtbService(fullPath))
+                LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message, LogDisplay.Record);
+            }
+
+            foreach (var testResult in dicTestResults.Values)
+            {
+                string resultPath = Path.Combine(Environment.CurrentDirectory, testResult.path, testResult.name);
+                if (File.Exists(resultPath))
                 {
-                    KeyValueDataHelper.TryCalcKeyValue<Algorithm.KeyValue.ResultModel.ActiveKeyValueResultModel>(gtb, gtbDataFR1Nsa, out results);
+                    List<IResultModel> results = new List<IResultModel>();
+                    Algorithm.GtbManage.GtbDataFR1Nsa gtbDataFR1Nsa = new Algorithm.GtbManage.GtbDataFR1Nsa(resultPath, false);
+                    using (var gtb = new GtbService(resultPath))
+                    {
+                        KeyValueDataHelper.TryCalcKeyValue<Algorithm.KeyValue.ResultModel.ActiveKeyValueResultModel>(gtb, gtbDataFR1Nsa, out results);
+                    }
                 }
             }
 
@@ -898,7 +906,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
             TestStatus?.Invoke(new EndArgs(status, TestMode, TestID));
             Status = status;
             LogHelper.Test(LogLevel.Info, "Complete Finish", LogDisplay.Record);
-            return new HAL.Interface.Common.ReturnInfo(true);
+            return endRet;
         }
 
         /// <summary>
@@ -907,6 +915,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
         /// <param name="status"></param>
         private HAL.Interface.Common.ReturnInfo EndTest(Base.Interface.ITestProcess.TestStatus status)
         {
+            ReturnInfo endRet = new ReturnInfo(true);
             DateTime endTime = DateTime.Now;
 
             switch (status)
@@ -952,7 +961,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
 
                     if (!OnWritePathloss().isOK)
                     {
-                        return new HAL.Interface.Common.ReturnInfo(false, message: "Write pathloss error");
+                        endRet = new HAL.Interface.Common.ReturnInfo(false, message: "Write pathloss error");
                     }
 
                     if (sisoNsaModel.publicPart.keyActivePoints.patternResult == "Load")
@@ -988,7 +997,7 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
 
             LogHelper.ShutDownTestLog();
 
-            return new HAL.Interface.Common.ReturnInfo(true);
+            return endRet;
         }
 
         /// <summary>
@@ -1294,7 +1303,9 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
 
             if (!ret.isOK)
             {
-                TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                var choose = TestErr(ret.errorCode, $"MeterGetData:{ret.message} {{thetaTarger:{testPoint.ThetaTarget}, phiTarger:{testPoint.PhiTarget}}}");
+                if (choose != null && choose.isOK)
+                    return new ReturnInfo(false, message: "Manually cancel");
                 return new ReturnInfo(false, message: "Continue");
             }
 
@@ -1395,8 +1406,15 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                 while (testPoint != null)
                 {
                     // 定位
-                    if (!PositioningMovement(testPoint).isOK)
+                    if (!(ret = PositioningMovement(testPoint)).isOK)
                     {
+                        var choose = TestErr(ret.errorCode, "PositioningMovement:" + ret.message);
+                        if (choose == null || choose.isOK)
+                        {
+                            Status = Base.Interface.ITestProcess.TestStatus.Cancel;
+                            Finish();
+                            return ret;
+                        }
                         // 定位失败则等待1s
                         CommonFunction.DoBusyWait(1000);
                         continue;
@@ -1428,8 +1446,14 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                     }
 
                     // 记录
-                    if (!DataOutput(testPoint).isOK)
+                    if (!(ret = DataOutput(testPoint)).isOK)
                     {
+                        if (ret.message == "Manually cancel")
+                        {
+                            Status = Base.Interface.ITestProcess.TestStatus.Cancel;
+                            Finish();
+                            return ret;
+                        }
                         // 记录点失败则等待1s
                         CommonFunction.DoBusyWait(1000);
                         continue;
@@ -1663,7 +1687,8 @@ namespace GARDENOR.TelriTro.TestProcess.FR1NsaSiso
                 if (!isWorkerRun)
                 {
                     testStartTime = DateTime.Now;
-                    testWorker = new Thread(() => { Launch(); }) { IsBackground = true, };
+                    testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } }) { IsBackground = true, };
+                    isWorkerRun = true;
                     testWorker.Start();
                     Status = Base.Interface.ITestProcess.TestStatus.Started;
                     LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest", LogDisplay.Record);

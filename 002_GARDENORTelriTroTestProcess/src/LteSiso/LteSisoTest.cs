@@ -177,7 +177,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 			{
 				GtbDataModel gtbData = GtbDataFactory.CreateInstance(this.activeModel.publicPart.keyActivePoints.passiveReport, false);
 				Dictionary<string, int> condition = new Dictionary<string, int>();
-				condition.Add("freq", (int)(passiveFreq * passiveFreqScale));
+				condition.Add("freq", (int)Math.Round(passiveFreq * passiveFreqScale));
 				List<string> selectColumns = new List<string> { "real", "imaginary" };
 				gtbData.ResultModel.ResultSet = gtbPassiveService.ResultsSelect(condition, selectColumns);
 				GridTestData gridTestData;
@@ -816,7 +816,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 			Directory.CreateDirectory(Path.GetDirectoryName(transPath));
 			FileHelper.CopyFile(passiveReport, transPath);
 			DateTime dateTime;
-			if (!DateTime.TryParse(AppService.ResultTestsSelect().Find((t_test_results o) => o.name == Path.GetFileName(transPath)).createTime, out dateTime))
+			if (!DateTime.TryParse(AppService.ResultTestsSelect().Find((t_test_results o) => o.name == Path.GetFileName(transPath))?.createTime, out dateTime))
 			{
 				dateTime = this.testStartTime;
 			}
@@ -1021,14 +1021,22 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 			}
 			this.TurnOFFSignal();
 			this.DisposeAll();
-			this.EndTest(status);
-			if (File.Exists(this.fullPath))
+			ReturnInfo endRet = this.EndTest(status);
+			if (!endRet.isOK)
 			{
-				List<IResultModel> list = new List<IResultModel>();
-				GtbDataModel gtbObj = GtbDataFactory.CreateInstance(this.fullPath, false);
-				using (GtbService gtbService = new GtbService(this.fullPath))
+				LogHelper.Test(LogLevel.Error, "EndTest:" + endRet.message, LogDisplay.ConsoleOnly);
+			}
+			foreach (t_test_results testResults in this.dicTestResults.Values)
+			{
+				string resultPath = Path.Combine(Environment.CurrentDirectory, testResults.path, testResults.name);
+				if (File.Exists(resultPath))
 				{
-					KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbObj, out list);
+					List<IResultModel> list = new List<IResultModel>();
+					GtbDataModel gtbObj = GtbDataFactory.CreateInstance(resultPath, false);
+					using (GtbService gtbService = new GtbService(resultPath))
+					{
+						KeyValueDataHelper.TryCalcKeyValue<ActiveKeyValueResultModel>(gtbService, gtbObj, out list);
+					}
 				}
 			}
 			Action<EndArgs> testStatus = this.TestStatus;
@@ -1038,10 +1046,11 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 			}
 			this.Status = status;
             LogHelper.Test(LogLevel.Information, "Complete Finish", LogDisplay.ConsoleOnly);
-			return new ReturnInfo(true, 0, null, Array.Empty<object>());
+			return endRet;
 		}
 		private ReturnInfo EndTest(TestStatus status)
 		{
+			ReturnInfo endRet = new ReturnInfo(true);
 			DateTime now = DateTime.Now;
 			switch (status)
 			{
@@ -1086,7 +1095,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 				}
 				if (!this.OnWritePathloss().isOK)
 				{
-					return new ReturnInfo(false, 0, "Write pathloss error", Array.Empty<object>());
+					endRet = new ReturnInfo(false, 0, "Write pathloss error", Array.Empty<object>());
 				}
 				if (this.activeModel.publicPart.keyActivePoints.patternResult == "Load")
 				{
@@ -1126,7 +1135,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 				break;
 			}
 			LogHelper.ShutDownTestLog();
-			return new ReturnInfo(true, 0, null, Array.Empty<object>());
+			return endRet;
 		}
 
 		public void CancelTest(t_test_results testResults, GtbService gtbService)
@@ -1330,7 +1339,11 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 			}
 			if (!returnInfo.isOK)
 			{
-				this.TestErr(returnInfo.errorCode, string.Format("MeterGetData:{0} {{thetaTarger:{1}, phiTarger:{2}}}", returnInfo.message, testPoint.ThetaTarget, testPoint.PhiTarget), true);
+				ReturnInfo choose = this.TestErr(returnInfo.errorCode, string.Format("MeterGetData:{0} {{thetaTarger:{1}, phiTarger:{2}}}", returnInfo.message, testPoint.ThetaTarget, testPoint.PhiTarget));
+				if (choose != null && choose.isOK)
+				{
+					return new ReturnInfo(false, 0, "Manually cancel", Array.Empty<object>());
+				}
 				return new ReturnInfo(false, 0, "Continue", Array.Empty<object>());
 			}
 			LogHelper.Test(LogLevel.Information, string.Format("Complete reading {0} data", testPoint.testType), LogDisplay.ConsoleOnly);
@@ -1398,12 +1411,25 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 				LteSisoTestPoint lteSisoTestPoint = this.MoveToNextTestPoint() as LteSisoTestPoint;
 				while (lteSisoTestPoint != null)
 				{
-					if (!this.PositioningMovement(lteSisoTestPoint).isOK)
+					if (!(returnInfo = this.PositioningMovement(lteSisoTestPoint)).isOK)
 					{
+					    ReturnInfo choose = this.TestErr(returnInfo.errorCode, "PositioningMovement:" + returnInfo.message);
+					    if (choose == null || choose.isOK)
+					    {
+					        this.Status = TestState.Cancel;
+					        this.Finish();
+					        return returnInfo;
+					    }
 						CommonFunction.DoBusyWait(1000);
 					}
-					else if (!this.DataOutput(lteSisoTestPoint).isOK)
+					else if (!(returnInfo = this.DataOutput(lteSisoTestPoint)).isOK)
 					{
+						if (returnInfo.message == "Manually cancel")
+						{
+							this.Status = TestState.Cancel;
+							this.Finish();
+							return returnInfo;
+						}
 						CommonFunction.DoBusyWait(1000);
 					}
 					else
@@ -1596,9 +1622,10 @@ namespace GARDENOR.TelriTro.TestProcess.LteSiso
 					this.testStartTime = DateTime.Now;
 					this.testWorker = new Thread(delegate ()
 					{
-						this.Launch();
+						try { this.Launch(); } finally { this.isWorkerRun = false; }
 					});
 					this.testWorker.IsBackground = true;
+					this.isWorkerRun = true;
 					this.testWorker.Start();
 					this.Status = TestState.Start;
 					LogHelper.Test(LogLevel.Information, "PrcessCtrl:StartTest", LogDisplay.ConsoleOnly);
