@@ -83,7 +83,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
             _return = Factory.GetMeterUxm7515a().SetBandWidth(mimoModel.publicPart.band.bandwidth ?? 10);
             if (!_return.isOK)
                 return _return;
-            _return = Factory.GetMeterUxm7515a().SetPower((double)mimoModel.publicPart.cellPowerForConnect);
+            _return = Factory.GetMeterUxm7515a().SetPower((double)(mimoModel.publicPart.cellPowerForConnect ?? -20));
             if (!_return.isOK)
                 return _return;
             _return = Factory.GetMeterUxm7515a().SetMCC(mimoModel.publicPart.mcc);

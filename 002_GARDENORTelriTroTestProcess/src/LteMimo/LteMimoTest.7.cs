@@ -90,10 +90,11 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                 {
                     if (!isWorkerRun)
                     {
-                        testWorker = new Thread(() => {Launch();});
+                        testWorker = new Thread(() => { try { Launch(); } finally { isWorkerRun = false; } });
                         
                         
                         testWorker.IsBackground = true;
+                        isWorkerRun = true;
                         testWorker.Start();
                         this.Status = TestStatusType.Testing;
                         LogHelper.Test(LogLevel.Info, "PrcessCtrl:StartTest");
