@@ -125,6 +125,15 @@ namespace GARDENOR.TelriTro.Tests.Base
         }
 
         [Fact]
+        public void DecimalFrequencyAndAnglesAreReadBackAsWritten()
+        {
+            // 乘以比例 (1000, 100, 100) 后略小于整数: 2049.7 MHz, theta 2.3, phi 4.6
+            string path = CreateGtb("decimal.gtb", "id: '001001001'\n", null, new List<Result> { Point(2049.7, Polar.Theta, 2.3, 4.6, 1) });
+            using (GtbService gtb = new GtbService(path))
+                Assert.Equal(Tuple.Create(2049.7, Polar.Theta, 2.3, 4.6), gtb.ResultsSelect(null).Keys.Single());
+        }
+
+        [Fact]
         public void PassiveReportBecomesUxmAntFile()
         {
             string path = CreatePassiveReport();

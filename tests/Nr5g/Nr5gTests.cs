@@ -139,6 +139,7 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
             // TRP: 21.5 dBm - 上行衰减 10 dB; TIS: 误块率搜索得 -94 dBm + 下行衰减 12 dB
             Assert.Equal(Tuple.Create(57345, 11.5), Result(reports, "_TRP.gtb", 3500, Polar.Theta, 90, 0));
             Assert.Equal(Tuple.Create(57347, -82.0), Result(reports, "_TIS.gtb", 3600, Polar.Phi, 90, 90));
+            Assert.All(reports, r => Assert.Contains("totalValue", GtbDataFactory.CreateInstance(Path.Combine(r.path, r.name)).MetaModel.KeyValue));
             // 结束时关闭 MT8000A 的呼叫与输出
             Assert.Equal("OFF", SaStandIn["LVL"]);
         }
@@ -162,6 +163,7 @@ namespace GARDENOR.TelriTro.Tests.Nr5g
             Assert.True(run.Item1 == 0, run.Item2);
             List<t_test_results> reports = AppService.ResultTestsSelect().Where(r => r.id != "passive").ToList();
             Assert.Equal(4, reports.Count);
+            Assert.All(reports, r => Assert.Contains("totalValue", GtbDataFactory.CreateInstance(Path.Combine(r.path, r.name)).MetaModel.KeyValue));
             // LTE 锚点: TRP 23 dBm + 下行衰减 9 dB, TIS -98 dBm - 上行衰减 8 dB
             Assert.Equal(Tuple.Create(57345, 32.0), Result(reports, "_LTE_TRP.gtb", 1747.5, Polar.Theta, 90, 0));
             Assert.Equal(Tuple.Create(57347, -106.0), Result(reports, "_LTE_TIS.gtb", 1845, Polar.Phi, 90, 90));

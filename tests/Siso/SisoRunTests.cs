@@ -101,9 +101,9 @@ namespace GARDENOR.TelriTro.Tests.Siso
 
         /// <summary>
         /// 运行成功: 每点一个原始数据; TRP, TIS 各一个完成的报告与结果文件 (元数据, 结果, 路损; 加载时一个有源行 = 读数 - 外部衰减);
-        /// 结果中 TRP 的最大与 TIS 的最小为测量点的值; 关键值算在最后的 TIS 文件; 加载时 (linkType 非 0) 无源报告复制到各方向并登记
+        /// 结果中 TRP 的最大与 TIS 的最小为测量点的值; 各文件有自己的类型与关键值; 加载时 (linkType 非 0) 无源报告复制到各方向并登记
         /// </summary>
-        private static void AssertReports(Tuple<int, string> run, string templateId, double trp, double tis, GtbFileType tisType, int rows, int linkType)
+        private static void AssertReports(Tuple<int, string> run, string templateId, double trp, double tis, GtbFileType trpType, GtbFileType tisType, int rows, int linkType)
         {
             Assert.True(run.Item1 == 0, run.Item2);
             Assert.Equal(2, run.Item2.Split('\n').Count(l => l.Contains(" MHz ")));
@@ -122,11 +122,8 @@ namespace GARDENOR.TelriTro.Tests.Siso
                     List<double> results = gtb.ResultsSelect(null).Values.Select(v => v.real).ToList();
                     Assert.Equal(rows, results.Count);
                     Assert.Equal(isTrp ? trp : tis, isTrp ? results.Max() : results.Min(), 6);
-                    if (!isTrp)
-                    {
-                        Assert.Equal(((int)tisType).ToString(), meta["file_type"]);
-                        Assert.Contains("totalValue", meta["key_value"]);
-                    }
+                    Assert.Equal(((int)(isTrp ? trpType : tisType)).ToString(), meta["file_type"]);
+                    Assert.Contains("totalValue", meta["key_value"]);
                 }
                 // 有源行只随加载的方向图写入
                 List<object[]> active = Query(file, "SELECT direction, test_result FROM result_active");
@@ -148,16 +145,16 @@ namespace GARDENOR.TelriTro.Tests.Siso
         public void LteSisoRunsEndToEnd()
         {
             // EIRP 21.3 dBm; EIS: 替身在 RS EPRE 低于 -100 dBm/15kHz 时误块, 灵敏度为全带宽功率 -72 dBm; 加减上下行衰减
-            AssertReports(Run("LteSiso.yaml"), "002002001", 21.3 - 1, -72 + 2, (GtbFileType)8194, 4, 2);
+            AssertReports(Run("LteSiso.yaml"), "002002001", 21.3 - 1, -72 + 2, (GtbFileType)8194, (GtbFileType)8194, 4, 2);
         }
 
         [Fact]
         public void WifiApAndStaRunEndToEnd()
         {
             // AP: EIRP 为 ACK 功率 12.5 dBm; EIS 从 -60 dBm 以 5 dB 降到丢包 (-90), 回 -85 后以 0.5 dB 回升, 取 -84.5 + 0.25
-            AssertReports(Run("WifiAp.yaml"), "013002001", 12.5 - 2, -84.25 + 1, GtbFileType.TIS_LOADED, 4, 11);
+            AssertReports(Run("WifiAp.yaml"), "013002001", 12.5 - 2, -84.25 + 1, GtbFileType.TRP_LOADED, GtbFileType.TIS_LOADED, 4, 11);
             // STA: EIRP 为 DSSS 调制测量 16.5 dBm; 文件类型加 STA 位
-            AssertReports(Run("WifiSta.yaml"), "014002001", 16.5 - 2, -84.25 + 1, GtbFileType.TIS_COMP + 4, 1, 0);
+            AssertReports(Run("WifiSta.yaml"), "014002001", 16.5 - 2, -84.25 + 1, GtbFileType.TRP_COMP + 4, GtbFileType.TIS_COMP + 4, 1, 0);
             Assert.Equal(new[] { "AccessPoint", "Station" }, new[] { "013002001", "014002001" }.Select(id =>
             {
                 using (GtbService gtb = new GtbService(Path.Combine(Reports(id)[0].path, Reports(id)[0].name)))
@@ -169,7 +166,7 @@ namespace GARDENOR.TelriTro.Tests.Siso
         public void BtSisoRunsEndToEnd()
         {
             // EIRP 5.2 dBm; EIS: 低于 -90 dBm 误码, 细搜以 0.5 dB 下降到第一个误码电平 -90.5
-            AssertReports(Run("BtSiso.yaml"), "011002001", 5.2 - 2, -90.5 + 1, GtbFileType.Active_Mask_Load, 4, 10);
+            AssertReports(Run("BtSiso.yaml"), "011002001", 5.2 - 2, -90.5 + 1, GtbFileType.Active_Load, GtbFileType.Active_Mask_Load, 4, 10);
         }
 
         [Fact]

@@ -96,6 +96,7 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
                     Assert.Equal(templateId, meta.Single(m => m.name == "template_id").value);
                     Assert.Equal(target, meta.Single(m => m.name == "active_test_target").value);
                     Assert.Equal(((int)GtbFileType.activeRelevanceReport).ToString(), meta.Single(m => m.name == "file_type").value);
+                    Assert.Contains("totalValue", meta.Single(m => m.name == "key_value").value);
                 }
                 // 关联的无源报告: 复制到结果旁并登记 (GSM, GPRS, EGPRS 类型 4, CDMA2000 类型 7)
                 Assert.True(File.Exists(Path.Combine(report.path, "passive", "Passive.gtb")));
@@ -108,9 +109,6 @@ namespace GARDENOR.TelriTro.Tests.Siso2G
                 Assert.Equal(4, Query(path, "SELECT real FROM results").Count);
                 Assert.NotEmpty(Query(path, "SELECT freq FROM pathloss"));
             }
-            // 关键值写在最后一个结果文件 (TIS)
-            using (GtbService gtb = new GtbService(reports.Select(r => Path.Combine(r.path, r.name)).Single(p => p.EndsWith("_TIS.gtb"))))
-                Assert.Contains("totalValue", gtb.MetaSelect().Single(m => m.name == "key_value").value);
 
             // 仪表: 业务信道为模板的信道, 测试后小区功率回到连接电平
             Instrument meter = StandIn(templateId.Substring(3, 3) == "004" ? "MT8821C" : "CMW500");
