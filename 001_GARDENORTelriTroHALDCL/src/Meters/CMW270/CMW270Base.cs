@@ -53,67 +53,67 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         private bool skipPos = false;
         protected int enpStpInit = 7;
         protected double enp = 18.0;
-        protected string ad = "";
-        protected string ae = "";
+        protected string rxConnector = "";
+        protected string txConnector = "";
 
         /// <summary>
         /// 信令单元
         /// </summary>
-        protected CMW270Enum.SU af = CMW270Enum.SU.SUA1;
+        protected CMW270Enum.SU signalingUnit = CMW270Enum.SU.SUA1;
         /// <summary>
         /// RPCI 跳过电平, 即最差 EIS
         /// </summary>
-        protected double ag = NeedFix;
+        protected double rpciSkipLevel = NeedFix;
         /// <summary>
         /// 灵敏度搜索的当前下行电平
         /// </summary>
-        protected double ah = 0;
+        protected double searchLevel = 0;
         /// <summary>
         /// 灵敏度搜索的步长
         /// </summary>
-        protected double ai = 0;
+        protected double searchStep = 0;
         /// <summary>
         /// 灵敏度搜索的起始电平
         /// </summary>
-        protected double aj = -30;
+        protected double searchStartLevel = -30;
         protected bool ak = false;
         /// <summary>
-        /// 使用 RPCI 加速搜索 (搜索后回到 am)
+        /// 使用 RPCI 加速搜索 (搜索后回到 rpciTopLevel)
         /// </summary>
-        protected bool al = true;
+        protected bool useRpciSpeedUp = true;
         /// <summary>
         /// RPCI 最高电平
         /// </summary>
-        protected double am = -30;
+        protected double rpciTopLevel = -30;
         /// <summary>
         /// 风险回退
         /// </summary>
-        protected bool an = true;
+        protected bool riskFallback = true;
         /// <summary>
         /// 灵敏度有拖尾时取上下边沿的中点
         /// </summary>
-        protected bool ao = false;
+        protected bool useEisTailMidpoint = false;
         /// <summary>
         /// 最差与最佳 EIS 的允许差
         /// </summary>
-        protected double ap = 30;
+        protected double eisWorstToBestTolerance = 30;
         /// <summary>
         /// 当前测试模式
         /// </summary>
-        protected CMW270Enum.TestMode aq = CMW270Enum.TestMode.TRP;
+        protected CMW270Enum.TestMode currentTestMode = CMW270Enum.TestMode.TRP;
         /// <summary>
         /// 默认期望功率
         /// </summary>
-        protected double ar = 15;
+        protected double defaultEnp = 15;
         /// <summary>
         /// 接收 (上行) 与发射 (下行) 变频器
         /// </summary>
-        protected CMW270Enum.TXRXConverter at = CMW270Enum.TXRXConverter.RX1;
-        protected CMW270Enum.TXRXConverter au = CMW270Enum.TXRXConverter.TX1;
+        protected CMW270Enum.TXRXConverter rxConverter = CMW270Enum.TXRXConverter.RX1;
+        protected CMW270Enum.TXRXConverter txConverter = CMW270Enum.TXRXConverter.TX1;
         /// <summary>
         /// 加速搜索策略
         /// </summary>
-        protected string av = "None";
+        protected string speedUpStrategy = "None";
 
         protected CMW270Enum.SU callSU = CMW270Enum.SU.SUA1;
         public bool callReset = true;
@@ -288,7 +288,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         /// <summary>
         /// 通过模式和补偿系统获得与模式相关的补偿值
         /// </summary>
-        protected double GetEisEdgePwr() { return ah; }
+        protected double GetEisEdgePwr() { return searchLevel; }
 
         /// <summary>
         /// 转换端口
@@ -454,15 +454,15 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         protected ReturnInfo SetPort(string ulPort, string dlPort)
         {
 
-            ad = DecidePort(ulPort);
-            if (ad == string.Empty) ad = "RF1C";
-            if (ad.Last() == 'O') ad = "RF1C";//主集
-            ad = ad.Substring(0, 4);
+            rxConnector = DecidePort(ulPort);
+            if (rxConnector == string.Empty) rxConnector = "RF1C";
+            if (rxConnector.Last() == 'O') rxConnector = "RF1C";//主集
+            rxConnector = rxConnector.Substring(0, 4);
 
 
 
-            ae = DecidePort(dlPort);
-            if (ae == string.Empty) ae = "RF1O";//主集
+            txConnector = DecidePort(dlPort);
+            if (txConnector == string.Empty) txConnector = "RF1O";//主集
 
             return new ReturnInfo(true);
         }

@@ -351,8 +351,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                 }
             }
 
-            dlMin = (ae.Last() == 'C') ? -130 : -120;
-            dlMax = (ae.Last() == 'C') ? 0 : 10;
+            dlMin = (txConnector.Last() == 'C') ? -130 : -120;
+            dlMax = (txConnector.Last() == 'C') ? 0 : 10;
             dlMax = System.Math.Floor(0 - outExtAtt);
             dlMin = System.Math.Ceiling(-130 - outExtAtt);
             dlLvl = (double)classicModel.publicPart.cellPower;
@@ -497,8 +497,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
 
             inExtAtt = (double)leModel.publicPart.externalAttCTSIn;
             outExtAtt = (double)leModel.publicPart.externalAttCTSOut;
-            dlMin = (ae.Last() == 'C') ? -130 : -120;
-            dlMax = (ae.Last() == 'C') ? 0 : 10;
+            dlMin = (txConnector.Last() == 'C') ? -130 : -120;
+            dlMax = (txConnector.Last() == 'C') ? 0 : 10;
             dlMax = System.Math.Floor(0 - outExtAtt);
             dlMin = System.Math.Ceiling(-130 - outExtAtt);
             dlLvl = (double)leModel.publicPart.cellPower;
@@ -1367,9 +1367,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             {
                 LogHelper.Test(
                     LogLevel.Info, 
-                    $"Standalone port:{ad}, {rxPortRX}", 
+                    $"Standalone port:{rxConnector}, {rxPortRX}", 
                     LogDisplay.Form);
-                gpib.Control(GetCmd("MsrScnrSa"), ad, rxPortRX);
+                gpib.Control(GetCmd("MsrScnrSa"), rxConnector, rxPortRX);
                 output = QueryDeviceData(string.Format("Failed to query signal port and path."), "OPC?");
                 #region OPC TEST
                 for (int i = 0; i < 5; i++)
@@ -3337,7 +3337,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             { 
                 for (int j = 0; j < 2; j++)
                 {
-                    gpib.Control(GetCmd("RFInOut"), ad, rxPortRX, ae, txPortTX);
+                    gpib.Control(GetCmd("RFInOut"), rxConnector, rxPortRX, txConnector, txPortTX);
                     output = QueryDeviceData(string.Format("Failed to query signal port and path."), "OPC?");
                     #region OPC TEST
                     for (int t = 0; t < 5; t++)
@@ -3352,7 +3352,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                     if (output != null)
                     {
                         outRlt = output.Split(',');
-                        if (outRlt.Length >= 4 && ad == outRlt[0] && rxPortRX.ToString() == outRlt[1] && ae == outRlt[2] &&
+                        if (outRlt.Length >= 4 && rxConnector == outRlt[0] && rxPortRX.ToString() == outRlt[1] && txConnector == outRlt[2] &&
                             txPortTX.ToString() == outRlt[3])
                             return;
                     }
@@ -3377,7 +3377,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
             {
                 for (int j = 0; j < 2; j++)
                 {
-                    gpib.Control(GetCmd("FLEXRFInOut"), pccSUX, ad, rxPortRX, ae, txPortTX);
+                    gpib.Control(GetCmd("FLEXRFInOut"), pccSUX, rxConnector, rxPortRX, txConnector, txPortTX);
                     output = QueryDeviceData(string.Format("Failed to query signal port and path."), "OPC?");
                     #region OPC TEST
                     for (int t = 0; t < 5; t++)
@@ -3392,7 +3392,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT
                     if (output != null)
                     {
                         outRlt = output.Split(',');
-                        if (outRlt.Length >= 5 && pccSUX.ToString() == outRlt[0] && ad == outRlt[1] && rxPortRX.ToString() == outRlt[2] && ae == outRlt[3] &&
+                        if (outRlt.Length >= 5 && pccSUX.ToString() == outRlt[0] && rxConnector == outRlt[1] && rxPortRX.ToString() == outRlt[2] && txConnector == outRlt[3] &&
                             txPortTX.ToString() == outRlt[4])
                             return;
                     }

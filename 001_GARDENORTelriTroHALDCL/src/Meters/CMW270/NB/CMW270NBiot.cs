@@ -125,7 +125,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             SetPort(ulInsPort, dlInsPort);
 
             // Get values of parameters defined in configuration file.
-            aq = (CMW270Enum.TestMode)Enum.Parse(typeof(TestMode), this.nbiotModel.publicPart.testType);
+            currentTestMode = (CMW270Enum.TestMode)Enum.Parse(typeof(TestMode), this.nbiotModel.publicPart.testType);
             GetPara();
 
             this.currentChannel = 0;
@@ -139,8 +139,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             this.mncDgt = (Convert.ToInt32(nbiotModel.publicPart.mnc) > 99) ? "THR" : "TWO";
 
             // Range of RSRP
-            this.dlMin = ((this.ae.Last() == 'C') ? -130 : -120) - this.fcpGTdlp - nbiotModel.publicPart.externalAttCTSOut.Value;
-            this.dlMax = ((this.ae.Last() == 'C') ? -15 : -5) - this.fcpGTdlp - nbiotModel.publicPart.externalAttCTSOut.Value - 0.2;
+            this.dlMin = ((this.txConnector.Last() == 'C') ? -130 : -120) - this.fcpGTdlp - nbiotModel.publicPart.externalAttCTSOut.Value;
+            this.dlMax = ((this.txConnector.Last() == 'C') ? -15 : -5) - this.fcpGTdlp - nbiotModel.publicPart.externalAttCTSOut.Value - 0.2;
             nbiotModel.publicPart.nrsEPREforConnecting = Utils.CheckRange<double>(nbiotModel.publicPart.nrsEPREforConnecting.Value, this.dlMin, this.dlMax, this.dlMax);
 
             // Get valid key string.
@@ -163,12 +163,12 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 
             // Transform RSRP to P0_NUM for TPC, ENP means EIRP here
             nbiotModel.publicPart.nrsEPRE = Utils.CheckRange(nbiotModel.publicPart.nrsEPRE.Value, dlMin, dlMax, dlMax);
-            this.enp = this.ar = Utils.CheckRange(nbiotModel.publicPart.defaultExpectedPower.Value, this.enpMin, this.enpMax, this.enpMin < 15 ? 15 : this.enpMin);
-            this.af = Utils.CastEnumStr<CMW270Enum.SU>(nbiotModel.publicPart.signalingUnit);
-            this.av = nbiotModel.publicPart.accelerateSearchStrategy;
-            this.al = false;
+            this.enp = this.defaultEnp = Utils.CheckRange(nbiotModel.publicPart.defaultExpectedPower.Value, this.enpMin, this.enpMax, this.enpMin < 15 ? 15 : this.enpMin);
+            this.signalingUnit = Utils.CastEnumStr<CMW270Enum.SU>(nbiotModel.publicPart.signalingUnit);
+            this.speedUpStrategy = nbiotModel.publicPart.accelerateSearchStrategy;
+            this.useRpciSpeedUp = false;
             this.ak = false;
-            this.aj = InitTISAmplitude(nbiotModel.publicPart.initialSearchNRSEPRE.Value);
+            this.searchStartLevel = InitTISAmplitude(nbiotModel.publicPart.initialSearchNRSEPRE.Value);
 
             // load GPIB commands.
             InitGPIBCmdSet();
@@ -181,7 +181,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             rst = this.SetBand();
             if (!rst.isOK) { return rst; }//end if
 
-            NBChannelInfo nbChannelInfo = (this.aq == TestMode.TRP) ? nbiotModel.publicPart.band.txValue.FirstOrDefault() : nbiotModel.publicPart.band.rxValue.FirstOrDefault();
+            NBChannelInfo nbChannelInfo = (this.currentTestMode == TestMode.TRP) ? nbiotModel.publicPart.band.txValue.FirstOrDefault() : nbiotModel.publicPart.band.rxValue.FirstOrDefault();
 
             // Set channel
             rst = this.SetChannel(nbChannelInfo);
@@ -283,7 +283,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 rst = this.SetENPMode(this.enpMdMsr);
                 if (!rst.isOK) { return rst; }
                 if (enpMdMsr == "MAN")
-                    this.SetENP(this.ar);
+                    this.SetENP(this.defaultEnp);
                 rst.isOK = true;
             }
             catch (Exception e)
@@ -506,7 +506,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             ReturnInfo rst = new ReturnInfo(true);
             try
             {
-                if (this.aq == TestMode.TRP)
+                if (this.currentTestMode == TestMode.TRP)
                 {
                     this.uplinkFrequency = Convert.ToDouble(channelInfo.freq);
                     this.uplinkChannel = Convert.ToInt32(channelInfo.chan);
@@ -713,7 +713,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 this.SetProber<string>("CONFigure:NIOT:SIGN:CONNection:RMC:UL", $"{nbiotModel.publicPart.ulSubcarriersNumber},{nbiotModel.publicPart.ulStartSubcarrier},{nbiotModel.publicPart.ulMCSIndex},{nbiotModel.publicPart.ulResourceUnits},{this.ulRepetitions}", false);
                 this.SetProber<string>("CONFigure:NIOT:SIGN:CONNection:STYPe", SchedulingType.DLRM.ToString(), false);
                 this.SetProber<string>("CONFigure:NIOT:SIGN:CONNection:RMC:DL", $"{nbiotModel.publicPart.dlSubcarriersNumber},{nbiotModel.publicPart.dlStartSubcarrier},{nbiotModel.publicPart.dlMCSIndex},{nbiotModel.publicPart.dlSubframes},{this.dlRepetitions}", false);
-                this.SetProber<string>("CONFigure:NIOT:SIGN:CONNection:STYPe", IsUplinkPath(this.aq) ? SchedulingType.ULRM.ToString() : SchedulingType.DLRM.ToString(), false);
+                this.SetProber<string>("CONFigure:NIOT:SIGN:CONNection:STYPe", IsUplinkPath(this.currentTestMode) ? SchedulingType.ULRM.ToString() : SchedulingType.DLRM.ToString(), false);
                 rst = this.TurnOnSignal(120000);
             }//end try
             catch (Exception e)
@@ -767,7 +767,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             this.gpib.Control("CONFigure:NIOT:MEAS:MEValuation:NPFormat {0}", new object[] { "F1" });
             this.gpib.Collect<double>(GetCmd("ENP?"), out enp, out err);
 
-            if (aq == TestMode.TIS)
+            if (currentTestMode == TestMode.TIS)
             {
                 this.gpib.Control("CONFigure:NIOT:SIGN:BLER:TOUT {0}", new object[] { dlMsTmt / 1000 });
                 this.gpib.Control("CONFigure:NIOT:SIGN:BLER:REPetition {0}", new object[] { "SING" });
@@ -804,7 +804,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             this.bandwidth = this.GetParaValueSafe<string>("Bandwidth", "10");
 
             this.fcpGTdlp = 10.79;
-            this.ag -= this.fcpGTdlp;
+            this.rpciSkipLevel -= this.fcpGTdlp;
 
             this.imsi = this.GetParaValueSafe<string>("IMSI", string.Empty);
             this.imsi = this.imsi.Trim(new char[] { '"', '\'' });
@@ -927,7 +927,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 this.AddCmd("Signal", "SOUR:NIOT:SIGN1:CELL:STAT {0}");
 
                 this.AddCmd("RFInOut?", "ROUTe:NIOT:SIGN:SCENario:SCEL?");
-                this.AddCmd("RFInOut", "ROUTe:NIOT:SIGN:SCENario:SCEL {0}, {1}, {2}, {3}, {4}"); // {af}, {ad}, {at}, {ae}, {au}
+                this.AddCmd("RFInOut", "ROUTe:NIOT:SIGN:SCENario:SCEL {0}, {1}, {2}, {3}, {4}"); // {signalingUnit}, {rxConnector}, {rxConverter}, {txConnector}, {txConverter}
 
                 this.AddCmd("CarrSpec?", "CONF:NIOT:SIGN1:DMOD:UCSP?");
                 this.AddCmd("CarrSpec", "CONF:NIOT:SIGN1:DMOD:UCSP {0}");
@@ -1073,7 +1073,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 
                 // RF InOut command for CMW270
                 this.AddCmd("FLEXRFInOut?", "ROUTe:NIOT:SIGN:SCENario:SCEL?");
-                this.AddCmd("FLEXRFInOut", "ROUTe:NIOT:SIGN:SCENario:SCEL {0}, {1}, {2}, {3}, {4}"); // {af}, {ad}, {at}, {ae}, {au}
+                this.AddCmd("FLEXRFInOut", "ROUTe:NIOT:SIGN:SCENario:SCEL {0}, {1}, {2}, {3}, {4}"); // {signalingUnit}, {rxConnector}, {rxConverter}, {txConnector}, {txConverter}
 
                 rst.isOK = true;
                 rst.errorCode = 0;
@@ -1095,7 +1095,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 case "half-interval search":
                     return 2; // "HIS"; //parameter is an unsigned integer and all not valid values will be rounded to closest allowed numeric value and 2=HIS.
                 default:
-                    return (this.al == true) ? 1 : 0; // "CS";
+                    return (this.useRpciSpeedUp == true) ? 1 : 0; // "CS";
             }//end swtich
         }//end DecideFindingSensWay
 
@@ -1122,7 +1122,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    this.gpib.Control(GetCmd("FLEXRFInOut"), af, ad, at, ae, au);
+                    this.gpib.Control(GetCmd("FLEXRFInOut"), signalingUnit, rxConnector, rxConverter, txConnector, txConverter);
                     rst.isOK = this.gpib.Collect<String>("*OPC?", out isInSync, out string err);
                     for (int s = 0; s < 5 && isInSync != "1"; s++)
                     {
@@ -1144,7 +1144,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     if (isInSync != null)
                     {
                         sigSegs = isInSync.Split(new char[] { ',' });
-                        if (sigSegs.Length >= 5 && af.ToString() == sigSegs[0] && ad == sigSegs[1] && at.ToString() == sigSegs[2] && ae == sigSegs[3] && au.ToString() == sigSegs[4])
+                        if (sigSegs.Length >= 5 && signalingUnit.ToString() == sigSegs[0] && rxConnector == sigSegs[1] && rxConverter.ToString() == sigSegs[2] && txConnector == sigSegs[3] && txConverter.ToString() == sigSegs[4])
                         {
                             rst.isOK = true;
                             return rst;
@@ -1152,8 +1152,8 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     }//end if
                     this.TurnOffSignal();
                 }//end for
-                at = TXRXConverter.RX2;
-                au = TXRXConverter.TX2;
+                rxConverter = TXRXConverter.RX2;
+                txConverter = TXRXConverter.TX2;
             }//end for
 
             rst.isOK = false;
@@ -1178,7 +1178,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 
                         if (ShouldSkipThisPos(true))
                         {
-                            this.SetENP(this.ar);
+                            this.SetENP(this.defaultEnp);
                             eis = NeedFix;
                             rst.isOK = true;
                             return rst;
@@ -1201,7 +1201,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 rst = this.FindSens(out eis);
                 if (!rst.isOK) { return rst; }
 
-                this.SetENP(this.ar);
+                this.SetENP(this.defaultEnp);
                 rst.isOK = true;
             }//end try
             catch (Exception e)
@@ -1223,17 +1223,17 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             sens = NeedFix;
             try
             {
-                bool isPwrOut = !an;
+                bool isPwrOut = !riskFallback;
                 bool is75 = false;
                 double berPrev = 0;
                 double sRngMin = NeedFix;
                 double sRngMax = NeedFix;
                 double sRngDt = 0;
-                double pthls = GetPathloss(this.downlinkFrequency, aq);
-                double maxValue = ag + pthls - nbiotModel.publicPart.externalAttCTSOut.Value;
+                double pthls = GetPathloss(this.downlinkFrequency, currentTestMode);
+                double maxValue = rpciSkipLevel + pthls - nbiotModel.publicPart.externalAttCTSOut.Value;
 
-                this.ah = aj;
-                ai = this.nbiotModel.publicPart.maximumSearchStepSize.Value;
+                this.searchLevel = searchStartLevel;
+                searchStep = this.nbiotModel.publicPart.maximumSearchStepSize.Value;
 
                 //# === Check UE and Read TPut, decide curSn by testType === #
                 if (!this.IsConnected().isOK)
@@ -1256,14 +1256,14 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     ReadBLER(this.nbiotModel.publicPart.minimumnumberofsubframesforSearch.Value, out berPrev, 10000);
                     if (berPrev > nbiotModel.publicPart.maximumBLERorTLRiskThreshold.Value)
                     {
-                        if (ah + ai > nbiotModel.publicPart.worstEISThreshold)
+                        if (searchLevel + searchStep > nbiotModel.publicPart.worstEISThreshold)
                         {
                             break;
                         }
-                        MoveInSrch(-ai);
+                        MoveInSrch(-searchStep);
                         break;
                     }//end if
-                    MoveInSrch(ai);
+                    MoveInSrch(searchStep);
                 }//end while
 
                 //# === 2nd - Middle Search === #
@@ -1281,20 +1281,20 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     }//end if
 
                     this.MoveInSrch(0);
-                    ai = nbiotModel.publicPart.middleSearchStepSize.Value;
+                    searchStep = nbiotModel.publicPart.middleSearchStepSize.Value;
                     while (true)
                     {
                         ReadBLER(nbiotModel.publicPart.middlenumberofsubframesforSearch.Value, out berPrev, 10000);
                         if (berPrev >= nbiotModel.publicPart.middleBLERorTLRiskThreshold)
                         {
-                            if (ah + ai > nbiotModel.publicPart.worstEISThreshold)
+                            if (searchLevel + searchStep > nbiotModel.publicPart.worstEISThreshold)
                             {
                                 break;
                             }
-                            MoveInSrch(-ai);
+                            MoveInSrch(-searchStep);
                             break;
                         }//end if
-                        this.MoveInSrch(ai);
+                        this.MoveInSrch(searchStep);
                     }//end while
                 }//end if
 
@@ -1310,23 +1310,23 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                     }
                 }//end if
 
-                ai = nbiotModel.publicPart.minimumSearchPrecision.Value;
+                searchStep = nbiotModel.publicPart.minimumSearchPrecision.Value;
                 this.MoveInSrch(0);
                 while (true)
                 {
                     ReadBLER(nbiotModel.publicPart.maximumnumberofsubframesforSearch.Value, out berPrev, 10000);
                     if (berPrev > nbiotModel.publicPart.minimumBLERorTLRiskThreshold)
                     {
-                        if (ah + ai > nbiotModel.publicPart.worstEISThreshold)
+                        if (searchLevel + searchStep > nbiotModel.publicPart.worstEISThreshold)
                         {
                             sens = nbiotModel.publicPart.worstEISThreshold.Value;
                             goto skip;
                         }//end if
-                        sRngMax = ah;
+                        sRngMax = searchLevel;
                         break;
                     }//end if
-                    sRngMin = ah;
-                    this.MoveInSrch(ai);
+                    sRngMin = searchLevel;
+                    this.MoveInSrch(searchStep);
                 }//end while
 
                 sRngDt = (nbiotModel.publicPart.eisTailAllowed.Value && Utils.NE(sRngMin, NeedFix)) ? (sRngMax - sRngMin) / 2 : 0;
@@ -1338,9 +1338,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 {
                     sens = maxValue;
                 }//end if
-        skip:   SetCTSTxPower(this.al ? this.am : this.aj);
-                this.ah = this.aj;
-                ai = this.nbiotModel.publicPart.maximumSearchStepSize.Value;
+        skip:   SetCTSTxPower(this.useRpciSpeedUp ? this.rpciTopLevel : this.searchStartLevel);
+                this.searchLevel = this.searchStartLevel;
+                searchStep = this.nbiotModel.publicPart.maximumSearchStepSize.Value;
                 sens = ShouldSkipThisPos(true) ? NeedFix : Math.Round(sens, 2, MidpointRounding.AwayFromZero);
                 rst.isOK = true;
             }//end try
@@ -1492,7 +1492,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
             ReturnInfo rst = this.CorrectUplinkStatus(out i, out j, out rlt);
             if (!rlt)
             {
-                this.SetENP(this.ar);
+                this.SetENP(this.defaultEnp);
             }
             return rst;
         }//end CorrectUplink
@@ -1625,7 +1625,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 
                         if (ShouldSkipThisPos(true))
                         {
-                            this.SetENP(this.ar);
+                            this.SetENP(this.defaultEnp);
                             eirp = NeedFix;
                             rst.isOK = true;
                             return rst;
@@ -1643,7 +1643,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
                 {
                     LogHelper.Test(LogLevel.Warn, ResolveReliability(ParseReliability(j).ToString()) ?? "", LogDisplay.Log);
                 }//end if
-                this.SetENP(this.ar);
+                this.SetENP(this.defaultEnp);
                 eirp = Utils.SE(eirp, NeedFix, 1e-6) ? NeedFix : eirp;
                 rst.isOK = true;
             }//end try
@@ -1657,9 +1657,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
 
         private void MoveInSrch(double step)
         {
-            this.ah -= step;
-            LogHelper.Test(LogLevel.Info, $"Set Tx Power = {this.ah}", LogDisplay.Log);//display
-            this.SetCTSTxPower(this.ah);
+            this.searchLevel -= step;
+            LogHelper.Test(LogLevel.Info, $"Set Tx Power = {this.searchLevel}", LogDisplay.Log);//display
+            this.SetCTSTxPower(this.searchLevel);
         }//end MoveInSrch
 
         private double GetPathloss(double freq, TestMode tMode)
@@ -1850,7 +1850,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.NB
         private double InitTISAmplitude(double power)
         {
             power = Utils.CheckRange<double>(power, this.dlMin, nbiotModel.publicPart.nrsEPRE.Value, nbiotModel.publicPart.nrsEPRE.Value);
-            this.am = power;
+            this.rpciTopLevel = power;
             return power;
         }//end InitTISAmplitude
     }//end class CMW270NBiot

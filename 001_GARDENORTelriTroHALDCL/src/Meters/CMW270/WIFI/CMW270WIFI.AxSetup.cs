@@ -83,10 +83,10 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 gpib.Control($"CONFigure:WLAN:SIGN{signalNum}:CONNection:SECurity:PASS DISabled");
             }
             #region RF
-            gpib.Control($"CONFigure:WLAN:MEAS:RFSettings:ENPower {ar}");
+            gpib.Control($"CONFigure:WLAN:MEAS:RFSettings:ENPower {defaultEnp}");
             CommonFunction.DoBusyWait(100);
 
-            gpib.Control($"CONFigure:WLAN:SIGN{signalNum}" + ":RFSettings:EPEPower {0}", ar);
+            gpib.Control($"CONFigure:WLAN:SIGN{signalNum}" + ":RFSettings:EPEPower {0}", defaultEnp);
             CommonFunction.DoBusyWait(100);
 
             gpib.Control($"CONFigure:WLAN:SIGN{signalNum}" + ":RFSettings:BOPower {0}", wifiModel.publicPart.txBurstPower);
@@ -140,7 +140,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             if (standAlone)
             {
                 TurnOffSignal(120000);
-                gpib.Control(GetCmd("MsrScnrSa"), ad, at);
+                gpib.Control(GetCmd("MsrScnrSa"), rxConnector, rxConverter);
                 bool isOK;
                 string r1, r2;
                 isOK = gpib.Collect<string>("*OPC?", out r1, out r2);
@@ -162,7 +162,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 }
 
                 gpib.Control(GetCmd("OffsetTrSa"), wifiModel.publicPart.externalAttCtsIn);
-                gpib.Control(GetCmd("ENPSa"), ar);
+                gpib.Control(GetCmd("ENPSa"), defaultEnp);
                 gpib.Control("TRIGger:WLAN:MEAS:MEValuation:SOURce 'Free Run'");
             }
             else

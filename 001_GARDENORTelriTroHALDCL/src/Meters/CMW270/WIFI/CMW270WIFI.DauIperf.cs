@@ -228,7 +228,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             gpib.Control(string.Format("CONFigure:WLAN:SIGN{0}", signalNum) + ":PGEN:CONFig OFF,{0},{1},{2}", wifiModel.publicPart.pingPacketsInterval.Value, wifiModel.publicPart.pingPayloadSize.Value, wifiModel.publicPart.pingPacketsType);
             CommonFunction.DoBusyWait(100);
             SetCTSTxPower((double)wifiModel.publicPart.txBurstPower.Value);
-            SetENP(ar);
+            SetENP(defaultEnp);
 
             return new ReturnInfo(true);
         }
@@ -243,12 +243,12 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             SetdataRateFilter(dataRateTrpTag);
             string pg, result1;
             gpib.Collect(string.Format("CONFigure:WLAN:SIGN{0}:PGEN:CONFig?", signalNum), out pg, out result1);
-            string pgEna = (IsUplinkPath(aq) && !isPerAck) ? "ON" : wifiModel.publicPart.packetGeneratorStateForPER;
+            string pgEna = (IsUplinkPath(currentTestMode) && !isPerAck) ? "ON" : wifiModel.publicPart.packetGeneratorStateForPER;
             if (!pg.ToUpper().Contains(pgEna))
             {
                 gpib.Control("CONFigure:WLAN:SIGN{0}:PGEN:CONFig {1},{2},{3},{4}", signalNum, pgEna, wifiModel.publicPart.pingPacketsInterval.Value, wifiModel.publicPart.pingPayloadSize.Value, wifiModel.publicPart.pingPacketsType);
             }
-            if (IsUplinkPath(aq) && !isPerAck)
+            if (IsUplinkPath(currentTestMode) && !isPerAck)
             {
                 gpib.Control(GetCmd("RateRes"), "ON");
             }
@@ -553,25 +553,25 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
         {
             var showCase = new Dictionary<string, object>();
 
-            ap = Math.Max(this.GetParaValueSafe("EISWorst2Best", 0.0), 0.0);
+            eisWorstToBestTolerance = Math.Max(this.GetParaValueSafe("EISWorst2Best", 0.0), 0.0);
             autoSkipWorstEis = this.GetParaValueSafe("IsAutoAnswer", false) || this.GetParaValueSafe("AutoSkipWorstEis", true);
             lostEdge = this.GetParaValueSafe("EqualLostEisEdge", 98.89);
             if (lostEdge < 30 || lostEdge > 102)
                 lostEdge = 98.89;
             stopEdge = this.GetParaValueSafe("StopEdge", 101.0);
             stopEdge = Algorithm.Common.Utils.CheckRange(stopEdge, 80.0, 101, 101, false);
-            av = this.GetParaValueSafe("SpeedUpSearch", "None");
-            al = av.ToLower().Contains("both");
+            speedUpStrategy = this.GetParaValueSafe("SpeedUpSearch", "None");
+            useRpciSpeedUp = speedUpStrategy.ToLower().Contains("both");
             eisEdgeRng = this.GetParaValueSafe("EisEdgeRange", false);
-            ao = this.GetParaValueSafe("EisHasTail", false);
+            useEisTailMidpoint = this.GetParaValueSafe("EisHasTail", false);
             this.ConfigCall(10000, true, (callTmt < 60000) ? 60000 : callTmt);
 
             isAlter = showCase.ContainsKey(AlternateMethod);
             ampStage = this.GetParaValueSafe("AmpStage", "Stage1");
             twoPortAmp = this.GetParaValueSafe("TwoPortAmp", true);
 
-            dlMin = (ae[ae.Length - 1] == 'C') ? -146 : -136;
-            dlMax = (ae[ae.Length - 1] == 'C') ? -16 : -5;
+            dlMin = (txConnector[txConnector.Length - 1] == 'C') ? -146 : -136;
+            dlMax = (txConnector[txConnector.Length - 1] == 'C') ? -16 : -5;
             dlMin = Math.Ceiling(dlMin - wifiModel.publicPart.externalAttCtsOut.Value);
             dlMax = Math.Floor(dlMax - wifiModel.publicPart.externalAttCtsOut.Value);
             rpciSafeGap = this.GetParaValueSafe("RPCISafeGap", 1.0);
@@ -586,15 +586,15 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 enpTrpDft = Algorithm.Common.Utils.CheckRange(enpTrpDft, enpMin, this.enpMax, this.enpMin < 10.0 ? 10.0 : this.enpMin, false);
                 enpTisDft = this.GetParaValueSafe("Expected_TIS_Nominal_Power", 30.0);
                 enpTisDft = Algorithm.Common.Utils.CheckRange(enpTisDft, enpMin, this.enpMax, this.enpMin < 10.0 ? 10.0 : this.enpMin, false);
-                if (IsUplinkPath(aq))
-                    this.ar = this.enp = this.enpTrpDft;
+                if (IsUplinkPath(currentTestMode))
+                    this.defaultEnp = this.enp = this.enpTrpDft;
                 else
-                    this.ar = this.enp = this.enpTisDft;
+                    this.defaultEnp = this.enp = this.enpTisDft;
             }
             else
             {
-                ar = wifiModel.publicPart.expectedNominalPower.Value;
-                this.ar = this.enp = Algorithm.Common.Utils.CheckRange(this.ar, this.enpMin, this.enpMax, this.enpMin < 10.0 ? 10.0 : this.enpMin, false);
+                defaultEnp = wifiModel.publicPart.expectedNominalPower.Value;
+                this.defaultEnp = this.enp = Algorithm.Common.Utils.CheckRange(this.defaultEnp, this.enpMin, this.enpMax, this.enpMin < 10.0 ? 10.0 : this.enpMin, false);
                 this.enpTisDft = this.enpTrpDft = this.enp;
             }
 
@@ -608,7 +608,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             SmartTestEnable = GetParaValueSafe("smartTestEnabled", false);
             smartPnt = this.GetParaValueSafe("SmartTestPoints", 2);
             smartPnt = Algorithm.Common.Utils.CheckRange(this.smartPnt, 1, 10, 2, false);
-            ag = this.GetParaValueSafe("RPCISkip", -40.0);
+            rpciSkipLevel = this.GetParaValueSafe("RPCISkip", -40.0);
             this.earlyDecide = this.GetParaValueSafe("EarlyDecide", true);
             this.eirpDelay = this.GetParaValueSafe("EirpDelay", 0);
             this.eirpDelay = Algorithm.Common.Utils.CheckRange(this.eirpDelay, 0, 10000, 0, false);
@@ -634,7 +634,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             this.rateAuto = this.GetParaValueSafe("RateAuto", false);
             this.eisTestTimes = this.GetParaValueSafe("EISTestTimes", 3);
             this.eisTestTimes = Algorithm.Common.Utils.CheckRange(this.eisTestTimes, 1, 20, 3, false);
-            this.an = false;
+            this.riskFallback = false;
             if (standAlone)
             {
                 skipSignal = true;
@@ -642,11 +642,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             if (!isAlter && SmartTestEnable)
             {
                 more.Add(CMW270Enum.TestMode.TRP);
-                av = "None";
+                speedUpStrategy = "None";
             }
 
-            rxPortCpy = ad;
-            txPortCpy = ae;
+            rxPortCpy = rxConnector;
+            txPortCpy = txConnector;
 
             return new ReturnInfo(false);
         }

@@ -37,7 +37,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             {
                 TurnOffSignal(120 * 1000);
                 //Set Path Mode
-                gpib.Control(GetCmd("MsrScnrSa"), ad, at);
+                gpib.Control(GetCmd("MsrScnrSa"), rxConnector, rxConverter);
                 rtInfo = OPC(5000);
                 if (rtInfo.isOK == false)
                 {
@@ -53,7 +53,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 
                 //Set UL EXT ATT & Tx
                 gpib.Control(GetCmd("OffsetTrSa"), wifiModel.publicPart.externalAttCtsIn);
-                gpib.Control(GetCmd("ENPSa"), ar);
+                gpib.Control(GetCmd("ENPSa"), defaultEnp);
 
                 //Set Trigger Mode
                 gpib.Control("TRIGger:WLAN:MEAS:MEValuation:SOURce 'Free Run'");
@@ -154,11 +154,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             HalCmn.DoBusyWait(100);
 
             //Set ENP
-            gpib.Control($"CONFigure:WLAN:MEAS:RFSettings:ENPower {ar}");
+            gpib.Control($"CONFigure:WLAN:MEAS:RFSettings:ENPower {defaultEnp}");
             HalCmn.DoBusyWait(100);
 
             //Set ENP
-            gpib.Control($@"CONFigure:WLAN:SIGN{signalNum}" + ":RFSettings:EPEPower {0}", ar);
+            gpib.Control($@"CONFigure:WLAN:SIGN{signalNum}" + ":RFSettings:EPEPower {0}", defaultEnp);
             HalCmn.DoBusyWait(100);
 
             //Set TX Burst Power
@@ -486,7 +486,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 {
                     if (Utils.NE(power, NeedFix))
                     {
-                        pwr = power - wifiModel.publicPart.externalAttCtsIn.Value + GetPathloss(uplinkFrequency, aq);
+                        pwr = power - wifiModel.publicPart.externalAttCtsIn.Value + GetPathloss(uplinkFrequency, currentTestMode);
                     }
 
                     if (Utils.GE(pwr, conductPower))
@@ -554,7 +554,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             ReturnInfo rtInfo = CorrectUplinkStatus(out rslt, out UETx, out rlt);
             if (rlt == false)
             {
-                SetENP(ar);
+                SetENP(defaultEnp);
             }
             return rtInfo;
         }

@@ -9,48 +9,47 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
         #region 与基类同一存储的名称
 
         /// <summary>
-        /// 当前测试模式 (基类 aq)
+        /// 当前测试模式 (基类 currentTestMode)
         /// </summary>
-        private CMW270Enum.TestMode testTypeMode { get => aq; set => aq = value; }
-        private CMW270Enum.TestMode curTestPath => aq;
-        private CMW270Enum.TestMode analyPort => aq;
+        private CMW270Enum.TestMode testTypeMode { get => currentTestMode; set => currentTestMode = value; }
+        private CMW270Enum.TestMode curTestPath => currentTestMode;
+        private CMW270Enum.TestMode analyPort => currentTestMode;
 
         /// <summary>
         /// 信令单元与 RF 通路: 接收/发射连接器 (SetPort 所得) 和变频器
         /// </summary>
-        private CMW270Enum.SU signalingUnit { get => af; set => af = value; }
-        private string inputConnector => ad;
-        private string outputConnector => ae;
-        private CMW270Enum.TXRXConverter inputConverter { get => at; set => at = value; }
-        private CMW270Enum.TXRXConverter outputConverter { get => au; set => au = value; }
+        private string inputConnector => rxConnector;
+        private string outputConnector => txConnector;
+        private CMW270Enum.TXRXConverter inputConverter { get => rxConverter; set => rxConverter = value; }
+        private CMW270Enum.TXRXConverter outputConverter { get => txConverter; set => txConverter = value; }
 
         /// <summary>
         /// 每次测量后恢复的期望功率
         /// </summary>
-        private double enpEirp => ar;
+        private double enpEirp => defaultEnp;
 
         /// <summary>
         /// 灵敏度搜索: 起始电平, 当前电平, 步长, 最差 EIS
         /// </summary>
-        private double tisAmplitude { get => aj; set => aj = value; }
-        private double searchLowerLimit => aj;
-        private double startTxPower { get => aj; set => aj = value; }
-        private double searchPower { get => ah; set => ah = value; }
-        private double curTxPower { get => ah; set => ah = value; }
-        private double middleSearchStepSize { get => ai; set => ai = value; }
-        private double eirpPower => ag;
-        private double worstEis => ag;
+        private double tisAmplitude { get => searchStartLevel; set => searchStartLevel = value; }
+        private double searchLowerLimit => searchStartLevel;
+        private double startTxPower { get => searchStartLevel; set => searchStartLevel = value; }
+        private double searchPower { get => searchLevel; set => searchLevel = value; }
+        private double curTxPower { get => searchLevel; set => searchLevel = value; }
+        private double middleSearchStepSize { get => searchStep; set => searchStep = value; }
+        private double eirpPower => rpciSkipLevel;
+        private double worstEis => rpciSkipLevel;
 
         /// <summary>
         /// 搜索后回到最高电平 ampUpperLimit (否则回到起始电平)
         /// </summary>
-        private bool useAmpUpperLimit => al;
-        private double ampUpperLimit { get => am; set => am = value; }
+        private bool useAmpUpperLimit => useRpciSpeedUp;
+        private double ampUpperLimit { get => rpciTopLevel; set => rpciTopLevel = value; }
 
         /// <summary>
         /// 灵敏度取上下边沿的中点
         /// </summary>
-        private bool rangeCnt => ao;
+        private bool rangeCnt => useEisTailMidpoint;
 
         #endregion
 
@@ -135,7 +134,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
             uplinkChannel = channelInfo.txChNum;
             downlinkFrequency = channelInfo.rxFreq;
             downlinkChannel = channelInfo.rxChNum;
-            gpib.Control(GetCmd(CMW270Enum.FunctionCMD.CALL_TCHannel.ToString()), IsUplinkPath(aq) ? uplinkChannel : downlinkChannel);
+            gpib.Control(GetCmd(CMW270Enum.FunctionCMD.CALL_TCHannel.ToString()), IsUplinkPath(currentTestMode) ? uplinkChannel : downlinkChannel);
             return OPC(5000);
         }
 
