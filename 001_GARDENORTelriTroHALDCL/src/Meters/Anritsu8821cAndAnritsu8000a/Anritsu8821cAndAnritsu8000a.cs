@@ -210,7 +210,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
             cell.Active();
             int packet = smallPacket;
             double step = maxStep, risk = riskThreshold;
-            double level = testPower, lower = testPower;
+            double level = testPower;
             while (true)
             {
                 ReturnInfo ret = isTrigger ? Reconnect(retryCount) : cell.Reconnect();
@@ -236,10 +236,6 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
                         eis = double.NaN;
                         return new ReturnInfo(false, 0, "ReadEis error");
                     }
-                    if (level < lower)
-                    {
-                        lower = level;
-                    }
                     level -= step;
                 }
                 if (step == minStep)
@@ -248,7 +244,6 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.Anritsu8821cAndAnritsu8000a
                     cell.OptimizePage();
                     return new ReturnInfo(true, 0, eis >= testPower ? "result is unreliable" : string.Empty);
                 }
-                lower = level - step;
                 level += step * 3;
                 step = minStep;
                 packet = largePacket;
