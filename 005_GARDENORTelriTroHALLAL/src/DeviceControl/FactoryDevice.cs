@@ -102,13 +102,7 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
                 {
                     if (setting == CfgSetting.Setting) return devices;
                     setting = CfgSetting.Setting;
-                    foreach (Device item in devices)
-                    {
-                        if (item.instance is IMiMoArm arm)
-                            ForEachArmDevice(item.info, (device, addr) => arm.Dispose(device));
-                        else
-                            (item.instance as IConnect)?.Dispose();
-                    }
+                    devices.ForEach(item => DisposeDevice(item));
                     devices.Clear();
                     foreach (EquipmentInfos info in setting.Equipment.meters.Concat<EquipmentInfos>(setting.Equipment.controllers))
                     {
@@ -163,14 +157,20 @@ namespace GARDENOR.TelriTro.HAL.LAL.DeviceControl
             ReturnInfo result = new ReturnInfo(true);
             foreach (Device item in Devices)
             {
-                ReturnInfo ri;
-                if (item.instance is IMiMoArm arm)
-                    ri = ForEachArmDevice(item.info, (device, addr) => arm.Dispose(device));
-                else
-                    ri = ((IConnect)item.instance).Dispose();
+                ReturnInfo ri = DisposeDevice(item);
                 if (!ri.isOK) result = ri;
             }
             return result;
+        }
+
+        /// <summary>
+        /// 断开一台设备 (MIMO 机械臂: 各位置的机械臂与滑轨)
+        /// </summary>
+        private static ReturnInfo DisposeDevice(Device item)
+        {
+            if (item.instance is IMiMoArm arm)
+                return ForEachArmDevice(item.info, (device, addr) => arm.Dispose(device));
+            return ((IConnect)item.instance).Dispose();
         }
 
         /// <summary>
