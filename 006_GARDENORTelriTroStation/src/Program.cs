@@ -40,6 +40,7 @@ namespace GARDENOR.TelriTro.Station
             }
 
             // 结果 (Result), 应用数据库与空结果文件 (Component) 都在程序目录
+            string userDirectory = Environment.CurrentDirectory;
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             CfgSetting.Load(SettingFile);
             AppService.ResultTestsSelect();
@@ -51,7 +52,7 @@ namespace GARDENOR.TelriTro.Station
                 return 3;
             }
 
-            QueueRunner runner = new QueueRunner(Console.In, Console.Out);
+            QueueRunner runner = new QueueRunner(Console.In, Console.Out, userDirectory);
             return args[0] == "run"
                 ? runner.Run(contents.Select(c => new TestTemplatePara { Content = c, TestID = Guid.NewGuid().ToString("N") }).ToList())
                 : runner.Continue(args[1]);

@@ -31,16 +31,21 @@ namespace GARDENOR.TelriTro.Station
         /// </summary>
         private readonly BlockingCollection<string> answers = new BlockingCollection<string>();
         private volatile bool prompting;
+        /// <summary>
+        /// 启动时的当前目录: add 的相对路径相对于它, 同 run 的模板
+        /// </summary>
+        private readonly string directory;
 
         /// <summary>
         /// 队列的命令
         /// </summary>
         public const string Commands = "commands: add <template.yaml> | suspend [<testID>] | resume <testID> | next <testID> | startnext [<testID>] | cancel <testID>... | cancelall | stop";
 
-        public QueueRunner(TextReader input, TextWriter output)
+        public QueueRunner(TextReader input, TextWriter output, string directory = null)
         {
             this.input = input;
             this.output = TextWriter.Synchronized(output);
+            this.directory = directory ?? Environment.CurrentDirectory;
         }
 
         /// <summary>
@@ -211,7 +216,7 @@ namespace GARDENOR.TelriTro.Station
         /// </summary>
         private ReturnInfo Add(string file)
         {
-            TestTemplatePara para = new TestTemplatePara { Content = File.ReadAllText(file), TestID = Guid.NewGuid().ToString("N") };
+            TestTemplatePara para = new TestTemplatePara { Content = File.ReadAllText(Path.Combine(directory, file)), TestID = Guid.NewGuid().ToString("N") };
             InsertTask(para);
             ReturnInfo ri = service.AddTestObject(para);
             return ri.isOK ? service.CheckTestQueue(out string _) : ri;

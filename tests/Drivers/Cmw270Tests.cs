@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using GARDENOR.TelriTro.Base.Common;
+using GARDENOR.TelriTro.Base.Model;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.BT;
 using GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.EMTC;
@@ -315,6 +317,23 @@ namespace GARDENOR.TelriTro.Tests.Drivers
                 Assert.True(simulator.InitTemplate(model, "1.RF1COM", "1.RF1COM").isOK);
                 Simulated(simulator.DataCapture(EnumModeType.CMW_EIRP, out double simEirp), simEirp);
                 Simulated(simulator.DataCapture(EnumModeType.CMW_EIS, out double simEis), simEis);
+
+                // 802.11ax (非 6e) 用信道所在的 2.4 GHz 频带; 设置中给出的 TRP/TIS 期望功率代替模板的
+                SettingModel setting = CfgSetting.Setting;
+                CfgSetting.Setting = new SettingModel();
+                CfgSetting.Setting.Equipment.meters.Add(new MeterInfos { deviceInfo = new DeviceInfo { ID = CMW270Base.DeviceID }, extension = { ["Expected_TRP_Nominal_Power"] = "20", ["Expected_TIS_Nominal_Power"] = "20" } });
+                try
+                {
+                    part.band.bandNum = "802.11ax";
+                    ri = wifi.InitTemplate(model, "1.RF1COM", "1.RF1COM");
+                    Assert.True(ri.isOK, ri.message);
+                    Assert.Equal("B24Ghz", standIn["CONFigure:WLAN:SIGN1:RFSettings:BAND"]);
+                    Assert.Equal("20", standIn["CONFigure:WLAN:MEAS:RFSettings:ENPower"]);
+                }
+                finally
+                {
+                    CfgSetting.Setting = setting;
+                }
             }
         }
     }

@@ -180,11 +180,13 @@ namespace GARDENOR.TelriTro.Tests.Station
             };
             service.OnTestStatus += onStatus;
             TypedInput input = new TypedInput();
-            File.WriteAllText("added.yaml", Template);
+            // add 的相对路径相对于启动时的目录 (程序另在程序目录工作)
+            Directory.CreateDirectory("typed");
+            File.WriteAllText(Path.Combine("typed", "added.yaml"), Template);
             try
             {
                 // 命令键入启动程序的输入, 同操作员
-                Task<int> run = Task.Run(() => new QueueRunner(input, output).Run(Paras(Template, Template, Template, Template)));
+                Task<int> run = Task.Run(() => new QueueRunner(input, output, Path.GetFullPath("typed")).Run(Paras(Template, Template, Template, Template)));
                 Assert.True(held.TryTake(out string current, 10000));
                 Assert.Equal("t1", current);
                 input.Type("suspend t1", "resume t2", "resume t1", "next x", "next t3", "startnext");

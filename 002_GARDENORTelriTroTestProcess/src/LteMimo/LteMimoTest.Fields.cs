@@ -42,7 +42,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
         /// <summary>
         /// 找到的组合
         /// </summary>
-        private Dictionary<decimal, KeyValuePair<Tuple<double, Polar, double, double>, IQResult>[]> combination = new Dictionary<decimal, KeyValuePair<Tuple<double, Polar, double, double>, IQResult>[]>();
+        private Dictionary<string, KeyValuePair<Tuple<double, Polar, double, double>, IQResult>[]> combination = new Dictionary<string, KeyValuePair<Tuple<double, Polar, double, double>, IQResult>[]>();
 
         #endregion
     }

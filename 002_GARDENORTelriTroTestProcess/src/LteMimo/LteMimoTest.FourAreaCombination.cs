@@ -74,8 +74,7 @@ namespace GARDENOR.TelriTro.TestProcess.LteMimo
                             (int) (element4.Key.Item4 * 10);
                     if (vs.AllDifferent())
                     {
-                        decimal key = vs[0].GetHashCode() + vs[1].GetHashCode() + vs[2].GetHashCode() +
-                                      vs[3].GetHashCode();
+                        string key = string.Join(",", vs.OrderBy(v => v));
                         if (!combination.ContainsKey(key))
                         {
                             combination.Add(key, new[] {element1, element2, element3, element4});

@@ -9,6 +9,7 @@ using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Base;
 using GARDENOR.TelriTro.HAL.Interface.DCL.Interface.Meters.Meter;
 using GARDENOR.TelriTro.HAL.CCL.GPIB;
 using GARDENOR.TelriTro.Base.Common;
+using GARDENOR.TelriTro.Base.Model;
 
 namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
 {
@@ -428,9 +429,9 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
                 CommonFunction.DoBusyWait((int)sleepMsTime);
                 gpibIsValid = gpib.Collect<string>("*OPC?", out retVal, out errorInfo);
             }
-            if (!gpibIsValid)
+            if (!gpibIsValid || retVal != "1")
             {
-                opcInfo.message = "Failed to query OPC," + errorInfo;
+                opcInfo.message = "Failed to query OPC," + (gpibIsValid ? "not complete in " + timeOut + " ms" : errorInfo);
                 return opcInfo;
             }
 
@@ -472,11 +473,16 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270
         #region Private Functions
 
         /// <summary>
+        /// 仪表参数: 设置文件中本仪表的 extension, 没有时为空
+        /// </summary>
+        protected DeviceExtension ParaSet => CfgSetting.Setting?.Equipment?.meters?.FirstOrDefault(m => m.deviceInfo?.ID == DeviceID)?.extension ?? new DeviceExtension();
+
+        /// <summary>
         /// 仪表参数: 设置文件中本仪表 extension 的同名项, 没有或无法转换时用默认值
         /// </summary>
         protected T GetParaValueSafe<T>(string key, T dflt)
         {
-            string value = CfgSetting.Setting?.Equipment?.meters?.FirstOrDefault(m => m.deviceInfo?.ID == DeviceID)?.extension?.Get(key);
+            string value = ParaSet.Get(key);
             if (value == null) return dflt;
             try
             {

@@ -99,8 +99,11 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW500
 
             TurnOnSignal();
             String state;
+            int retry = 0;
             while (!ToConnectDUT(out state).isOK)
             {
+                if (++retry >= 3)
+                    return new ReturnInfo(false, 0, "Failed to connect DUT, state: " + state);
                 TurnOnSignal();   
             }
 

@@ -551,7 +551,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
 
         private ReturnInfo GetPara_Base()
         {
-            var showCase = new Dictionary<string, object>();
+            var showCase = ParaSet;
 
             eisWorstToBestTolerance = Math.Max(this.GetParaValueSafe("EISWorst2Best", 0.0), 0.0);
             autoSkipWorstEis = this.GetParaValueSafe("IsAutoAnswer", false) || this.GetParaValueSafe("AutoSkipWorstEis", true);

@@ -284,7 +284,7 @@ namespace GARDENOR.TelriTro.HAL.DCL.Meters.CMW270.WIFI
                 CommonFunction.DoBusyWait(100);
                 this.gpib.Control(this.GetCmd("BW"), this.wifiModel.publicPart.operationChannelWidth);
                 CommonFunction.DoBusyWait(20);
-                this.gpib.Control(this.GetCmd("BAND"), "BS6Ghz");
+                this.gpib.Control(this.GetCmd("BAND"), this.wifiModel.publicPart.band.bandDetails.FirstOrDefault()?.txFreq < 5000 ? "B24Ghz" : "B5GHz");
                 CommonFunction.DoBusyWait(20);
                 this.gpib.Control(this.GetCmd("FOFF"), this.wifiModel.publicPart.frequencyOffset);
                 DSSSorOFMD = "AX";
